@@ -1,0 +1,13 @@
+using System;
+
+/// <summary>
+/// Per-element resistance values.
+/// </summary>
+[Serializable]
+public class Resistance
+{
+    public float fire;
+    public float cold;
+    public float electric;
+    public float poison;
+}

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Newtonsoft.Json;
+
+public class SlotItemReseter : MonoBehaviour 
+{
+	public static SlotItemReseter ins;
+	[SerializeField] List<Info> infos;
+
+	void Awake() {
+		ins = this;
+	}
+
+	/// <summary>
+	/// Equipped items go back to the pool before the data list is rebuilt from infos.
+	/// </summary>
+	public void ResetSlotItemsByGM(Controllable _ctrl) {
+		for (int i = 0; i < _ctrl.slots.Count; i++) {
+			SlotItem si = _ctrl.slots[i].si;
+			if (si) {
+				_ctrl.slots[i].si = null;
+				PoolManager.ins.ReturnObjToPool(si.tr);
+			}
+		}
+		List<SlotItemS> siSs = _ctrl.GetSiSs();
+		siSs.Clear();
+		for (int i = 0; i < infos.Count; i++) {
+			Info info = infos[i];
+			SlotItemS si = info.si.s.Duplicate();
+			si.owner = _ctrl;
+			// The prefab is reloaded by path because duplicated data does not carry it.
+			si.p = Resources.Load<SlotItem>(si.path);
+			si.l = info.lv;
+			ActorStatic.SetQuantity(si, info.qunatity);
+			si.slot = info.uiSlotIdx;
+			ActorStatic.SetBtnIdx(si, info.btnIdx);
+			siSs.Add(si);
+		}
+		_ctrl.OnSSetted();
+	}
+
+	[System.Serializable]
+	public class Info {
+		public SlotItem si;
+		public int qunatity = 0;
+		public int lv = 1;
+		/// <summary>
+		/// Default values for items not placed in a UI slot or on a button.
+		/// </summary>
+		public int uiSlotIdx = 1000;
+		public int btnIdx = -1;
+	}
+}

@@ -1,0 +1,155 @@
+using JetBrains.Annotations;
+using System;
+using UnityEngine;
+
+public static class SlotStatic
+{
+    public static bool HasFlag(this Slot.Type a, Slot.Type _type)
+    {
+        // True when every bit of _type is already set in a. The enum values are sequential, so
+        // they overlap as bits (WeaponA is 5 = 4|1).
+        return (a | _type) == a;
+
+    }
+
+    public static void MoveTo(this SlotItem _slotItem, Slot _to)
+    {
+        _slotItem.slot = _to;
+        _to.si = _slotItem;
+        // The moved item is hidden; unlike Swap it is not reparented.
+        _slotItem.gameObject.SetActive(false);
+    }
+    public static void Swap(this SlotItem _slotItemA, SlotItem _slotItemB)
+    {
+        // Slot A is saved first because A's slot reference is overwritten before B is placed.
+        Slot tempSlot = _slotItemA.slot;
+
+        Slot slotB = _slotItemB.slot;
+
+        _slotItemA.slot = slotB;
+        slotB.si = _slotItemA;
+        _slotItemA.gameObject.AttachTo(slotB.tr, Vector3.zero, Vector3.zero, Vector3.one);
+        _slotItemA.gameObject.SetActive(false);
+
+        _slotItemB.slot = tempSlot;
+        tempSlot.si = _slotItemB;
+        _slotItemB.gameObject.AttachTo(tempSlot.tr, Vector3.zero, Vector3.zero, Vector3.one);
+        _slotItemB.gameObject.SetActive(false);
+    }
+}
+
+[Serializable]
+public class Slot
+{
+    public enum Type
+    {
+        ActiveSkill,
+        PassiveSkill,
+        Consumable,
+        Ammo,
+        Utility,
+        WeaponA,
+        WeaponB,
+        HandR,
+        HandL,   
+        Amor,
+        Accesary,        
+        
+        HumanMelee,
+        Pistol,
+
+    }
+    public enum ClearType
+    {
+        ToInventory,
+        ToOther,
+        Dump
+    }
+
+
+
+    public Type type;
+
+    [HideInInspector] public int maxLv;
+
+    [HideInInspector] public Controllable ctrl;
+    [HideInInspector] public Transform tr;
+    [HideInInspector] public UiShortCutBtn shortCutBtn;
+
+
+    //SlotItem (s) in slot
+    public SlotItem si;
+
+    public SlotItem SetSlotItemInThisSlot(Controllable _ctrl, SlotItemS _siS, Action _actOnComplete = null)
+    {
+        ctrl = _ctrl;
+        SlotItem prevEqippedSi=null;
+        // Looks for the same SlotItemS already equipped in any slot of this controllable; the last
+        // match wins and is reused instead of spawning a new instance.
+        for (int i = 0; i < ctrl.slots.Count; i++)
+        {
+            if (ctrl.slots[i].si != null)
+            {
+                if (ctrl.slots[i].si.s == _siS)
+                {
+                    prevEqippedSi = ctrl.slots[i].si;
+                }
+            }            
+        }
+
+        if (prevEqippedSi == null)
+        {
+            // Requires ctrl to be set first, since creation passes it to InitInstance.
+            si = CreateSlotItemInThisSlot(_siS);            
+        }
+        else
+        {
+            si = prevEqippedSi;
+        }
+
+        StatS defS = StatStatic.Get(_siS.statSs, StatType.Defense);
+        if (defS != null)
+        {
+            // Defense is added on every call, including when an existing item is reused, so each
+            // set must be matched by one clear.
+            _ctrl.totalDefense += defS.c;
+            Debug.Log(_ctrl.totalDefense);
+        }
+        return si;
+    }
+
+
+
+    /// <summary>
+    /// Empty slots return without changing defense. The item object is only unlinked; the slot
+    /// reference is dropped.
+    /// </summary>
+    public void ClearSlotItemInThisSlot(Action _actOnComplete, ClearType _clearType)
+    {
+
+        if (!si)
+        {
+            return;
+        }
+
+        StatS defS = StatStatic.Get(si.s.statSs, StatType.Defense);
+        if (defS != null)
+        {
+            ctrl.totalDefense -= defS.c;
+            Debug.Log(ctrl.totalDefense);
+        }
+        si = null;
+    }
+
+    SlotItem CreateSlotItemInThisSlot(SlotItemS _siS)
+    {
+        SlotItem slotItem = PoolManager.ins.GetObjectFromPool(_siS.p.transform, Vector3.zero, Quaternion.identity).GetComponent<SlotItem>();
+        slotItem.s = _siS;
+
+        // Links before InitInstance so the item already knows its slot when initialised.
+        slotItem.MoveTo(this);
+
+        slotItem.InitInstance(ctrl, _siS);
+        return slotItem;
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using MeldaTo.Util;
+using MeldaTo.Directing;
+using UnityEngine.UI;
+using MeldaTo.UI;
+
+/// <summary>
+/// Crafting panel holding tool and ingredient slots.
+/// </summary>
+public class UiCraft : MonoBehaviour
+{
+    public UiSlot uiSlot_tools;
+    public UiSlot uiSlot_ingredients;
+
+    public void OnClick_craft()
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class UiGlobalLanking : MonoBehaviour 
+{
+	void Start()
+	{
+	
+	}
+	
+	void Update () 
+	{
+	
+	}
+}

@@ -1,0 +1,89 @@
+using UnityEngine;
+
+/// <summary>
+/// Sits on a target object and creates, shows, hides and destroys its UiMark with it.
+/// </summary>
+public class UiMarkController : MonoBehaviour {
+	
+	public UiMark.Type type;
+	public string displayedName;
+	public float markOffsetY;
+	[HideInInspector]
+	public UiMark.Mode mode;
+	[HideInInspector]
+	public Transform tr;
+	[HideInInspector]
+	public Actor actor;
+	[HideInInspector]
+	public UiMark uiMark;
+	[HideInInspector]
+	public StatS hp;
+	[HideInInspector]
+	public Sprite icon;
+
+
+	private void Awake() { 
+		tr = transform;
+		actor = GetComponentInParent<Actor>();
+	}
+	private void OnEnable() {
+		if( uiMark ) {
+			uiMark.gameObject.SetActive ( true );
+		}
+	}
+	private void OnDisable() {
+		if( uiMark ) {
+			uiMark.gameObject.SetActive ( false );
+		}
+	}
+	private void OnDestroy() {
+		if( uiMark ) {
+			Destroy ( uiMark.gameObject );
+		}
+	}
+	public void Init( string _name, Sprite _icon ) { 
+		icon = _icon;
+		displayedName = _name; 
+	}
+	/// <summary>
+	/// Returns null when there is no game manager or local controller. The local player gets no
+	/// marker; others are allies if they share its tag, else enemies.
+	/// </summary>
+	public UiMark SetMark( bool _isShowAlways = false ) {
+		if( !GameManager.ins ) { return null; }
+		if( !GameManager.ins.localCtrl ) { return null; }
+		if( uiMark ) { Destroy( uiMark.gameObject ); }
+		// Set ally mark
+		if( actor is Controllable ) {
+			Controllable ctrl = (Controllable)actor;
+			// When isn't local player
+			if( ctrl.isLocal == false ) { 
+				hp = ctrl.hp; 
+				// Determine type
+				if( CompareTag( GameManager.ins.localCtrl.tag ) ) { 
+					type = UiMark.Type.Ally;
+				} else {
+					type = UiMark.Type.Enemy;
+				}
+				// Allies stay marked when out of sight; enemies do not.
+				bool isOutOfLOS_ = ( type == UiMark.Type.Ally ) ? true : false;
+				uiMark = UiMarkManager.ins.AddUiMark( this, type, isOutOfLOS_ );
+				ctrl.uiMark = uiMark;
+			}
+		// Set objective mark
+		} else {
+			UiMark uiMarkPrefab_ = UiMarkManager.ins.uiMarkPrefabs[ type ];
+			bool isUsable_ = true;
+			// Tag-checked marker types are placed only on objects sharing the local tag or
+			// untagged.
+			if( uiMarkPrefab_.isCheckTag ) {
+				isUsable_ = ( CompareTag( GameManager.ins.localCtrl.tag ) ||
+				             CompareTag( "Untagged" ) ) ? true : false;
+			}
+			if( isUsable_ == true ) {
+				uiMark = UiMarkManager.ins.AddUiMark( this, type, _isShowAlways );
+			}
+		}
+		return uiMark;
+	}
+}
