@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+	// The scenes the scripts load, built with only the objects and values the jobs need. Art is blank.
+	static class Scenes
+	{
+		public const string Boot = "boot", Title = "0_title";
+
+		public static void Register(GameHost host)
+		{
+			StandIn.RegisterScene(Boot, BuildBoot);
+			StandIn.RegisterScene(Title, BuildTitle);
+		}
+
+		static void BuildBoot()
+		{
+			var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+			var loading = new GameObject("LoadingManager", typeof(RectTransform));
+			loading.transform.SetParent(canvas.transform, false);
+			Filler.Fill(loading.AddComponent<LoadingManager>());
+		}
+
+		// placeholder until the title screens are built
+		static void BuildTitle()
+		{
+			new GameObject("Title");
+		}
+	}
+}

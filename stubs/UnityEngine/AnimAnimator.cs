@@ -1,0 +1,131 @@
+// Stand-in for Unity's Animator: keeps parameters and the current state per layer (no clips, no root motion).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+
+    // Without controller assets every named state lasts one second of animator time and then
+    // returns to the layer's unnamed default state.
+    public class Animator : Behaviour
+    {
+        const float StateLength = 1f;
+
+        class Layer { public int hash; public string name = ""; public float time; public float weight; }
+
+        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
+        readonly Dictionary<int, int> ints = new Dictionary<int, int>();
+        readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
+        readonly Dictionary<int, Layer> layers = new Dictionary<int, Layer>();
+        float lastSync = -1;
+        float speed_ = 1;
+
+        public AnimatorCullingMode cullingMode { get; set; }
+        public Vector3 deltaPosition => Vector3.zero;
+
+        public float speed
+        {
+            get => speed_;
+            set { Sync(); speed_ = value; }
+        }
+
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                uint h = 2166136261;
+                foreach (char c in name ?? "") { h ^= c; h *= 16777619; }
+                return (int)h;
+            }
+        }
+
+        public void SetFloat(string name, float value) => floats[StringToHash(name)] = value;
+        public void SetFloat(int id, float value) => floats[id] = value;
+        public float GetFloat(int id) => floats.TryGetValue(id, out var v) ? v : 0f;
+        public void SetBool(int id, bool value) => bools[id] = value;
+        public bool GetBool(int id) => bools.TryGetValue(id, out var v) && v;
+        public void SetInteger(int id, int value) => ints[id] = value;
+        public void SetTrigger(string name) => bools[StringToHash(name)] = true;
+        public void SetTrigger(int id) => bools[id] = true;
+
+        public void SetLayerWeight(int layerIndex, float weight) => GetLayer(layerIndex).weight = weight;
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+            => Enter(stateName, layer, normalizedTime);
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1,
+            float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f)
+            => Enter(stateName, layer, normalizedTimeOffset);
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            Sync();
+            var l = GetLayer(layerIndex);
+            return new AnimatorStateInfo(l.name);
+        }
+
+        // Steps the animator by deltaTime, as Unity does when a script calls Update by hand.
+        public void Update(float deltaTime)
+        {
+            Sync();
+            Advance(deltaTime);
+        }
+
+        Layer GetLayer(int index)
+        {
+            if (index < 0) index = 0;
+            if (!layers.TryGetValue(index, out var l)) layers[index] = l = new Layer { weight = index == 0 ? 1 : 0 };
+            return l;
+        }
+
+        void Enter(string stateName, int layer, float normalizedTime)
+        {
+            Sync();
+            var l = GetLayer(layer);
+            int hash = StringToHash(stateName);
+            bool same = l.hash == hash && l.name.Length > 0;
+            if (same && float.IsNegativeInfinity(normalizedTime)) return;
+            l.hash = hash;
+            l.name = stateName ?? "";
+            l.time = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime * StateLength;
+        }
+
+        // Playback time follows Time.time while the animator is enabled and its object active.
+        void Sync()
+        {
+            float now = Time.time;
+            if (lastSync >= 0 && now > lastSync && enabled && gameObject.activeInHierarchy) Advance(now - lastSync);
+            lastSync = now;
+        }
+
+        void Advance(float dt)
+        {
+            foreach (var l in layers.Values)
+            {
+                if (l.name.Length == 0) continue;
+                l.time += dt * speed_;
+                if (l.time >= StateLength) { l.hash = 0; l.name = ""; l.time = 0; }
+            }
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        readonly string name;
+
+        internal AnimatorStateInfo(string name) { this.name = name; }
+
+        public bool IsName(string name)
+        {
+            if (string.IsNullOrEmpty(this.name) || name == null) return false;
+            return name == this.name || name.EndsWith("." + this.name);
+        }
+    }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+}
