@@ -34,7 +34,7 @@ namespace Host
 					UnityEngine.Object made = Make(t, f.Name, parent);
 					if (made != null) f.SetValue(owner, made);
 				}
-				else if (depth < 2 && t.IsClass && t.IsSerializable && t != typeof(string) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t)
+				else if (depth < 2 && t.IsClass && (t.Attributes & TypeAttributes.Serializable) != 0 && t != typeof(string) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t)
 					&& t.Assembly != typeof(UnityEngine.Object).Assembly && t.GetConstructor(Type.EmptyTypes) != null)
 				{
 					if (v == null) f.SetValue(owner, v = Activator.CreateInstance(t));

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
-using JLang;
+using static JLang;
 
 /// <summary>
 /// AI driver for a PawnHuman: one coroutine picks roam destinations, another hunts and engages

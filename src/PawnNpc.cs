@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using JLang;
+using static JLang;
 
 /// <summary>
 /// Background character: plays a start animation, ticks the Animator at a low rate, and posts chat
@@ -33,7 +33,7 @@ public class PawnNpc : MonoBehaviour {
 		if (actor != null) {
 			fullName = actor.fullName;
 		}
-		fullNameStr = JLang.JLang.ToStr(fullName);
+		fullNameStr = JLang.ToStr(fullName);
 
 		// Update needs the Animator, so without one it is switched off; chat still runs as a
 		// coroutine.

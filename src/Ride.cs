@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Text_ = JLang.Text;
 
 /// <summary>
 /// Saved state of a ride; p points back to the live Ride and is never serialized.

@@ -9,7 +9,7 @@ namespace UnityEngine
         public float[] layerCullDistances { get; set; } = new float[32];
 
         float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
-        float tanHalfFov => Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float tanHalfFov => System.MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
         // x, y in pixels from the bottom left; z is the distance in front of the camera.
         public Vector3 WorldToScreenPoint(Vector3 position)

@@ -69,6 +69,7 @@ namespace UnityEngine
 				if (GetComponent(r.type) == null) AddComponent(r.type);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			AddRaw(c);
+			Cloner.InitSerialized(c);
 			StandIn.OnComponentAdded(c);
 			if (c is Behaviour b && activeInHierarchy && !StandIn.building) b.Activated();
 			return c;

@@ -90,6 +90,28 @@ namespace UnityEngine
 			}
 		}
 
+		// as Unity's serializer does for a new component: serializable classes, lists and arrays are never null
+		internal static void InitSerialized(object o, int depth = 0)
+		{
+			if (o.GetType().Assembly == stubs || depth > 4) return;
+			for (Type t = o.GetType(); t != null && t.Assembly != stubs; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					if (f.IsInitOnly || !Serialized(f, false) || f.GetValue(o) != null) continue;
+					Type ft = f.FieldType;
+					object v = null;
+					if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
+					else if (ft.IsClass && (ft.Attributes & TypeAttributes.Serializable) != 0 && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+						&& !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && ft != o.GetType())
+					{
+						v = Activator.CreateInstance(ft);
+						InitSerialized(v, depth + 1);
+					}
+					if (v != null) f.SetValue(o, v);
+				}
+		}
+
 		static bool Serialized(FieldInfo f, bool odin)
 		{
 			if (f.IsDefined(typeof(NonSerializedAttribute))) return false;
@@ -104,7 +126,14 @@ namespace UnityEngine
 			Type t = v.GetType();
 			if (v is Delegate) return null;
 			if (t.IsPrimitive || t.IsEnum || v is string || depth > 8) return v;
-			if (t.IsValueType) return v;
+			if (t.IsValueType)
+			{
+				if (t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).All(f => f.FieldType.IsValueType)) return v;
+				object boxed = v;
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+					f.SetValue(boxed, Copy(f.GetValue(v), map, depth + 1, unityRules));
+				return boxed;
+			}
 			if (v is Array a)
 			{
 				Array na = Array.CreateInstance(t.GetElementType(), a.Length);
@@ -123,7 +152,7 @@ namespace UnityEngine
 				foreach (object e in l) if (!(e is Delegate)) nl.Add(Copy(e, map, depth + 1, unityRules));
 				return nl;
 			}
-			if (unityRules && !t.IsSerializable) return null;
+			if (unityRules && (t.Attributes & TypeAttributes.Serializable) == 0) return null;
 			if (map.TryGetValue(v, out object done)) return done;
 			object copy = RuntimeHelpers.GetUninitializedObject(t);
 			map[v] = copy;

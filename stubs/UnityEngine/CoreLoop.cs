@@ -265,7 +265,7 @@ namespace UnityEngine
 				float keep = Time.deltaTime;
 				Time.deltaTime = Time.fixedDeltaTime;
 				Each("FixedUpdate");
-				physicsStep?.Invoke(Time.fixedDeltaTime);
+				Physics.StandInStep(Time.fixedDeltaTime);
 				Resume(Coroutine.Phase.Fixed);
 				Time.deltaTime = keep;
 			}
@@ -280,9 +280,6 @@ namespace UnityEngine
 				if (Time.time >= p.at) { pendingDestroy.Remove(p); DestroyNow(p.obj); }
 			Input.EndFrame();
 		}
-
-		// the physics stand-in hooks its fixed step here
-		internal static Action<float> physicsStep;
 
 		static void Each(string method)
 		{

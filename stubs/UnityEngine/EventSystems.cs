@@ -39,9 +39,8 @@ namespace UnityEngine.EventSystems
             var canvas = g.GetComponentInParent<Canvas>();
             if (rt == null || canvas == null || !canvas.isActiveAndEnabled) return false;
             if (!CanvasGroup.Allows(g.transform, cg => cg.blocksRaycasts)) return false;
-            Camera cam = null;
-            if (canvas.renderMode != RenderMode.ScreenSpaceOverlay)
-                cam = canvas.worldCamera != null ? canvas.worldCamera : canvas.renderMode == RenderMode.WorldSpace ? Camera.main : null;
+            // A camera-space or world-space canvas without a camera is taken as an overlay.
+            Camera cam = canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
             Rect r = rt.rect;
             float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
             foreach (var c in new[] { new Vector3(r.xMin, r.yMin, 0f), new Vector3(r.xMin, r.yMax, 0f), new Vector3(r.xMax, r.yMin, 0f), new Vector3(r.xMax, r.yMax, 0f) })

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Mathf, Random (seedable), Ray, AnimationCurve and Keyframe: real math.
+// Stand-in for Unity's UnityEngine.Mathf, Random (seedable), Ray, Rect, AnimationCurve and Keyframe: real math.
 using System;
 
 namespace UnityEngine
@@ -10,7 +10,6 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / MathF.PI;
 
         public static float Abs(float f) => MathF.Abs(f);
-        public static int Abs(int v) => Math.Abs(v);
         public static float Sin(float f) => MathF.Sin(f);
         public static float Cos(float f) => MathF.Cos(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
@@ -61,9 +60,23 @@ namespace UnityEngine
     {
         Vector3 m_Origin, m_Direction;
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
+        public Vector3 origin => m_Origin;
+        public Vector3 direction => m_Direction;
+    }
+
+    [Serializable]
+    public struct Rect
+    {
+        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public float x { get; set; }
+        public float y { get; set; }
+        public float width { get; set; }
+        public float height { get; set; }
+        [Newtonsoft.Json.JsonIgnore] public float xMin => x;
+        [Newtonsoft.Json.JsonIgnore] public float xMax => x + width;
+        [Newtonsoft.Json.JsonIgnore] public float yMin => y;
+        [Newtonsoft.Json.JsonIgnore] public float yMax => y + height;
+        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 
     [Serializable]

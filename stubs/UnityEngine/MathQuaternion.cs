@@ -20,6 +20,8 @@ namespace UnityEngine
             return m < 1e-6f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
 
+        [JsonIgnore] public Quaternion normalized => Normalize(this);
+
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             axis = axis.normalized;

@@ -29,6 +29,7 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
+        Material() { }
         public Material(Shader shader) { this.shader = shader; }
 
         public Material(Material source)

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public struct MinMax {
+	public float	min;
+	public float	max;
+}
