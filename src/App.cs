@@ -2,15 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using SA.Common.Animation;
-using SA.Common.Data;
-using SA.Common.Models;
 using SA.Common.Pattern;
-using SA.Common.Threading;
-using SA.Common.Util;
-using SA.Common.Debug;
 using AndroidAdMob;
-using SA.GoogleDoc;
 using UnityEngine.Advertisements;
 
 public class App : MonoBehaviour

@@ -1,4 +1,3 @@
-using CMF;
 using JetBrains.Annotations;
 using System.Runtime.CompilerServices;
 using UnityEngine;

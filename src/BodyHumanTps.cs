@@ -1,5 +1,4 @@
 using JetBrains.Annotations;
-using PathologicalGames;
 using UnityEngine;
 
 public class BodyHumanTps : Body

@@ -3,7 +3,6 @@ using System.Collections;
 using ExitGames.Client.Photon;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using VacuumShaders.TerrainToMesh;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TPool;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Photon;
 using ExitGames.Client.Photon;
 using Sirenix.OdinInspector;
 using Newtonsoft.Json;

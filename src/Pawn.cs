@@ -1,7 +1,6 @@
 using ExitGames.Client.Photon;
 using System.Collections.Generic;
 using UnityEngine;
-using Sirenix.Serialization;
 using System;
 using Sirenix.OdinInspector;
 

@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
-using Photon;
 using Sirenix.OdinInspector;
-using Ai;
 public class PawnCreature : Pawn {
     [System.Serializable]
     public class Attack { public string ani; public float attackDist, moveSpeedFactor, lookSpeedFactor, chance, dmg, knockBack, rayDelay, endDelay, rayEndDelay, rayDist, rayRadius; public Vector3 rayOriginOffset; public Transform firePos; public Shot p_shot; public BuffS buffS; }
@@ -42,7 +40,7 @@ public class PawnCreature : Pawn {
     }
 
     public override void OnSSetted() {
-        StatStatic.CreateOrUpdateStatSs(s.statSs, this, this, s.l, statRs);
+        StatStatic.CreateOrUpdateStatSs(s.statSs, this, this, s.l, statRs, null);
         hp = StatStatic.Get(s.statSs, StatType.Hp);
         power = StatStatic.Get(s.statSs, StatType.Power);
         hp.m *= hpMulti; hp.c = hp.m; power.c = power.m;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using Sirenix.OdinInspector;
-using Photon;
 using Newtonsoft.Json;
 
 public class PawnHuman : Pawn {
@@ -376,7 +375,7 @@ public class PawnHuman : Pawn {
             UiControl.ins.enabled = _isOn;
             UiControl.ins.isUpdateLocalInput = _isOn;
             
-            CamEffect.ins.SetShake();
+            CamEffect.ins.SetShake(0, 0);
         }
 
         if(!_isOn) {
@@ -1398,7 +1397,7 @@ public class PawnHuman : Pawn {
 
     [PunRPC] public void Rpc_setSkin(string _skin, int _gr, int _lv){
         skin = GameInfo.GetSkinPrefab(_skin);
-        bodyHuman.ChangeSkin(skin, (Grade)_gr);
+        bodyHuman.ChangeSkin(skin, (Grade)_gr, isLocal);
     }
 
     [PunRPC] void Rpc_syncWeight1(float _weight){

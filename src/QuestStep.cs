@@ -1,4 +1,3 @@
-using JTools;
 using Sirenix.OdinInspector;
 using System.Collections.Generic;
 using UnityEngine;

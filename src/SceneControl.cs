@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityEngine.PostProcessing;
 using System.Collections;
 using System.Collections.Generic;
 

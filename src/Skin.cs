@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using VacuumShaders.TerrainToMesh;
 using Sirenix.OdinInspector;
-using Ch.SycoForge.RuntimeDecalSample;
 
 /// <summary>
 /// A skin is loaded from Resources under "Skin/" by its name, and its textures are looked up under

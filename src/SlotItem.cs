@@ -1,4 +1,3 @@
-using CMF;
 using JetBrains.Annotations;
 using Sirenix.OdinInspector;
 using System.Collections.Generic;

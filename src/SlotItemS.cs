@@ -104,6 +104,6 @@ public class SlotItemS
     {
         // Loads the prefab lazily by path and caches it in p.
         if (p == null) p = Resources.Load<SlotItem>(path);
-        return p.type;
+        return ((Thing)p).type;
     }
 }

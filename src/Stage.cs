@@ -186,7 +186,7 @@ public class Stage : SerializedMonoBehaviour
     {
         var _ai = ais[UnityEngine.Random.Range(0, ais.Count)];
 
-        PawnS _pawnS = _ai.ctrl.s.Duplicate();
+        PawnS _pawnS = ((Pawn)_ai.ctrl).s.Duplicate();
         _pawnS.name = "AI";
         _pawnS.l = _ai.lv;
         _pawnS.rank = _ai.rank;

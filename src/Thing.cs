@@ -69,7 +69,7 @@ public class Thing : SlotItem
                 buff.ApplyGradeAndLv(s.l, s.skinS.l);
                 // Assumes the owner is a Controllable; any other owner type makes this cast throw.
                 var ctr = (Controllable)s.owner;
-                buff.Apply(ctr.pView.owner, ctr);
+                buff.Apply(ctr.pView.owner, ctr, s.l);
             }
         }
         return this;

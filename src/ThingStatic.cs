@@ -1,4 +1,3 @@
-using Sirenix.Utilities;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -60,7 +60,7 @@ public static class Transaction
         }
 
         // if the thing can stack, and target has same one, stack            
-        if (_siSOfFrom.p.canStack)
+        if ((_siSOfFrom.p as Thing)?.canStack == true)
         {
             // A stack must match both path and level; different levels stay separate.
             _ti.siSToBeStacked = _to.GetSiSs().Find(x => x.path == _siSOfFrom.path && x.l == _siSOfFrom.l);

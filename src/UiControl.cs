@@ -1,9 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using MeldaTo.Directing;
-using MeldaTo.UI;
-using MeldaTo.Util;
 using System.Linq;
 using Sirenix.OdinInspector;
 

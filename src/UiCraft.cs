@@ -1,8 +1,5 @@
 using UnityEngine;
-using MeldaTo.Util;
-using MeldaTo.Directing;
 using UnityEngine.UI;
-using MeldaTo.UI;
 
 /// <summary>
 /// Crafting panel holding tool and ingredient slots.

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using KGFUtils.Settings;
 
 public class UiGameModeSelect : MonoBehaviour
 {

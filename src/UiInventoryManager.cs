@@ -138,7 +138,7 @@ public class UiInventoryManager : MonoBehaviour {
 			LeanTween.cancel(gameObject);
 			uiTitleMain.Hide (true);
 			uiCharacter.Hide ();
-			objViewer.Show ();
+			objViewer.Show (null, uiDragPn_3dview, 1f, -30f);
 			uiDragPn.gameObject.SetActive (true);
 			cg_eqList.alpha = 0;
 			cg_Expansion.alpha = 0;

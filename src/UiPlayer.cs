@@ -147,7 +147,7 @@ public class UiPlayer : SerializedMonoBehaviour
     /// <summary>
     /// ui slot에 맞게 아이템을 나타낸다. drag 됨.
     /// </summary>
-    public void ToggleOn(Type _type, ITransactable _other, System.Action _actOnToggleOff = null)
+    public void ToggleOn(Type _type, ITransactable _other = null, System.Action _actOnToggleOff = null)
     {
         // 일단 Toggle은 항상 설계상 on off timing이 맞다고 가정한다.
         if (App.ins.isShowBannerOnInvenOpen)
@@ -227,7 +227,7 @@ public class UiPlayer : SerializedMonoBehaviour
     /// Undoes ToggleOn in reverse order. The close callback runs before the views are destroyed and
     /// the save is made at the end.
     /// </summary>
-    public void ToggleOff(bool isHideTab)
+    public void ToggleOff(bool isHideTab = false)
     {
         // 일단 Toggle은 항상 설계상 on off timing이 맞다고 가정한다.
         if (App.ins.isShowBannerOnInvenOpen)
@@ -277,7 +277,7 @@ public class UiPlayer : SerializedMonoBehaviour
                 for (int i = 0; i < uiSlotLis.Count; i++)
                 {
                     // main팝업에 skill 소지 칸은 나타내지 않는다.
-                    bool isSkill = uiSlotLis[i].slot.type == Slot.Type.Skill || uiSlotLis[i].slot.type == Slot.Type.PassiveSkill;
+                    bool isSkill = uiSlotLis[i].slot.type == Slot.Type.ActiveSkill || uiSlotLis[i].slot.type == Slot.Type.PassiveSkill;
                     uiSlotLis[i].gameObject.SetActive(!isSkill);
                 }
                 // main팝업으로 돌아갈 때 서브팝업들이 자리 잡혀있던 아래를 향하고 있으므로 스크롤 위쪽 향하게 만드는 코드.

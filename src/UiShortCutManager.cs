@@ -137,7 +137,7 @@ public class UiShortCutManager : MonoBehaviour
 		else if (si is Skill)
 		{
 			var s = (Skill)si;
-			s.Use(ctrl);
+			s.Use(ctrl, true);
 		}
 	}
 }

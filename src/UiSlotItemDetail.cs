@@ -266,7 +266,7 @@ public class UiSlotItemDetail : MonoBehaviour {
     }
     
     public void OnClick_dump() {
-        usi.siS.owner.DumpSiS(usi.siS);
+        ((Controllable)usi.siS.owner).DumpSiS(usi.siS);
         print("ui player를 업데이트 해줘야한다.");
     }
 

@@ -1,4 +1,3 @@
-using KGFUtils.Settings;
 using Newtonsoft.Json;
 using Sirenix.OdinInspector;
 using System;
@@ -217,7 +216,7 @@ public class User : MonoBehaviour
 
         for (int i = 0; i < testSkin.grs.Count; i++)
         {
-            SlotItemS si = testSkin.prefabToApply.s.Duplicate();
+            SlotItemS si = ((SlotItem)testSkin.prefabToApply).s.Duplicate();
             SkinS skinS = si.skinS;
 
             if (i == 0)

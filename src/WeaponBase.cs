@@ -1,4 +1,3 @@
-using KGFUtils.Settings;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

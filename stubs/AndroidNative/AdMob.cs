@@ -7,7 +7,7 @@ using System;
 using SA.Common.Pattern;
 using UnityEngine;
 
-public enum GADBannerSize { BANNER, MEDIUM_RECTANGLE }
+public enum GADBannerSize { Banner, SMART_BANNER, MEDIUM_RECTANGLE }
 
 public class GoogleMobileAdBanner
 {

@@ -35,25 +35,19 @@ public class GPScore
     public int Rank;
     public string PlayerId;
     public long LongScore;
-    internal GPBoardTimeSpan TimeSpan;
-    internal GPCollectionType Collection;
 }
 
+// A board as Google sends it after sign-in; with no sign-in none is ever made, so its lists stay empty.
 public class GPLeaderBoard
 {
-    internal string Id;
-    internal readonly List<GPScore> scores = new List<GPScore>();
+    readonly List<GPScore> scores = new List<GPScore>();
 
-    public List<GPScore> GetScoresList(GPBoardTimeSpan timeSpan, GPCollectionType collection)
-    {
-        return scores.FindAll(s => s.TimeSpan == timeSpan && s.Collection == collection);
-    }
+    public List<GPScore> GetScoresList(GPBoardTimeSpan timeSpan, GPCollectionType collection) { return new List<GPScore>(scores); }
 
     public GPScore GetCurrentPlayerScore(GPBoardTimeSpan timeSpan, GPCollectionType collection)
     {
         var player = GooglePlayManager.Instance.player;
-        if (player == null) return null;
-        return scores.Find(s => s.TimeSpan == timeSpan && s.Collection == collection && s.PlayerId == player.playerId);
+        return player == null ? null : scores.Find(s => s.PlayerId == player.playerId);
     }
 }
 
@@ -63,7 +57,7 @@ public class GooglePlayConnection : Singleton<GooglePlayConnection>
     public static Action ActionPlayerDisconnected;
     public static Action<GooglePlayConnectionResult> ActionConnectionResultReceived;
 
-    public bool IsConnected { get; private set; }
+    public bool IsConnected { get { return false; } }
 
     // No Google Play services on this machine: the attempt ends in a failed result and the disconnected state.
     public void Connect()
@@ -85,10 +79,8 @@ public class GooglePlayManager : Singleton<GooglePlayManager>
     const string NotConnected = "Google Play is not connected.";
     public GooglePlayerTemplate player;
     public string currentAccount;
-    // Boards arrive only after a successful sign-in, so this stays empty.
-    readonly List<GPLeaderBoard> leaderBoards = new List<GPLeaderBoard>();
-
-    public GPLeaderBoard GetLeaderBoard(string leaderboardId) { return leaderBoards.Find(l => l.Id == leaderboardId); }
+    // Boards arrive only after a successful sign-in, so none is known.
+    public GPLeaderBoard GetLeaderBoard(string leaderboardId) { return null; }
 
     public void LoadLeaderBoards()
     {

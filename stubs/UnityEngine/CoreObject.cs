@@ -64,8 +64,8 @@ namespace UnityEngine
 		internal Object ShallowCopy() => (Object)MemberwiseClone();
 	}
 
-	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
+	public class SerializeField : Attribute { }
+	public class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute { public readonly Type type; public RequireComponent(Type t) { type = t; } }
 
