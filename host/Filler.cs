@@ -13,14 +13,29 @@ namespace Host
 	{
 		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-		public static T Fill<T>(T c) where T : Component
+		// nestUnderPanels (as a scene nests a panel's parts): walking the fields in declaration order, each
+		// non-prefab GameObject field is a panel, and the objects made for the fields after it, up to the next
+		// panel, become its children. For a class whose parts do not follow their panel, Nest names them instead.
+		public static T Fill<T>(T c, bool nestUnderPanels = false) where T : Component
 		{
-			FillObject(c, c.transform, 0);
+			FillObject(c, c.transform, 0, nestUnderPanels);
 			return c;
 		}
 
-		static void FillObject(object owner, Transform parent, int depth)
+		public static void Nest(Component c, string panel, params string[] parts)
 		{
+			foreach (string p in parts) Tr(c, p).SetParent(Tr(c, panel), false);
+		}
+
+		static Transform Tr(Component c, string field)
+		{
+			object v = c.GetType().GetField(field, Fields).GetValue(c);
+			return v is GameObject g ? g.transform : ((Component)v).transform;
+		}
+
+		static void FillObject(object owner, Transform parent, int depth, bool nest)
+		{
+			Transform under = parent;
 			foreach (FieldInfo f in owner.GetType().GetFields(Fields))
 			{
 				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
@@ -30,15 +45,15 @@ namespace Host
 				object v = f.GetValue(owner);
 				if (typeof(UnityEngine.Object).IsAssignableFrom(t))
 				{
-					if (v is UnityEngine.Object o && o) continue;
-					UnityEngine.Object made = Make(t, f.Name, parent);
-					if (made != null) f.SetValue(owner, made);
+					bool panel = nest && t == typeof(GameObject) && !f.Name.StartsWith("p_");
+					if (!(v is UnityEngine.Object o && o) && (v = Make(t, f.Name, panel ? parent : under)) != null) f.SetValue(owner, v);
+					if (panel && v is GameObject g) under = g.transform;
 				}
 				else if (depth < 2 && t.IsClass && (t.Attributes & TypeAttributes.Serializable) != 0 && t != typeof(string) && !typeof(System.Collections.IEnumerable).IsAssignableFrom(t)
 					&& t.Assembly != typeof(UnityEngine.Object).Assembly && t.GetConstructor(Type.EmptyTypes) != null)
 				{
 					if (v == null) f.SetValue(owner, v = Activator.CreateInstance(t));
-					FillObject(v, parent, depth + 1);
+					FillObject(v, under, depth + 1, false);
 				}
 			}
 		}

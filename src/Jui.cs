@@ -109,17 +109,6 @@ public class Jui : MonoBehaviour {
 		btn_dialogNext.onClick.AddListener(OnClick_dialogNext);
 		btn_progressCancel.onClick.AddListener(OnClick_progressCancel);
 
-		Nest(go_toast, txt_toast);
-		Nest(go_popupYesNo, txt_popupYesNo, btn_popupYes, btn_popupNo);
-		Nest(go_popupOk, txt_popupOk, btn_popupOk);
-		Nest(go_popupSlide, txt_popupSlide, slider_popupSlide, txt_popupSlideVal, btn_popupSlideYes, btn_popupSlideNo);
-		Nest(go_inputField, txt_inputField, if_input, btn_inputOk, btn_inputCancel);
-		Nest(go_selectPopup, txt_selectPopup, root_selectPopupBtns, btn_selectPopupClose);
-		Nest(go_mainMsg, txt_mainMsg);
-		Nest(go_subMsg, txt_subMsg);
-		Nest(go_dialog, txt_dialog, btn_dialogNext);
-		Nest(go_progress, txt_progress, img_progressBar, btn_progressCancel);
-
 		go_toast.SetActive(false);
 		go_popupYesNo.SetActive(false);
 		go_popupOk.SetActive(false);
@@ -131,17 +120,6 @@ public class Jui : MonoBehaviour {
 		go_dialog.SetActive(false);
 		go_progress.SetActive(false);
 		p_selectPopupBtn.gameObject.SetActive(false);
-	}
-
-	/// <summary>
-	/// A part placed outside its panel is moved under it, so hiding the panel hides the part.
-	/// </summary>
-	static void Nest (GameObject _panel, params Component[] _parts) {
-		for (int i = 0; i < _parts.Length; i++) {
-			if (!_parts[i].transform.IsChildOf(_panel.transform)) {
-				_parts[i].transform.SetParent(_panel.transform, false);
-			}
-		}
 	}
 
 	#region toast

@@ -31,10 +31,6 @@ public class UiCharacterManager : MonoBehaviour {
 		btn_changeCharacter.onClick.AddListener(OnClick_changeCharacter);
 		btn_changeSkin.onClick.AddListener(OnClick_changeSkin);
 		btn_closeCharacter.onClick.AddListener(Hide);
-		// Parts placed outside the panel are moved under it, so hiding the panel hides them.
-		foreach (Component part_ in new Component[] { btn_changeCharacter, btn_changeSkin, btn_closeCharacter }) {
-			if (!part_.transform.IsChildOf(go_detail.transform)) { part_.transform.SetParent(go_detail.transform, false); }
-		}
 		go_detail.SetActive(false);
 	}
 

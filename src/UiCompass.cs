@@ -16,10 +16,6 @@ public class UiCompass : MonoBehaviour {
 
 	void Awake () {
 		ins = this;
-		// Parts placed outside the panel are moved under it, so hiding the panel hides them.
-		foreach (Component part_ in new Component[] { rt_arrow, txt_distance }) {
-			if (!part_.transform.IsChildOf(root.transform)) { part_.transform.SetParent(root.transform, false); }
-		}
 		root.SetActive(false);
 		enabled = false;
 	}

@@ -18,10 +18,6 @@ public class UiStageClear : MonoBehaviour {
 	void Awake () {
 		ins = this;
 		p_li.gameObject.SetActive(false);
-		// Parts placed outside the panel are moved under it, so hiding the panel hides them.
-		foreach (Component part_ in new Component[] { txt_title, root_lis }) {
-			if (!part_.transform.IsChildOf(root.transform)) { part_.transform.SetParent(root.transform, false); }
-		}
 		root.SetActive(false);
 	}
 

@@ -15,7 +15,7 @@ public static class PhotonNetwork
 {
     public static ServerSettings PhotonServerSettings = new ServerSettings();
     public static bool autoJoinLobby = true;
-    public static readonly PhotonPlayer player = new PhotonPlayer(1);
+    public static PhotonPlayer player { get; private set; } = new PhotonPlayer(1);
     static readonly List<Room> rooms = new List<Room>();
     static bool offline, online, connecting, lobby;
     static int session;
@@ -88,6 +88,16 @@ public static class PhotonNetwork
             Send("OnLeftRoom");
         }
         Send("OnDisconnectedFromPhoton");
+    }
+
+    // the host's fresh start: no connection, no rooms, a new local player
+    internal static void StandInReset()
+    {
+        session++;
+        offline = online = connecting = lobby = false;
+        current = null;
+        rooms.Clear();
+        player = new PhotonPlayer(1);
     }
 
     public static void OverrideBestCloudServer(CloudRegionCode region) => PhotonHandler.BestRegionCodeInPreferences = region;

@@ -121,6 +121,7 @@ namespace UnityEngine
 			activeScene = new Scene { name = "", buildIndex = -1 };
 			Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1; fixedAccum = 0;
 			Input.Reset();
+			PhotonNetwork.StandInReset();
 		}
 
 		internal static AsyncOperation LoadSceneAsync(string name, float seconds)
