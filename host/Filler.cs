@@ -11,7 +11,7 @@ namespace Host
 	// an object outside the scene (an asset: only Instantiate wakes its copies). Nested [Serializable] classes of the component are filled too.
 	public static class Filler
 	{
-		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+		internal const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
 		// nestUnderPanels (as a scene nests a panel's parts): walking the fields in declaration order, each
 		// non-prefab GameObject field is a panel, and the objects made for the fields after it, up to the next

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -89,17 +90,70 @@ namespace Host
 			{
 				switch (a[0])
 				{
-					case "wait": Wait(F(a[1])); break;
-					case "screen": PrintScreen(); break;
-					case "log": StandIn.logOn = a[1] == "on"; break;
-					case "quit": quit = true; break;
-					default: output.WriteLine("unknown command: " + a[0]); break;
+					case "wait": Wait(F(a[1])); return;
+					case "screen": PrintScreen(); return;
+					case "log": StandIn.logOn = a[1] == "on"; return;
+					case "quit": quit = true; return;
+					case "click": Click(string.Join(" ", a.Skip(1))); break;
+					case "type": Type(a[1], string.Join(" ", a.Skip(2))); break;
+					case "slide": Find<Slider>(a[1]).value = F(a[2]); break;
+					case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true), a.Length > 2 ? F(a[2]) : 0); break;
+					case "mouse": Mouse(F(a[1]), F(a[2]), a.Length > 3 ? a[3] : ""); break;
+					default: output.WriteLine("unknown command: " + a[0]); return;
 				}
+				Wait(FrameSeconds);
 			}
 			catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
 			{
 				output.WriteLine("bad arguments: " + line.Trim());
 			}
+			catch (ArgumentException e)
+			{
+				output.WriteLine(e.Message);
+			}
+		}
+
+		// the active Selectable of that type whose object name or path ends with the name
+		T Find<T>(string name, Func<T, bool> kind = null) where T : Selectable
+		{
+			T found = UnityEngine.Object.FindObjectsOfType<T>()
+				.Where(x => kind == null || kind(x))
+				.Where(x => x.name == name || Path(x.transform).EndsWith("/" + name) || Path(x.transform) == name || Label(x) == name)
+				.OrderByDescending(x => x.IsInteractable()).FirstOrDefault();
+			if (found == null) throw new ArgumentException("nothing to " + (kind == null ? "use" : "click") + " named " + name);
+			return found;
+		}
+
+		// the text a player reads on it
+		static string Label(Selectable s) => s.GetComponentsInChildren<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+
+		void Click(string name)
+		{
+			Selectable s = Find<Selectable>(name, x => x is IPointerClickHandler);
+			if (!s.IsInteractable()) output.WriteLine("  (not interactable: " + Path(s.transform) + ")");
+			((IPointerClickHandler)s).OnPointerClick(new PointerEventData(EventSystem.current));
+		}
+
+		void Type(string name, string text)
+		{
+			InputField f = Find<InputField>(name);
+			f.text = text;
+			f.onEndEdit.Invoke(f.text);
+		}
+
+		void Key(KeyCode k, float seconds)
+		{
+			StandIn.PressKey(k);
+			Wait(Math.Max(seconds, FrameSeconds));
+			StandIn.ReleaseKey(k);
+		}
+
+		void Mouse(float x, float y, string action)
+		{
+			StandIn.SetMouse(new Vector3(x, y, 0));
+			if (action == "down" || action == "click") StandIn.PressKey(KeyCode.Mouse0);
+			if (action == "click") Frames(1);
+			if (action == "up" || action == "click") StandIn.ReleaseKey(KeyCode.Mouse0);
 		}
 
 		static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
@@ -109,11 +163,19 @@ namespace Host
 		{
 			var d = new Dictionary<string, string>();
 			foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
-				if (t.enabled && !string.IsNullOrEmpty(t.text)) d[Path(t.transform) + " (text)"] = t.text;
+				if (t.enabled && !string.IsNullOrEmpty(t.text)) d[Unique(d, Path(t.transform)) + " (text)"] = t.text.Replace("\n", " | ");
 			foreach (Image img in UnityEngine.Object.FindObjectsOfType<Image>())
 				if (img.enabled && img.fillAmount < 1f || shown.ContainsKey(Path(img.transform) + " (bar)"))
 					d[Path(img.transform) + " (bar)"] = img.fillAmount.ToString("0.00", CultureInfo.InvariantCulture);
 			return d;
+		}
+
+		// rows made from one prefab share a path: the second is shown as "path #2"
+		static string Unique(Dictionary<string, string> d, string path)
+		{
+			string p = path;
+			for (int n = 2; d.ContainsKey(p + " (text)"); n++) p = path + " #" + n;
+			return p;
 		}
 
 		public void Report()

@@ -11,7 +11,8 @@ namespace Host
 		public static void Register(GameHost host)
 		{
 			StandIn.RegisterScene(Boot, BuildBoot);
-			StandIn.RegisterScene(Title, BuildTitle);
+			StandIn.RegisterScene(Title, () => TitleScene.Build(host.options));
+			Stages.Register();
 		}
 
 		static void BuildBoot()
@@ -20,12 +21,6 @@ namespace Host
 			var loading = new GameObject("LoadingManager", typeof(RectTransform));
 			loading.transform.SetParent(canvas.transform, false);
 			Filler.Fill(loading.AddComponent<LoadingManager>());
-		}
-
-		// placeholder until the title screens are built
-		static void BuildTitle()
-		{
-			new GameObject("Title");
 		}
 	}
 }

@@ -11,16 +11,15 @@ public class ServerInfoPanel: MonoBehaviour {
 	}
 	IEnumerator IEnum_update () {
 
-		// JLang.Get takes its two texts in the opposite order from the other calls here.
-		var title = JLang.Get("접속현황 >>", "Status >>");
+		var title = JLang.Get("Status >>", "접속현황 >>");
 		while (true) {
 			if (PhotonNetwork.insideLobby) {
-				var sum = JLang.Get("총 접속자수 : ", "Player in Server : ") + PhotonNetwork.countOfPlayers;
-				var playing = JLang.Get("게임중 플레이어 : ", "Player on Gaming : ") + PhotonNetwork.countOfPlayersInRooms;
+				var sum = JLang.Get("Player in Server : ", "총 접속자수 : ") + PhotonNetwork.countOfPlayers;
+				var playing = JLang.Get("Player on Gaming : ", "게임중 플레이어 : ") + PhotonNetwork.countOfPlayersInRooms;
 				var serverLoc = "Sever : " + PhotonHandler.BestRegionCodeInPreferences.ToString();
 				txt_info.text = title + "\n" + sum + "\n" + playing + "\n" + serverLoc;
 			} else {
-				txt_info.text = title + "\n" + JLang.Get("접속중지", "Disconnected");
+				txt_info.text = title + "\n" + JLang.Get("Disconnected", "접속중지");
 			}
 			// Population numbers refresh every 2 seconds for as long as this component is alive.
 			yield return new WaitForSeconds(2);

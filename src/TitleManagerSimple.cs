@@ -62,8 +62,8 @@ public class TitleManagerSimple : MonoBehaviour
 
     private IEnumerator Start()
     {
-        // Disabling the component stops Update from reacting to clicks until something re-enables
-        // it.
+        // Disabling the component stops Update from reacting to clicks until Start has set up the
+        // nickname prompt or the connection.
         enabled = false;
 
         // Stored region codes are folded into broader region codes before connecting; any other
@@ -114,9 +114,9 @@ public class TitleManagerSimple : MonoBehaviour
             UiUserProfile.ins.UpdateUi();
         }
 
-        // An empty or null nickname means first run: prompt for one before connecting; otherwise
-        // connect right away.
-        if (User.ins.csd.nick == null || User.ins.csd.nick == string.Empty)
+        // An empty, null or not yet initialised nickname means first run: prompt for one before
+        // connecting; otherwise connect right away.
+        if (User.ins.csd.nick == null || User.ins.csd.nick == string.Empty || User.ins.csd.nick == "notInit")
         {
             ShowNickNamePopup();
         }
@@ -133,6 +133,7 @@ public class TitleManagerSimple : MonoBehaviour
             yield return null;
             stages = Resources.LoadAll<Stage>("Stages").ToList();
         }
+        enabled = true;
     }
     private void Update()
     {
@@ -307,6 +308,7 @@ public class TitleManagerSimple : MonoBehaviour
     public void OnStageSelected(Stage _stage)
     {
         Debug.Log("AltaVan : " + _stage.sceneName);
+        StartCoroutine(IEnum_tryConnectToGameRoom(_stage.mode, _stage.path));
     }
 
     /// <summary>
@@ -321,9 +323,8 @@ public class TitleManagerSimple : MonoBehaviour
             SceneControl.ins.ToggleLodingUiMini(true, JLang.Get("Loading...", "로딩중..."));
             yield return new WaitForSeconds(1f);
 
-            // Mode buttons pass a null stage path, so this lookup only matches a stage info whose
-            // name is null.
-            SceneControl.StageInfo _stage = SceneControl.ins.stageInfos.Find(delegate (SceneControl.StageInfo x) { return x.name == _stagePath; });
+            // Mode buttons pass a null stage path: then the first stage in use of that mode is taken.
+            SceneControl.StageInfo _stage = SceneControl.ins.stageInfos.Find(delegate (SceneControl.StageInfo x) { return _stagePath == null ? x.isUseInThisGame && x.mode == _mode : x.name == _stagePath; });
 
             switch (_stage.mode)
             {
@@ -331,6 +332,7 @@ public class TitleManagerSimple : MonoBehaviour
                     SceneControl.ins.stage = _stage;
                     PhotonNetwork.Disconnect();
                     PhotonNetwork.offlineMode = true;
+                    SceneControl.ins.ChangeScene(_stage.sceneName, true, false, TextAnchor.UpperRight, GADBannerSize.SMART_BANNER, 0);
                     break;
                 default:
                     SceneControl.ins.photonRoomName = string.Empty;
@@ -403,6 +405,10 @@ public class TitleManagerSimple : MonoBehaviour
                         string en = "Please Update new version. Press OK and proceed.\n(There are " + PhotonNetwork.countOfPlayers + "players online.)";
                         string ko = "최신버전이 있습니다. 확인을 누르면 업데이트 페이지로 연결합니다.\n(현재 " + PhotonNetwork.countOfPlayers + "명의 플레이어가 게임중입니다.)";
                         Jui.ins.Show_popupOk(JLang.Get(en, ko), () => { Application.OpenURL(App.ins.marketUrl); });
+                    }
+                    else
+                    {
+                        SceneControl.ins.ChangeScene(SceneControl.ins.stage.sceneName, true, false, TextAnchor.UpperRight, GADBannerSize.SMART_BANNER, 0);
                     }
 
                     break;

@@ -158,7 +158,7 @@ namespace UnityEngine
 			map[v] = copy;
 			for (Type x = t; x != null && x != typeof(object); x = x.BaseType)
 				foreach (FieldInfo f in x.GetFields(Fields))
-					if (!f.IsLiteral) f.SetValue(copy, Copy(f.GetValue(v), map, depth + 1, unityRules));
+					if (!f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute))) f.SetValue(copy, Copy(f.GetValue(v), map, depth + 1, unityRules));
 			return copy;
 		}
 	}

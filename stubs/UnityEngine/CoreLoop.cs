@@ -56,9 +56,16 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 		public static Object Load(string path, Type type)
 		{
-			if (StandIn.resources.TryGetValue(path, out Object o) && o && type.IsInstanceOfType(o)) return o;
-			if (o is GameObject g && typeof(Component).IsAssignableFrom(type)) return g.GetComponent(type);
-			return StandIn.Placeholder(path, type);
+			StandIn.resources.TryGetValue(path, out Object o);
+			return o ? As(o, type) : StandIn.Placeholder(path, type);
+		}
+		// a prefab answers for its GameObject and for each of its components
+		static Object As(Object o, Type type)
+		{
+			if (type.IsInstanceOfType(o)) return o;
+			GameObject g = o as GameObject ?? (o as Component)?.gameObject;
+			if (g == null) return null;
+			return type == typeof(GameObject) ? g : typeof(Component).IsAssignableFrom(type) ? g.GetComponent(type) : null;
 		}
 		public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
 		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
@@ -66,7 +73,7 @@ namespace UnityEngine
 		{
 			string prefix = path.TrimEnd('/') + "/";
 			return StandIn.resources.Where(kv => (path == "" || kv.Key.StartsWith(prefix)) && kv.Value)
-				.Select(kv => type.IsInstanceOfType(kv.Value) ? kv.Value : (kv.Value as GameObject)?.GetComponent(type))
+				.Select(kv => As(kv.Value, type))
 				.Where(o => o != null).ToArray();
 		}
 	}
@@ -85,7 +92,16 @@ namespace UnityEngine
 		internal static readonly Scene dontDestroyScene = new Scene { name = "DontDestroyOnLoad", buildIndex = -1 };
 		internal static readonly Scene assetScene = new Scene { name = "(assets)", buildIndex = -1, isAsset = true };
 		internal static bool building;
-		internal static Scene sceneForNewObjects => activeScene;
+		static Scene creatingIn;
+		internal static Scene sceneForNewObjects => creatingIn ?? activeScene;
+
+		// Runs the host's code that makes prefabs: what it creates is an asset outside every scene, never woken.
+		public static void BuildPrefabs(Action build)
+		{
+			creatingIn = assetScene; building = true;
+			try { build(); }
+			finally { creatingIn = null; building = false; }
+		}
 
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();

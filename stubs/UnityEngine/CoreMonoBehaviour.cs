@@ -44,6 +44,7 @@ namespace UnityEngine
 		internal float resumeAt = float.NegativeInfinity;
 		internal bool realtime;
 		internal Func<bool> waitFor;
+		internal int yieldFrame;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
@@ -54,6 +55,7 @@ namespace UnityEngine
 		internal bool Ready(Phase p)
 		{
 			if (done || phase != p) return false;
+			if (p == Phase.Update && Time.frameCount <= yieldFrame) return false;
 			if ((realtime ? Time.realtimeSinceStartup : Time.time) < resumeAt) return false;
 			return waitFor == null || waitFor();
 		}
@@ -61,7 +63,7 @@ namespace UnityEngine
 		// runs until the next yield that waits
 		internal void Step()
 		{
-			phase = Phase.Update; resumeAt = float.NegativeInfinity; realtime = false; waitFor = null;
+			phase = Phase.Update; resumeAt = float.NegativeInfinity; realtime = false; waitFor = null; yieldFrame = Time.frameCount;
 			while (!done)
 			{
 				if (owner.destroyed || !owner.go.activeInHierarchy) { done = true; return; }

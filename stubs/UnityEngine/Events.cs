@@ -1,6 +1,9 @@
-// Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners.
+// Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners
+// and persistent calls (the inspector's wiring: an object and a method name, kept through Instantiate).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -10,10 +13,28 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
+        [Serializable] internal class PersistentCall { public Object target; public string method; }
+
         // Runtime listeners are not serialized: Instantiate does not copy them, as in Unity.
         [NonSerialized] List<Delegate> m_Calls;
+        [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         internal List<Delegate> calls => m_Calls ??= new List<Delegate>();
         public void RemoveAllListeners() => calls.Clear();
+
+        internal void AddPersistent(Object target, string method) => m_PersistentCalls.Add(new PersistentCall { target = target, method = method });
+
+        protected void InvokePersistent(object[] args)
+        {
+            foreach (PersistentCall p in m_PersistentCalls.ToArray())
+            {
+                if (!p.target) continue;
+                MethodInfo m = p.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .FirstOrDefault(x => x.Name == p.method && x.GetParameters().Length == args.Length)
+                    ?? p.target.GetType().GetMethod(p.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                if (m == null) { Debug.LogError("persistent call " + p.method + " not found on " + p.target); continue; }
+                StandIn.Call(p.target, m, m.GetParameters().Length == 0 ? null : args);
+            }
+        }
     }
 
     [Serializable]
@@ -21,7 +42,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => calls.Add(call);
         public void RemoveListener(UnityAction call) => calls.Remove(call);
-        public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
+        public void Invoke() { InvokePersistent(new object[0]); foreach (UnityAction call in calls.ToArray()) call(); }
     }
 
     [Serializable]
@@ -29,6 +50,15 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
         public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
+        public void Invoke(T0 arg0) { InvokePersistent(new object[] { arg0 }); foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
+    }
+}
+
+namespace UnityEngine
+{
+    public static partial class StandIn
+    {
+        // The inspector's event wiring: calls the method of that name on the target (a component), also in copies.
+        public static void Wire(Events.UnityEventBase e, Object target, string method) => e.AddPersistent(target, method);
     }
 }
