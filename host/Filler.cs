@@ -36,9 +36,12 @@ namespace Host
 		static void FillObject(object owner, Transform parent, int depth, bool nest)
 		{
 			Transform under = parent;
-			foreach (FieldInfo f in owner.GetType().GetFields(Fields))
+			var fields = new List<FieldInfo>();
+			for (Type x = owner.GetType(); x != null; x = x.BaseType) fields.InsertRange(0, x.GetFields(Fields | BindingFlags.DeclaredOnly));
+			foreach (FieldInfo f in fields)
 			{
-				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
+				// fields the inspector hides are left as the scene leaves them: empty
+				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(HideInInspector))) continue;
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
 				if (f.DeclaringType.Assembly == typeof(UnityEngine.Object).Assembly) continue;
 				Type t = f.FieldType;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -48,8 +49,6 @@ namespace Host
 			stage.allowedLv = new MinMax { min = info.minLv, max = info.maxLv };
 			stage.allowedFactions = new List<Faction> { Faction.A, Faction.R };
 			stage.maxPlayerCnt = info.maxPlayers;
-			// spawnRoots stay null: Stage.Awake then takes the spawn roots, music and ambient sound of the scene's SceneBase
-			if (info.mode == Stage.Mode.Wave) stage.waves = new List<Wave>();
 			return stage;
 		}
 
@@ -105,13 +104,8 @@ namespace Host
 			Filler.Fill(main);
 			mainUi.gameObject.SetActive(false);
 
-			// the local player's controls (shown when a pawn takes them); fields the inspector leaves empty stay empty
+			// the local player's controls (shown when a pawn takes them)
 			var control = Filler.Fill(Ui("UiControl", canvas).gameObject.AddComponent<UiControl>());
-			foreach (string unset in new[] { "interactable", "holdingPickup", "curCam" })
-			{
-				UnityEngine.Object.DestroyImmediate(((Component)Get(control, unset)).gameObject);
-				Set(control, unset, null);
-			}
 
 			gm.uiGamePopup = popups;
 			Set(gm, "uiTdmResult", result);
@@ -146,7 +140,11 @@ namespace Host
 			foreach (string f in fields) ((Component)Get(c, f)).gameObject.SetActive(false);
 		}
 
-		static object Get(object o, string field) => o.GetType().GetField(field, Filler.Fields).GetValue(o);
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, Filler.Fields).SetValue(o, value);
+		static System.Reflection.FieldInfo Field(object o, string name)
+		{
+			for (Type t = o.GetType(); ; t = t.BaseType) if (t.GetField(name, Filler.Fields) is System.Reflection.FieldInfo f) return f;
+		}
+		static object Get(object o, string field) => Field(o, field).GetValue(o);
+		static void Set(object o, string field, object value) => Field(o, field).SetValue(o, value);
 	}
 }

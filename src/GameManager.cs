@@ -987,7 +987,7 @@ public class GameManager : SerializedMonoBehaviour {
             var options_ = new RoomOptions();
 
             options_.CustomRoomProperties = new ExitGames.Client.Photon.Hashtable() {
-                { "stage", Stage.ins.name },
+                { "stage", SceneControl.ins.stage.name },
                 { "mode", (int)Stage.ins.mode },
                 { "version", App.ins.version },
                 { "aScore", 0 },

@@ -1,4 +1,5 @@
 // Stand-in for Photon PUN 1's PhotonNetwork and PhotonHandler: one local client (always master), rooms kept in this process, no network.
+// Test hook: `PhotonNetwork.StandInRoomOfAnotherClient(name, options)` lists a room that another client made (one player in it).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,7 +55,8 @@ public static class PhotonNetwork
 
     static IEnumerator Connect(int s)
     {
-        yield return null;
+        // the name server, region and master server answer in about half a second
+        yield return new WaitForSeconds(0.5f);
         if (s != session) yield break;
         connecting = false;
         if (Application.internetReachability == NetworkReachability.NotReachable)
@@ -107,6 +109,9 @@ public static class PhotonNetwork
         if (!inRoom || masterClientPlayer != player) { Debug.LogError("SetMasterClient failed: that player is not in this room."); return false; }
         return true;
     }
+
+    public static void StandInRoomOfAnotherClient(string roomName, RoomOptions roomOptions) =>
+        rooms.Add(new Room(roomName, roomOptions) { playerCount = 1 });
 
     public static RoomInfo[] GetRoomList() =>
         insideLobby ? rooms.Where(r => r.visible).Select(r => r.ForLobby()).ToArray() : new RoomInfo[0];

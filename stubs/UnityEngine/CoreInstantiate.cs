@@ -102,7 +102,7 @@ namespace UnityEngine
 					object v = null;
 					if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
-					else if (ft.IsClass && (ft.Attributes & TypeAttributes.Serializable) != 0 && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+					else if (ft.IsClass && (ft.Attributes & TypeAttributes.Serializable) != 0 && ft != typeof(string) && !typeof(IEnumerable).IsAssignableFrom(ft) && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
 						&& !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null && ft != o.GetType())
 					{
 						v = Activator.CreateInstance(ft);
