@@ -12,19 +12,19 @@ namespace Host
 	{
 		public class Info
 		{
-			public string name, scene, en, ko;
+			public string name, scene, en, ko, modeEn, modeKo;
 			public Stage.Mode mode;
 			public int idx, minLv, maxLv, maxPlayers;
 		}
 
 		public static readonly List<Info> all = new List<Info>
 		{
-			new Info { name = "tdm_factory", scene = "1_tdm", mode = Stage.Mode.TeamDeathMatch, en = "Factory", ko = "공장", idx = 0, minLv = 1, maxLv = 30, maxPlayers = 10 },
-			new Info { name = "dm_factory", scene = "1_dm", mode = Stage.Mode.DeathMatch, en = "Factory arena", ko = "공장 아레나", idx = 0, minLv = 1, maxLv = 30, maxPlayers = 8 },
-			new Info { name = "br_island", scene = "2_br", mode = Stage.Mode.BattleRoyal, en = "Island", ko = "섬", idx = 1, minLv = 5, maxLv = 40, maxPlayers = 16 },
-			new Info { name = "wave_camp", scene = "3_wave", mode = Stage.Mode.Wave, en = "Camp", ko = "캠프", idx = 2, minLv = 10, maxLv = 50, maxPlayers = 4 },
-			new Info { name = "race_track", scene = "5_race", mode = Stage.Mode.Race, en = "Track", ko = "트랙", idx = 1000, minLv = 1, maxLv = 99, maxPlayers = 6 },
-			new Info { name = "tuto_base", scene = "4_tuto", mode = Stage.Mode.Tutorial, en = "Training base", ko = "훈련소", idx = 1001, minLv = 1, maxLv = 99, maxPlayers = 1 },
+			new Info { name = "tdm_factory", scene = "1_tdm", mode = Stage.Mode.TeamDeathMatch, modeEn = "Team death match", modeKo = "팀 데스매치", en = "Factory", ko = "공장", idx = 0, minLv = 1, maxLv = 30, maxPlayers = 10 },
+			new Info { name = "dm_factory", scene = "1_dm", mode = Stage.Mode.DeathMatch, modeEn = "Death match", modeKo = "데스매치", en = "Factory arena", ko = "공장 아레나", idx = 0, minLv = 1, maxLv = 30, maxPlayers = 8 },
+			new Info { name = "br_island", scene = "2_br", mode = Stage.Mode.BattleRoyal, modeEn = "Battle royale", modeKo = "배틀로얄", en = "Island", ko = "섬", idx = 1, minLv = 5, maxLv = 40, maxPlayers = 16 },
+			new Info { name = "wave_camp", scene = "3_wave", mode = Stage.Mode.Wave, modeEn = "Creature waves", modeKo = "웨이브", en = "Camp", ko = "캠프", idx = 2, minLv = 10, maxLv = 50, maxPlayers = 4 },
+			new Info { name = "race_track", scene = "5_race", mode = Stage.Mode.Race, modeEn = "Race", modeKo = "레이스", en = "Track", ko = "트랙", idx = 1000, minLv = 1, maxLv = 99, maxPlayers = 6 },
+			new Info { name = "tuto_base", scene = "4_tuto", mode = Stage.Mode.Tutorial, modeEn = "Tutorial", modeKo = "튜토리얼", en = "Training base", ko = "훈련소", idx = 1001, minLv = 1, maxLv = 99, maxPlayers = 1 },
 		};
 
 		public static void Register()

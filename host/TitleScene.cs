@@ -86,7 +86,7 @@ namespace Host
 			Set(modes, "modes", Stages.all.Where(s => s.mode != Stage.Mode.DeathMatch).Select(s => new UiGameModeSelect.Mode
 			{
 				mode = s.mode, isOnUse = true, isRandomStage = s.mode == Stage.Mode.TeamDeathMatch, stagePath = s.name,
-				name = new JLang.Data(s.mode.ToString(), s.ko), description = new JLang.Data(s.en, s.ko), requiredThingTypes = new List<Thing.Type>(),
+				name = new JLang.Data(s.modeEn, s.modeKo), description = new JLang.Data(s.en, s.ko), requiredThingTypes = new List<Thing.Type>(),
 			}).ToList());
 			Filler.Fill(modes);
 			Set(tm, "uiGameModeSelect", modes);

@@ -11,8 +11,8 @@ namespace Tests
 		{
 			using (var play = new Play())
 			{
-				Assert.Contains("li_mode(Clone)/txt_name (text): TeamDeathMatch", play.Run("wait 3", "click btn_quickPlay"));
-				string shown = play.Run("click TeamDeathMatch", "wait 2");
+				Assert.Contains("li_mode(Clone)/txt_name (text): Team death match", play.Run("wait 3", "click btn_quickPlay"));
+				string shown = play.Run("click Team death match", "wait 2");
 				Assert.Contains("txt_progress (text): Serching a game room...", shown);
 				Assert.Contains("txt_gameTip", shown);
 				shown = play.Run("wait 8");
@@ -46,7 +46,7 @@ namespace Tests
 			{
 				play.Run("wait 3");
 				PhotonNetwork.StandInRoomOfAnotherClient("room9", Room("br_island", Stage.Mode.BattleRoyal, 1.1f));
-				play.Run("click btn_quickPlay", "click TeamDeathMatch", "wait 8");
+				play.Run("click btn_quickPlay", "click Team death match", "wait 8");
 				Assert.StartsWith("Please Update new version.", play.Text("txt_popupOk"));
 				Assert.Equal("0_title", play.Scene);
 			}
