@@ -13,6 +13,7 @@ namespace Host
 			StandIn.RegisterScene(Boot, BuildBoot);
 			StandIn.RegisterScene(Title, () => TitleScene.Build(host.options));
 			Stages.Register();
+			Prefabs.Register();
 		}
 
 		static void BuildBoot()

@@ -90,13 +90,9 @@ namespace Host
 			}).ToList());
 			Filler.Fill(modes);
 			Set(tm, "uiGameModeSelect", modes);
-			foreach (string screen in new[] { "uiInven", "uiCharacter", "uiGamble", "uiGetGold" })
-			{
-				// the title's other screens (gear, character, crates, gold) are not built in this scene yet
-				var go = Ui(screen, canvas).gameObject;
-				go.SetActive(false);
-				Set(tm, screen, go.AddComponent(typeof(TitleManager).GetField(screen, Filler.Fields).FieldType));
-			}
+			var ui = new TitleUi(canvas, tm);
+			Set(tm, "uiInven", ui.inven); Set(tm, "uiCharacter", ui.character); Set(tm, "uiGamble", ui.gamble); Set(tm, "uiGetGold", ui.getGold);
+			ui.Build();
 			Filler.Fill(tm);
 			StandIn.Wire(Get<Button>(tm, "btn_quickPlay").onClick, tm, "OnClikc_quickPlay");
 			StandIn.Wire(ranking.onClick, app, "ShowLeaderBoards");
@@ -119,6 +115,7 @@ namespace Host
 			StandIn.Wire(ranking.onClick, tms, "OnClick_ranking");
 			StandIn.Wire(Btn("btn_tutorial", canvas).onClick, tms, "OnClick_tutorial");
 			StandIn.Wire(Btn("btn_quit", canvas).onClick, tms, "OnClick_quit");
+			new TitleUi(canvas, null).Build();
 		}
 
 		// a row of the mode list: the button with its name, description and player count

@@ -1,0 +1,9 @@
+namespace Host
+{
+	static class TitleCharacters
+	{
+		public static void Build(TitleUi ui)
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Host
+{
+	static class TitleGear
+	{
+		public static void Build(TitleUi ui)
+		{
+		}
+	}
+}

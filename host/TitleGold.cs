@@ -1,0 +1,9 @@
+namespace Host
+{
+	static class TitleGold
+	{
+		public static void Build(TitleUi ui)
+		{
+		}
+	}
+}

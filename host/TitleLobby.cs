@@ -1,0 +1,9 @@
+namespace Host
+{
+	static class TitleLobby
+	{
+		public static void Build(TitleUi ui)
+		{
+		}
+	}
+}
