@@ -65,9 +65,29 @@ namespace Host
 		{
 			for (int i = 0; i < n && !quit; i++)
 			{
+				StandIn.SetTouches(touches.Values.ToArray());
 				StandIn.Step(FrameSeconds);
 				if (StandIn.quitRequested) quit = true;
+				// a touch begins, moves or ends for one frame, then rests where it is or is gone
+				foreach (int id in touches.Keys.ToList())
+				{
+					Touch t = touches[id];
+					if (t.phase == TouchPhase.Ended) touches.Remove(id);
+					else { t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; touches[id] = t; }
+				}
 			}
+		}
+
+		readonly Dictionary<int, Touch> touches = new Dictionary<int, Touch>();
+
+		void TouchAt(int id, float x, float y, string phase)
+		{
+			var p = new Vector2(x, y);
+			touches.TryGetValue(id, out Touch t);
+			Vector2 from = touches.ContainsKey(id) ? t.position : p;
+			TouchPhase ph = phase == "began" ? TouchPhase.Began : phase == "moved" ? TouchPhase.Moved : phase == "ended" ? TouchPhase.Ended
+				: throw new ArgumentException("touch phase is began, moved or ended");
+			touches[id] = new Touch { fingerId = id, position = p, deltaPosition = p - from, phase = ph };
 		}
 
 		// runs game time, printing what changed on screen every quarter second
@@ -99,6 +119,12 @@ namespace Host
 					case "slide": Find<Slider>(a[1]).value = F(a[2]); break;
 					case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true), a.Length > 2 ? F(a[2]) : 0); break;
 					case "mouse": Mouse(F(a[1]), F(a[2]), a.Length > 3 ? a[3] : ""); break;
+					case "axis":
+						StandIn.SetAxis(a[1], F(a[2]));
+						Wait(a.Length > 3 ? F(a[3]) : FrameSeconds);
+						StandIn.SetAxis(a[1], null);
+						return;
+					case "touch": TouchAt(int.Parse(a[1]), F(a[2]), F(a[3]), a[4]); break;
 					default: output.WriteLine("unknown command: " + a[0]); return;
 				}
 				Wait(FrameSeconds);

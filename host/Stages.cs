@@ -49,6 +49,8 @@ namespace Host
 			stage.allowedLv = new MinMax { min = info.minLv, max = info.maxLv };
 			stage.allowedFactions = new List<Faction> { Faction.A, Faction.R };
 			stage.maxPlayerCnt = info.maxPlayers;
+			stage.isSpawnBots = info.mode == Stage.Mode.TeamDeathMatch;
+			go.AddComponent<QuestManager>();
 			return stage;
 		}
 
@@ -60,7 +62,19 @@ namespace Host
 			{ Stage.Mode.Wave, new[] { (GameManager.State.Waiting, 15f), (GameManager.State.Playing, 600f), (GameManager.State.Finish, 20f) } },
 		};
 
-		// the stage scene: ground, spawn roots and sounds (SceneBase), the GameManager with its UI, Jui and an EventSystem
+		// the round results the result panel titles
+		static readonly (UiTdmResult.Type type, string en, string ko, Color color, bool success)[] results =
+		{
+			(UiTdmResult.Type.BlueTeamWin, "Blue team wins", "블루팀 승리", new Color(0.2f, 0.4f, 1f, 1f), true),
+			(UiTdmResult.Type.RedTeamWin, "Red team wins", "레드팀 승리", new Color(1f, 0.2f, 0.2f, 1f), true),
+			(UiTdmResult.Type.TeamLose, "Your team lost", "패배", new Color(0.4f, 0.4f, 0.4f, 1f), false),
+			(UiTdmResult.Type.Draw, "Draw", "무승부", new Color(0.7f, 0.7f, 0.7f, 1f), false),
+			(UiTdmResult.Type.Sucess, "Success", "성공", new Color(0.2f, 0.8f, 0.3f, 1f), true),
+			(UiTdmResult.Type.Fail, "Failed", "실패", new Color(0.4f, 0.4f, 0.4f, 1f), false),
+		};
+
+		// the stage scene: ground, spawn roots, sounds and the scene camera (SceneBase), the scene's default stage, the GameManager with its UI,
+		// the local player's controls and HUD, Jui and an EventSystem
 		static void BuildScene(Info info)
 		{
 			var ground = new GameObject("Ground").AddComponent<BoxCollider>();
@@ -77,6 +91,9 @@ namespace Host
 			sceneBase.sound_bgm = new Stage.Sound { aClip = Resources.Load<AudioClip>("bgm_" + info.name) };
 			sceneBase.sound_ambient = new Stage.Sound { aClip = Resources.Load<AudioClip>("ambient_" + info.name) };
 			sceneBase.sceneActors = new List<Actor>();
+			Set(sceneBase, "sceneCam", new GameObject("sceneCam", typeof(Camera)).GetComponent<Camera>());
+			// the scene's own stage (GameManager replaces it with the chosen one): what the HUD reads before that
+			Prefab(info);
 
 			new GameObject("EventSystem", typeof(EventSystem));
 			Transform canvas = Ui("Canvas", null, typeof(Canvas));
@@ -92,6 +109,10 @@ namespace Host
 
 			var result = Ui("UiTdmResult", canvas).gameObject.AddComponent<UiTdmResult>();
 			Set(result, "ugp", popups);
+			Set(result, "typeInfos", results.Select(r => new UiTdmResult.TypeInfo { type = r.type, title = new JLang.Data(r.en, r.ko), titleBarColor = r.color, isSuccess = r.success }).ToList());
+			GameObject li = null;
+			StandIn.BuildPrefabs(() => li = Row(new GameObject("li_result", typeof(RectTransform)).transform, "txt_ranking", "img_icon", "txt_lv", "txt_name", "txt_kd", "txt_score").gameObject);
+			Set(result, "p_li", li);
 			Filler.Fill(result);
 			Filler.Nest(result, "rt_root", "img_titleBar", "txt_titleBar", "txt_scoreByDmg", "txt_scoreByKill", "txt_bonusByTeamWin", "txt_bonusByRanking",
 				"txt_scoreTotal", "txt_rewardGold", "txt_rewardExp", "txt_rewardGoldAd", "root_li");
@@ -106,6 +127,11 @@ namespace Host
 
 			// the local player's controls (shown when a pawn takes them)
 			var control = Filler.Fill(Ui("UiControl", canvas).gameObject.AddComponent<UiControl>());
+			control.keyboardAndMouse = new JInputKeyboardAndMouse();
+			control.touch = new JInputDualTouch();
+			TitleGold.Option(canvas);
+			Controls(control);
+			Hud(canvas);
 
 			gm.uiGamePopup = popups;
 			Set(gm, "uiTdmResult", result);
@@ -113,6 +139,106 @@ namespace Host
 			Set(gm, "uiGameMains", new Dictionary<Stage.Mode, UiGameMainUi> { { info.mode, main } });
 			Set(gm, "stateInfos", timelines.Where(t => t.Key == info.mode).ToDictionary(t => t.Key,
 				t => t.Value.Select(s => new GameManager.StateInfo { state = s.state, duration = s.duration }).ToList()));
+		}
+
+		// the on-screen controls besides the sticks: jump, dash, sprint and crouch, and the shortcut bar (six buttons, five more on the right)
+		static void Controls(UiControl control)
+		{
+			Transform pn = control.r.pn_ctrl.transform;
+			StandIn.Wire(Ui("btn_jump", pn, typeof(Button)).GetComponent<Button>().onClick, control, "Jump");
+			StandIn.Wire(Ui("btn_dash", pn, typeof(Button)).GetComponent<Button>().onClick, control, "Dash");
+			foreach (string tg in new[] { "sprint", "crouch" })
+			{
+				var toggle = Ui("tg_" + tg, pn, typeof(Toggle)).GetComponent<Toggle>();
+				toggle.isOn = false;
+				StandIn.Wire(toggle.onValueChanged, control, "Toggle_" + tg);
+			}
+
+			var bar = control.r.pn_shortcut.AddComponent<UiShortCutManager>();
+			Transform right = Ui("rightBtnsRoot", bar.transform);
+			Set(bar, "rightBtnsRoot", right.gameObject);
+			Set(bar, "leftBtns", Enumerable.Range(0, 6).Select(i => ShortCutBtn(bar, bar.transform, i)).ToArray());
+			Set(bar, "rightBtns", Enumerable.Range(6, 5).Select(i => ShortCutBtn(bar, right, i)).ToArray());
+		}
+
+		static UiShortCutBtn ShortCutBtn(UiShortCutManager bar, Transform parent, int idx)
+		{
+			Transform t = Ui("btn_shortCut" + idx, parent, typeof(Button));
+			var b = t.gameObject.AddComponent<UiShortCutBtn>();
+			Set(b, "btn", t.GetComponent<Button>());
+			Set(b, "img_selectedMarks", new[] { Ui("img_selectedMark", t, typeof(Image)).GetComponent<Image>() });
+			StandIn.Wire(t.GetComponent<Button>().onClick, bar, "OnClick_shortCut", idx);
+			return Filler.Fill(b);
+		}
+
+		// what the local pawn and the round show on the canvas: cross hair, spectator camera, mini score, player list, marks over pawns, chat
+		static void Hud(Transform canvas)
+		{
+			var cross = Ui("CrossHair", canvas).gameObject.AddComponent<CrossHair>();
+			Set(cross, "isOnMasterCanvas", true);
+			Filler.Fill(cross);
+
+			var freeCam = Ui("FreeCam", canvas).gameObject.AddComponent<FreeCam>();
+			freeCam.camTr = new GameObject("freeCam", typeof(Camera)).transform;
+			Filler.Fill(freeCam);
+
+			var mini = Ui("UiMiniScore", canvas).gameObject.AddComponent<UiMiniScore>();
+			Transform li = Ui("li_score", mini.transform);
+			Set(mini, "liP", Row(li, "txt_rank", "txt_score", "txt_name", "img_icon", "img_hpBar").gameObject);
+			var teamColors = new Dictionary<string, Color> { { "A", new Color(0.3f, 0.5f, 1f, 1f) }, { "R", new Color(1f, 0.3f, 0.3f, 1f) }, { "H", Color.white } };
+			mini.tagColors = teamColors;
+			mini.tagColorsOnDie = teamColors.ToDictionary(kv => kv.Key, kv => kv.Value * 0.5f);
+			Set(mini, "playerColor", new Color(1f, 0.9f, 0.2f, 1f));
+			Set(mini, "playerColorOnDie", new Color(0.5f, 0.5f, 0.5f, 1f));
+			Filler.Fill(mini);
+
+			var list = Ui("UiPlayerList", canvas).gameObject.AddComponent<UiPlayerList>();
+			Transform root = Ui("rootGo", list.transform), popup = Ui("popupRt", root);
+			Set(list, "rootGo", root.gameObject);
+			Set(list, "popupRt", popup);
+			Transform team = Ui("li_team", popup), header = Ui("header", team, typeof(Image));
+			Ui("txt_factionName", header, typeof(Text)); Ui("img_factionIcon", header, typeof(Image)); Ui("content", team);
+			Set(list, "p_playerList", team.gameObject);
+			Set(list, "p_playerLi", Row(Ui("li_player", popup), "img_icon", "txt_rank", "txt_name", "txt_kd", "txt_record", "txt_record0", "txt_record1").gameObject);
+			Filler.Fill(list);
+			Filler.Nest(list, "popupRt", "resultRt", "txt_roomName", "txt_info", "txt_roomInfo");
+			Filler.Nest(list, "resultRt", "txt_localRank", "txt_rewardGold", "txt_rewardExp");
+
+			var marks = Ui("UiMarkManager", canvas).gameObject.AddComponent<UiMarkManager>();
+			marks.mode = UiMark.Mode.Fps;
+			marks.uiMarkPrefabs = new Dictionary<UiMark.Type, UiMark> { { UiMark.Type.Ally, Mark("uiMark_ally", true) }, { UiMark.Type.Enemy, Mark("uiMark_enemy", false) } };
+
+			var chat = Ui("ChatManager", canvas).gameObject.AddComponent<ChatManager>();
+			Set(chat, "styles", Enum.GetValues(typeof(ChatType)).Cast<ChatType>().ToDictionary(t => t, t => new ChatStyle { nameColor = t == ChatType.System ? new Color(1f, 0.9f, 0.2f, 1f) : Color.white, msgColor = Color.white }));
+			Filler.Fill(chat);
+			Filler.Nest(chat, "cg_txtChat", "txt_chat");
+		}
+
+		// a list row: a template object with the named texts and images a script finds in it
+		static Transform Row(Transform row, params string[] parts)
+		{
+			foreach (string p in parts) Ui(p, row, p.StartsWith("img_") ? typeof(Image) : typeof(Text));
+			return row;
+		}
+
+		// the mark over a pawn: its name, icon and health, shown always (allies) or when hit (enemies), kept at the screen edge when off sight
+		static UiMark Mark(string name, bool always)
+		{
+			UiMark mark = null;
+			StandIn.BuildPrefabs(() =>
+			{
+				mark = new GameObject(name, typeof(RectTransform)).AddComponent<UiMark>();
+				Transform root = Ui("uiRootGo", mark.transform, typeof(CanvasGroup));
+				Set(mark, "uiRootGo", root.gameObject);
+				Set(mark, "isShownAlways", always);
+				Set(mark, "isShownInOffLOS", always);
+				Set(mark, "txt_targetName", Ui("txt_targetName", root, typeof(Text)).GetComponent<Text>());
+				Set(mark, "img_icon", Ui("img_icon", root, typeof(Image)).GetComponent<Image>());
+				Set(mark, "img_hpBar", Ui("img_hpBar", root, typeof(Image)).GetComponent<Image>());
+				Set(mark, "tr_normalMark", Ui("tr_normalMark", root));
+				Set(mark, "tr_dirMark", Ui("tr_dirMark", root));
+			});
+			return mark;
 		}
 
 		// two spawn points of a faction, facing the middle

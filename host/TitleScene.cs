@@ -32,7 +32,7 @@ namespace Host
 			user.s = new User.S
 			{
 				preferences = new Dictionary<Preference.Type, float> { { Preference.Type.LookSense, 1f }, { Preference.Type.LookZoomSense, 1f }, { Preference.Type.MoveSense, 1f } },
-				pawnSs = new List<PawnS> { NewPawnS("Survivor", "Pawns/survivor") },
+				pawnSs = new List<PawnS> { Prefabs.DefaultPawnS() },
 			};
 			var app = root.AddComponent<App>();
 			app.gameName = "Outpost"; app.version = 1.0f; app.marketUrl = "market://details?id=outpost";
@@ -55,6 +55,8 @@ namespace Host
 			info.thingTypes = Enum.GetValues(typeof(Thing.Type)).Cast<Thing.Type>().Select(t => new ThingTypeInfo { type = t, name = new JLang.Data(t.ToString(), t.ToString()) }).ToList();
 			info.grades = new[] { "Common", "Rare", "Epic", "Legend" }.Select((n, i) => new GradeInfo { grade = (Grade)i, color = Color.Lerp(Color.white, Color.red, i / 3f), name = new JLang.Data(n, n) }).ToList();
 			info.buffs = new List<Buff>();
+			info.allCharcterSkins = Prefabs.characterSkins;
+			info.allMainWeaponSkinsForAi = Prefabs.mainWeaponSkins;
 			info.rankInfo = root.AddComponent<RankInfo>();
 			info.rankInfo.infos = new[] { (1, 0f), (5, 0.5f), (10, 1f) }.Select((r, i) => new RankInfo.Info { name = new JLang.Data("Rank " + (i + 1), (i + 1) + "등급"), minLv = r.Item1, minKDR = r.Item2 }).ToList();
 			root.AddComponent<FactionManager>().factionInfos = new[] { Faction.A, Faction.R, Faction.H }

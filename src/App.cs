@@ -333,8 +333,8 @@ public class App : MonoBehaviour
         this.isUnityAdsWatchingEnd = false;
         ShowOptions options = new ShowOptions();
         options.resultCallback = AdCallbackhandler;
-        // Waits with no timeout until a rewardedVideo ad is ready.
-        while (!Advertisement.IsReady("rewardedVideo"))
+        // Mended: the wait for a ready rewardedVideo ad had no timeout, so with none the caller never heard back; after 5 s Show reports the result (Failed).
+        for (float waited = 0f; !Advertisement.IsReady("rewardedVideo") && waited < 5f; waited += Time.unscaledDeltaTime)
         {
             yield return null;
         }

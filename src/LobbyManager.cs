@@ -34,10 +34,11 @@ public class LobbyManager : MonoBehaviour
 		uiPlayer.ToggleOn(UiPlayer.Type.Ride, null, null);
 	}
 	public void	OnClick_nextRide(){
-		print("next/"+pawn_ridesShop.s.rideSs.Count + "/" + selectedRide.s.p.fullName.en);
+		// The shown ride's own s.p is never set (not serialized), so the ride's fullName is read.
+		print("next/"+pawn_ridesShop.s.rideSs.Count + "/" + selectedRide.fullName.en);
 		// Rides are matched by English full name, so two rides sharing that name would be
 		// confused.
-		int	idx	= pawn_ridesShop.s.rideSs.FindIndex(x=>x.p.fullName.en == selectedRide.s.p.fullName.en);
+		int	idx	= pawn_ridesShop.s.rideSs.FindIndex(x=>x.p.fullName.en == selectedRide.fullName.en);
 
 		// Stops at the last ride instead of wrapping around.
 		if(idx < pawn_ridesShop.s.rideSs.Count - 1){//max
@@ -59,7 +60,7 @@ public class LobbyManager : MonoBehaviour
 	}
 	public void	OnClick_prevRide(){
 		print("prev");
-		int	idx	= pawn_ridesShop.s.rideSs.FindIndex(x=>x.p.fullName.en == selectedRide.s.p.fullName.en);
+		int	idx	= pawn_ridesShop.s.rideSs.FindIndex(x=>x.p.fullName.en == selectedRide.fullName.en);
 
 		// Stops at the first ride instead of wrapping around.
 		if(idx > 0){//min
@@ -89,6 +90,8 @@ public class LobbyManager : MonoBehaviour
 	List<Ride>	rides	= new List<Ride>();
 
 	void	Start(){
+		// RideS.p is never serialized: each ride's prefab is loaded by its path.
+		foreach(var _s in pawn_ridesShop.s.rideSs) if(_s.p == null) _s.p = Resources.Load<Ride>(_s.path);
 		ShowRides(pawn_ridesShop.s.rideSs);
 	}
 

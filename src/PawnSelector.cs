@@ -156,7 +156,12 @@ public class PawnSelector : MonoBehaviour {
 		root.SetActive(false);
 	}
 	public void OnClick_createPawn () {
-		Jui.ins.ShowInputField("aaa", InputField.ContentType.Name, 3, 10, (na)=>{
+		// The prompt read "aaa" and the name was dropped: the previewed pawn is now added under that name and saved.
+		Jui.ins.ShowInputField(JLang.Get("Name your character", "캐릭터 이름을 입력하세요."), InputField.ContentType.Name, 3, 10, (na)=>{
+			var pawnS_ = refPawns[idx_ctrlToBeCreated].s.Duplicate();
+			pawnS_.name = na;
+			User.ins.s.pawnSs.Add(pawnS_);
+			User.ins.SaveAllAndSync();
 			pn_pawnCreate.SetActive(false);
 			root_3d.gameObject.SetActive(false);
 			ShowPawnSelect(Mode.Select, User.ins.s.pawnSs);

@@ -36,6 +36,8 @@ public class UiCharacterLi : MonoBehaviour {
 		User.ins.SaveAllAndSync();
 		PawnSelector.ins.OnClick_closePawnSelectPopup();
 		if (UiUserProfile.ins) { UiUserProfile.ins.UpdateUi(); }
+		var uiCharacter_ = FindObjectOfType<UiCharacterManager>();
+		if (uiCharacter_) { uiCharacter_.UpdateUi_curSkin(null, null); }
 		Jui.ins.ShowToast(Jui.Type.Notice, JLang.Get("Character changed.", "캐릭터가 변경되었습니다."), 1.5f);
 	}
 }

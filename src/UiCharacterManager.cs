@@ -34,6 +34,11 @@ public class UiCharacterManager : MonoBehaviour {
 		go_detail.SetActive(false);
 	}
 
+	// The lobby opens with this panel shown, so it fills itself once the user data is loaded.
+	void Start () {
+		UpdateUi();
+	}
+
 	public void Show (bool _isDetail) {
 		LeanTween.cancel(gameObject);
 		gameObject.SetActive(true);

@@ -82,9 +82,9 @@ public class UiShortCutManager : MonoBehaviour
 	{
 		for (int i = 0; i < shortCutBtns.Length; i++)
 		{
-			// Indexes ctrl.slots directly, not the shortcut-filtered list used by
-			// InitAllShortcuts.
-			shortCutBtns[i].Init(ctrl.slots[i]);
+			// Each button keeps the slot InitAllShortcuts gave it (indexing ctrl.slots directly put
+			// non-shortcut slots on the bar and ran past the end of a shorter slot list).
+			shortCutBtns[i].Init(shortCutBtns[i].slot);
 		}
 	}
 

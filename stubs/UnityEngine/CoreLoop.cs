@@ -98,9 +98,10 @@ namespace UnityEngine
 		// Runs the host's code that makes prefabs: what it creates is an asset outside every scene, never woken.
 		public static void BuildPrefabs(Action build)
 		{
+			Scene wasIn = creatingIn; bool was = building;
 			creatingIn = assetScene; building = true;
 			try { build(); }
-			finally { creatingIn = null; building = false; }
+			finally { creatingIn = wasIn; building = was; }
 		}
 
 		static readonly List<GameObject> objects = new List<GameObject>();
@@ -137,6 +138,7 @@ namespace UnityEngine
 			activeScene = new Scene { name = "", buildIndex = -1 };
 			Time.time = Time.unscaledTime = 0; Time.frameCount = 0; Time.timeScale = 1; fixedAccum = 0;
 			Input.Reset();
+			Screen.width = 1280; Screen.height = 720;
 			PhotonNetwork.StandInReset();
 		}
 

@@ -13,7 +13,8 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        [Serializable] internal class PersistentCall { public Object target; public string method; }
+        // args: the inspector's own argument of the call (an int, a string, an Object...), given instead of the event's
+        [Serializable] internal class PersistentCall { public Object target; public string method; public object[] args; }
 
         // Runtime listeners are not serialized: Instantiate does not copy them, as in Unity.
         [NonSerialized] List<Delegate> m_Calls;
@@ -21,18 +22,19 @@ namespace UnityEngine.Events
         internal List<Delegate> calls => m_Calls ??= new List<Delegate>();
         public void RemoveAllListeners() => calls.Clear();
 
-        internal void AddPersistent(Object target, string method) => m_PersistentCalls.Add(new PersistentCall { target = target, method = method });
+        internal void AddPersistent(Object target, string method, object[] args = null) => m_PersistentCalls.Add(new PersistentCall { target = target, method = method, args = args });
 
         protected void InvokePersistent(object[] args)
         {
             foreach (PersistentCall p in m_PersistentCalls.ToArray())
             {
                 if (!p.target) continue;
+                object[] a = p.args ?? args;
                 MethodInfo m = p.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .FirstOrDefault(x => x.Name == p.method && x.GetParameters().Length == args.Length)
+                    .FirstOrDefault(x => x.Name == p.method && x.GetParameters().Length == a.Length)
                     ?? p.target.GetType().GetMethod(p.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
                 if (m == null) { Debug.LogError("persistent call " + p.method + " not found on " + p.target); continue; }
-                StandIn.Call(p.target, m, m.GetParameters().Length == 0 ? null : args);
+                StandIn.Call(p.target, m, m.GetParameters().Length == 0 ? null : a);
             }
         }
     }
@@ -60,5 +62,6 @@ namespace UnityEngine
     {
         // The inspector's event wiring: calls the method of that name on the target (a component), also in copies.
         public static void Wire(Events.UnityEventBase e, Object target, string method) => e.AddPersistent(target, method);
+        public static void Wire(Events.UnityEventBase e, Object target, string method, object argument) => e.AddPersistent(target, method, new[] { argument });
     }
 }
