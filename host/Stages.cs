@@ -139,6 +139,13 @@ namespace Host
 			Set(gm, "uiGameMains", new Dictionary<Stage.Mode, UiGameMainUi> { { info.mode, main } });
 			Set(gm, "stateInfos", timelines.Where(t => t.Key == info.mode).ToDictionary(t => t.Key,
 				t => t.Value.Select(s => new GameManager.StateInfo { state = s.state, duration = s.duration }).ToList()));
+
+			// what the other jobs place in a stage, each in its own file
+			StageModes.Build(info, canvas);
+			StageTrade.Build(info, canvas);
+			StageWorld.Build(info, canvas);
+			StageHazards.Build(info, canvas);
+			StageVisuals.Build(info, canvas);
 		}
 
 		// the on-screen controls besides the sticks: jump, dash, sprint and crouch, and the shortcut bar (six buttons, five more on the right)

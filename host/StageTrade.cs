@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Host
+{
+	static class StageTrade
+	{
+		public static void Build(Stages.Info info, Transform canvas)
+		{
+		}
+	}
+}
