@@ -12,8 +12,8 @@ namespace Host
 	public class Options
 	{
 		public string title = "";
-		public bool offline, android;
-		public string dataPath;
+		public bool offline, android, flight;
+		public string dataPath, scene;
 
 		public static Options Parse(string[] args)
 		{
@@ -26,6 +26,8 @@ namespace Host
 					case "--offline": o.offline = true; break;
 					case "--android": o.android = true; break;
 					case "--data": o.dataPath = args[++i]; break;
+					case "--scene": o.scene = args[++i]; break;
+					case "--flight": o.flight = true; break;
 					default: throw new ArgumentException("unknown option " + args[i]);
 				}
 			}
@@ -57,7 +59,7 @@ namespace Host
 			StandIn.SetInternet(!options.offline);
 			StandIn.SetPlatform(options.android ? RuntimePlatform.Android : RuntimePlatform.LinuxPlayer);
 			Scenes.Register(this);
-			StandIn.LoadScene(Scenes.Boot);
+			StandIn.LoadScene(options.scene ?? Scenes.Boot);
 			Report();
 		}
 
@@ -125,6 +127,8 @@ namespace Host
 						StandIn.SetAxis(a[1], null);
 						return;
 					case "touch": TouchAt(int.Parse(a[1]), F(a[2]), F(a[3]), a[4]); break;
+					case "drag": Drag(string.Join(" ", a.Skip(1).Take(a.Length - 2)), a[a.Length - 1]); break;
+					case "button": InspectorButton(a[1], a[2]); break;
 					default: output.WriteLine("unknown command: " + a[0]); return;
 				}
 				Wait(FrameSeconds);
@@ -144,10 +148,17 @@ namespace Host
 		{
 			T found = UnityEngine.Object.FindObjectsOfType<T>()
 				.Where(x => kind == null || kind(x))
-				.Where(x => x.name == name || Path(x.transform).EndsWith("/" + name) || Path(x.transform) == name || Label(x) == name)
+				.Where(x => x.name == name || Path(x.transform).EndsWith("/" + name) || Path(x.transform) == name || Label(x) == name || LabelUnder(x, name))
 				.OrderByDescending(x => x.IsInteractable()).FirstOrDefault();
 			if (found == null) throw new ArgumentException("nothing to " + (kind == null ? "use" : "click") + " named " + name);
 			return found;
+		}
+
+		// "<parent>/<label>": the one under that parent that reads the label (rows made from one prefab share their path)
+		static bool LabelUnder(Selectable s, string name)
+		{
+			int i = name.LastIndexOf('/');
+			return i > 0 && s.transform.parent != null && Path(s.transform.parent).EndsWith("/" + name.Substring(0, i)) && Label(s) == name.Substring(i + 1);
 		}
 
 		// the text a player reads on it
@@ -157,7 +168,8 @@ namespace Host
 		{
 			Selectable s = Find<Selectable>(name, x => x is IPointerClickHandler);
 			if (!s.IsInteractable()) output.WriteLine("  (not interactable: " + Path(s.transform) + ")");
-			((IPointerClickHandler)s).OnPointerClick(new PointerEventData(EventSystem.current));
+			// every click handler of the object, as the event system sends it (an inventory item is a button and its own handler)
+			foreach (IPointerClickHandler h in s.GetComponents<IPointerClickHandler>()) h.OnPointerClick(new PointerEventData(EventSystem.current));
 		}
 
 		void Type(string name, string text)
@@ -174,12 +186,41 @@ namespace Host
 			StandIn.ReleaseKey(k);
 		}
 
+		// `drag <from> <to>`: a press on the first (the input module selects a selectable it presses), its drag onto the second (a drop
+		// handler named so) and the drop there, then the drag's end on the first if it is still shown: the objects' own handlers
+		void Drag(string from, string to)
+		{
+			GameObject a = Find<Selectable>(from, x => x.GetComponent<IBeginDragHandler>() != null).gameObject;
+			var b = (IDropHandler)UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(x => x is IDropHandler && (x.name == to || Path(x.transform).EndsWith("/" + to)))
+				?? throw new ArgumentException("nothing to drop on named " + to);
+			var data = new PointerEventData(EventSystem.current);
+			data.selectedObject = a;
+			StandIn.SetMouse(((Component)b).transform.position);
+			foreach (IBeginDragHandler h in a.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
+			foreach (IDragHandler h in a.GetComponents<IDragHandler>()) h.OnDrag(data);
+			b.OnDrop(data);
+			if (a && a.activeInHierarchy) foreach (IEndDragHandler h in a.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
+		}
+
 		void Mouse(float x, float y, string action)
 		{
 			StandIn.SetMouse(new Vector3(x, y, 0));
 			if (action == "down" || action == "click") StandIn.PressKey(KeyCode.Mouse0);
 			if (action == "click") Frames(1);
 			if (action == "up" || action == "click") StandIn.ReleaseKey(KeyCode.Mouse0);
+		}
+
+		// an inspector [Button] method of an active component (named by its class), run as the editor runs it
+		void InspectorButton(string component, string method)
+		{
+			MonoBehaviour c = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(x => x.GetType().Name == component)
+				?? throw new ArgumentException("no active " + component);
+			System.Reflection.MethodInfo m = null;
+			for (System.Type t = c.GetType(); t != null && m == null; t = t.BaseType)
+				m = t.GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
+			if (m == null || !m.IsDefined(typeof(Sirenix.OdinInspector.ButtonAttribute), false)) throw new ArgumentException("no button " + method + " on " + component);
+			try { m.Invoke(c, null); output.WriteLine("  " + component + "." + method + " done"); }
+			catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
 		}
 
 		static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -12,8 +12,10 @@ namespace Host
 	// weapon and of the survivor); pawns "<name>" (the path GameManager also spawns bots from); rides "Rides/<name>". Stage play adds what only it needs.
 	public static class Prefabs
 	{
-		// a pawn's slots, in the order SlotItemS.slot counts them
-		public static readonly Slot.Type[] slotTypes = { Slot.Type.WeaponA, Slot.Type.Pistol, Slot.Type.HumanMelee, Slot.Type.Consumable, Slot.Type.Amor };
+		// a pawn's slots, in the order SlotItemS.slot counts them; the four weapons' slots are those GameInfo.slotTypes lets onto
+		// the shortcut bar (the pistol a second gun, WeaponB, whose ammo trades refresh as WeaponA's do; the knife in the right hand),
+		// as is the last, where a skill socketed in the weapon in hand goes
+		public static readonly Slot.Type[] slotTypes = { Slot.Type.WeaponA, Slot.Type.WeaponB, Slot.Type.HandR, Slot.Type.Consumable, Slot.Type.Amor, Slot.Type.ActiveSkill };
 		public static readonly string[] pawnPaths = { "survivor", "scout" }, ridePaths = { "Rides/jeep", "Rides/buggy" };
 		public static readonly string[] characterSkins = { "survivor", "survivor_urban" }, mainWeaponSkins = { "rifle_m4", "rifle_m4_desert" };
 
@@ -39,17 +41,19 @@ namespace Host
 			Gun(Item<WeaponHuman>("rifle_m4", "M4 rifle", "M4 소총", Thing.Type.AutomaticRifle, Slot.Type.WeaponA, 1, 300f,
 				R(StatType.Power, 24f, 1.2f), R(StatType.AtkInterval, 0.1f), R(StatType.MagCapa, 30f), R(StatType.ReloadTime, 2.2f), R(StatType.AtkRange, 150f),
 				R(StatType.AccuracyFactor, 1f), R(StatType.ShotSpeed, 400f), R(StatType.KnockBack, 1f), R(StatType.CrtChance, 0.05f), R(StatType.CrtRate, 1.5f),
-				R(StatType.MaxAmmoCapa, 180f), R(StatType.Mass, 3.5f)), a556, true);
-			Gun(Item<WeaponHuman>("pistol_p9", "P9 pistol", "P9 권총", Thing.Type.Pistol, Slot.Type.Pistol, 1, 120f,
+				R(StatType.MaxAmmoCapa, 180f), R(StatType.Mass, 3.5f), R(StatType.ReloadReduceRate, 0f)), a556, true, 10f);
+			Gun(Item<WeaponHuman>("pistol_p9", "P9 pistol", "P9 권총", Thing.Type.Pistol, Slot.Type.WeaponB, 1, 120f,
 				R(StatType.Power, 18f, 1f), R(StatType.AtkInterval, 0.25f), R(StatType.MagCapa, 12f), R(StatType.ReloadTime, 1.4f), R(StatType.AtkRange, 60f),
 				R(StatType.AccuracyFactor, 1.2f), R(StatType.ShotSpeed, 300f), R(StatType.KnockBack, 0.5f), R(StatType.CrtChance, 0.05f), R(StatType.CrtRate, 1.5f),
-				R(StatType.MaxAmmoCapa, 72f), R(StatType.Mass, 1f)), a9, false);
-			Item<WeaponHuman>("knife_combat", "Combat knife", "전투 나이프", Thing.Type.Knife, Slot.Type.HumanMelee, 1, 80f,
+				R(StatType.MaxAmmoCapa, 72f), R(StatType.Mass, 1f), R(StatType.ReloadReduceRate, 0f)), a9, false, 8f);
+			Held(Item<WeaponHuman>("knife_combat", "Combat knife", "전투 나이프", Thing.Type.Knife, Slot.Type.HandR, 1, 80f,
 				R(StatType.Power, 40f, 2f), R(StatType.AtkInterval, 0.6f), R(StatType.AtkRange, 1.6f), R(StatType.KnockBack, 2f), R(StatType.CrtChance, 0.1f),
-				R(StatType.CrtRate, 2f), R(StatType.Mass, 0.4f));
-			Item<WeaponHuman>("grenade_frag", "Frag grenade", "세열 수류탄", Thing.Type.Grenade, Slot.Type.Consumable, 3, 40f,
-				R(StatType.Power, 120f, 5f), R(StatType.AtkInterval, 1f), R(StatType.AtkRange, 6f), R(StatType.ShotSpeed, 18f), R(StatType.KnockBack, 8f),
-				R(StatType.Mass, 0.4f)).canStack = true;
+				R(StatType.CrtRate, 2f), R(StatType.Mass, 0.4f)), 15f).defensePoint = 15f;
+			WeaponHuman grenade = Held(Item<WeaponHuman>("grenade_frag", "Frag grenade", "세열 수류탄", Thing.Type.Grenade, Slot.Type.Consumable, 3, 40f,
+				R(StatType.Power, 120f, 5f), R(StatType.AtkInterval, 1f), R(StatType.AtkRange, 6f), R(StatType.ShotSpeed, 14f), R(StatType.KnockBack, 8f),
+				R(StatType.Mass, 0.4f)), 40f);
+			grenade.canStack = true;
+			grenade.overridePShot = Projectile("shot_grenade_frag", 1f, Blast("explosion_frag", grenade.statRs.Get(StatType.AtkRange).i));
 			Item<Thing>("armor_vest", "Kevlar vest", "방탄 조끼", Thing.Type.None, Slot.Type.Amor, 1, 200f, R(StatType.Defense, 10f, 2f), R(StatType.Mass, 4f));
 
 			// one skin per item (its default look) and a second look of the main weapon
@@ -68,8 +72,8 @@ namespace Host
 			SkinOf("survivor_urban", new JLang.Data("Survivor (urban)", "생존자 (도시)"), survivor, null, StatType.Hp, Opt(StatType.HpRegen, 1.5f, Thing.Type.All));
 			SkinOf("scout", scout.fullName, scout, null, StatType.Stamina, Opt(StatType.StaminaRegen, 1.2f, Thing.Type.All));
 
-			Ride("jeep", "Jeep", "지프", "Sturdy and steady.", "튼튼하고 안정적입니다.", 120f, R(StatType.Hp, 400f, 20f), R(StatType.Mass, 1500f));
-			Ride("buggy", "Buggy", "버기", "Light and quick.", "가볍고 빠릅니다.", 150f, R(StatType.Hp, 250f, 12f), R(StatType.Mass, 800f));
+			Ride("jeep", "Jeep", "지프", "Sturdy and steady.", "튼튼하고 안정적입니다.", 20f, R(StatType.Hp, 400f, 20f), R(StatType.Mass, 1500f));
+			Ride("buggy", "Buggy", "버기", "Light and quick.", "가볍고 빠릅니다.", 25f, R(StatType.Hp, 250f, 12f), R(StatType.Mass, 800f));
 
 			survivor.s = Starter("Survivor", survivor.path, "survivor");
 			scout.s = Starter("Scout", scout.path, "scout");
@@ -85,6 +89,7 @@ namespace Host
 			spare.q = 2;
 			s.thingSs.Add(spare);
 			s.rideSs.AddRange(ridePaths.Select(p => Copy(rides[p].s)));
+			StageTrade.Profile(s);
 			return s;
 		}
 
@@ -138,7 +143,7 @@ namespace Host
 
 		// an item: the component on an object with a rigidbody and a mesh its skin paints (TestSkinTexMerge), its saved state `s`
 		// (level 1 stats, default skin of its own name) and its view model "SIH/<name>_v"
-		static T Item<T>(string name, string en, string ko, Thing.Type type, Slot.Type slot, int packUnit, float price, params StatR[] stats) where T : Thing
+		internal static T Item<T>(string name, string en, string ko, Thing.Type type, Slot.Type slot, int packUnit, float price, params StatR[] stats) where T : Thing
 		{
 			var go = new GameObject(name, typeof(Rigidbody));
 			Mesh(go.transform, name, go.AddComponent<TestSkinTexMerge>());
@@ -162,25 +167,67 @@ namespace Host
 			return item;
 		}
 
-		// a gun loads its ammo, keeps the rounds in its magazine (ActorData AmmoInMag) and fires while the button is held if automatic
-		static void Gun(WeaponHuman gun, Ammo ammo, bool automatic)
+		// a gun loads its ammo and keeps the rounds in its magazine (ActorData AmmoInMag); it fires while the button is held (an
+		// automatic rifle) or when it is let go, aims with the aim button (zoomed in, through its scope if it has one), and has a
+		// first-person model (its Animator plays fire, reload, hide and ready; the muzzle its shots leave from, with the flash)
+		// held before the camera in the poses WeaponHuman eases it to, besides the one in the hand (with its own muzzle)
+		static void Gun(WeaponHuman gun, Ammo ammo, bool scope, float offense)
 		{
 			gun.ammo = ammo;
 			gun.s.datas.Add(new ActorData { type = ActorData.Type.AmmoInMag, v = gun.statRs.Get(StatType.MagCapa).i });
-			Set(gun, "isAutoFire", automatic);
 			Set(gun, "hasAimBtn", true);
-			Shots(gun, ammo);
+			Set(gun, "hasScope", scope);
+			gun.fpsWeapon = Model(gun.transform, "fps_" + gun.name, typeof(Animator));
+			Transform muzzle = Child(gun.fpsWeapon, "muzzle", new Vector3(0f, 0.05f, 0.6f));
+			Set(gun, "fireRoot", muzzle);
+			Set(gun, "muzzlePtc", muzzle.gameObject.AddComponent<ParticleSystem>());
+			Set(gun, "renders_onScopeDisable", scope ? gun.fpsWeapon.GetComponentsInChildren<Renderer>(true) : new Renderer[0]);
+			Set(gun, "lPos_normal", new Vector3(0.15f, -0.15f, 0.25f));
+			Set(gun, "lPos_zoom", new Vector3(0f, -0.08f, 0.2f));
+			Set(gun, "lPos_sprint", new Vector3(0.1f, -0.25f, 0.15f));
+			Set(gun, "lAng_sprint", new Vector3(10f, -40f, 0f));
+			Set(gun, "lPos_reload", new Vector3(0.1f, -0.25f, 0.2f));
+			Set(gun, "lAng_reload", new Vector3(30f, 0f, 0f));
+			Held(gun, offense);
+			Set(gun, "fireRootTps", Child(gun.tpsWeapon, "muzzleTps", new Vector3(0f, 0.05f, 0.6f)));
+			if (!ammo.p_shot) ammo.p_shot = Projectile("shot_" + ammo.name, 0f, null);
 		}
 
-		// the plainest parts a gun fires with (stage play): the point its shots leave from and its ammo's shot, a plain projectile
-		// that hits the world and the hit boxes
-		static void Shots(WeaponHuman gun, Ammo ammo)
+		// a weapon's third-person model: in the hand of a pawn seen by others, with a collider (off while it is held); and the
+		// offense its blows carry (a hit is guarded when the target's weapon in defense has as much defense)
+		static WeaponHuman Held(WeaponHuman w, float offense)
 		{
-			Set(gun, "fireRoot", Child(gun.transform, "fireRoot", new Vector3(0f, 0f, 0.6f)));
-			if (ammo.p_shot) return;
-			var shot = new GameObject("shot_" + ammo.name).AddComponent<Shot>();
+			w.offensePoint = offense;
+			w.tpsWeapon = Model(w.transform, "tps_" + w.name, typeof(BoxCollider));
+			return w;
+		}
+
+		static Transform Model(Transform item, string name, Type part)
+		{
+			var go = new GameObject(name, part);
+			go.transform.SetParent(item, false);
+			Mesh(go.transform, item.name, null);
+			return go.transform;
+		}
+
+		// a projectile that hits the world and the hit boxes, falling with gravityFactor (a thrown grenade) and bursting into the
+		// blast if it has one
+		static Shot Projectile(string name, float gravityFactor, Explosion blast)
+		{
+			var shot = new GameObject(name).AddComponent<Shot>();
 			Set(shot, "lMask", (LayerMask)(1 | 1 << HitBoxLayer));
-			ammo.p_shot = shot;
+			Set(shot, "gravityFactor", gravityFactor);
+			Set(shot, "p_explosion", blast);
+			return shot;
+		}
+
+		// a blast that hurts each pawn (its capsule, so once) within the radius
+		static Explosion Blast(string name, float radius)
+		{
+			var blast = new GameObject(name).AddComponent<Explosion>();
+			Set(blast, "radius", radius);
+			Set(blast, "lMask", (LayerMask)(1 << PawnLayer));
+			return blast;
 		}
 
 		// tr, rg and pView are kept in the prefab too (serialized fields): PawnHuman.Awake reads rg before Actor.Awake sets it
@@ -199,7 +246,7 @@ namespace Host
 
 		// a skin: one look of the actor it applies to, in every grade (grs and gradeSpecifics in step, a stat multiplier per
 		// grade); grade N unlocks its first N options
-		static Skin SkinOf(string name, JLang.Data fullName, Actor apply, Transform view, StatType multiplied, Option option)
+		internal static Skin SkinOf(string name, JLang.Data fullName, Actor apply, Transform view, StatType multiplied, Option option)
 		{
 			var skin = new GameObject(name).AddComponent<Skin>();
 			skin.path = "Skin/" + name;
@@ -220,15 +267,16 @@ namespace Host
 		}
 
 		// a stat multiplied by the skin's option; on the item itself, or on the pawn for thing type All
-		static Option Opt(StatType stat, float multi, Thing.Type thingType)
+		internal static Option Opt(StatType stat, float multi, Thing.Type thingType)
 		{
 			var o = new Option.StatMultiply { thingType = thingType, isApplySelfOnly = thingType != Thing.Type.All };
 			Set(o, "type", stat); Set(o, "i", multi); Set(o, "f", 0.05f);
 			return o;
 		}
 
-		// the layers a pawn uses: its capsule (what detectors and the ground probe see) and its hit boxes (what shots and melee hit)
-		public const int PawnLayer = 11, HitBoxLayer = 8;
+		// the layers a pawn uses: its capsule (what detectors and the ground probe see; 8, the layer platforms, traps and the
+		// spawner check for a pawn) and its hit boxes (what shots and melee hit; 9, the layer SetupRagdoll keeps them on)
+		public const int PawnLayer = 8, HitBoxLayer = 9;
 
 		// a human pawn: rigidbody, capsule, view, the body (BodyHumanTps with an Animator and a LODGroup of two skinned meshes whose
 		// materials a skin sets; a spine with the head the first-person camera rests on in third person, hands, hit boxes and sounds),
@@ -288,10 +336,9 @@ namespace Host
 			camGo.transform.SetParent(fpsCam.camTr, false);
 			fpsCam.cam = camGo.GetComponent<Camera>();
 			fpsCam.cam.fieldOfView = 50f;
-			var shield = Child(go.transform, "shieldBoxCol", new Vector3(0f, 1.2f, 0.5f)).gameObject.AddComponent<BoxCollider>();
-			shield.size = new Vector3(0.8f, 1.2f, 0.2f); shield.isTrigger = true;
-			shield.gameObject.layer = HitBoxLayer;
-			shield.gameObject.AddComponent<ActorHitBox>().dmgFactor = 0f;
+			// the shield: a hit box of factor zero (a block), with its own body so a shot hits it and not the pawn behind
+			var shield = HitBox(go.transform, "shieldBoxCol", new Vector3(0.8f, 1.2f, 0.2f), DmgType.Default, 0f).GetComponent<BoxCollider>();
+			shield.transform.localPosition = new Vector3(0f, 1.2f, 0.5f);
 			var weaponSource = Child(go.transform, "aSource_weapon", new Vector3(0f, 1.4f, 0.3f)).gameObject.AddComponent<AudioSource>();
 
 			var pawn = go.AddComponent<PawnHuman>();
@@ -350,7 +397,9 @@ namespace Host
 
 		static AudioClip Clip(string name) => Resources.Load<AudioClip>("Sounds/" + name);
 
-		// a car for the lobby showroom and the race: rigidbody, box, view, engine sound source, a mesh and the point the rider gets out at
+		// a car for the lobby showroom, the race and the stage: rigidbody, box, view, engine sound source, a mesh that is its body
+		// (it trails the car while driven), no weapons of its own, the camera behind it (its root turns on when the car takes the
+		// controls) and the point the rider gets out at; maxSpeed in metres a second
 		static RideCar Ride(string name, string en, string ko, string descEn, string descKo, float maxSpeed, params StatR[] stats)
 		{
 			var go = new GameObject(name, typeof(Rigidbody), typeof(BoxCollider), typeof(PhotonView), typeof(AudioSource));
@@ -370,6 +419,16 @@ namespace Host
 			meshRoot.SetParent(go.transform, false);
 			Mesh(meshRoot, name, null);
 			Set(ride, "meshRoot", meshRoot);
+			ride.body = meshRoot.gameObject.AddComponent<BodyCreature>();
+			ride.body.tr = meshRoot;
+			Set(ride, "slotItems", new List<SlotItem>());
+			Transform camRoot = Child(go.transform, "camRoot", new Vector3(0f, 3f, -8f));
+			camRoot.gameObject.SetActive(false);
+			var cam = camRoot.gameObject.AddComponent<CamFlightTps>();
+			cam.camRoot = camRoot;
+			cam.offset = new Vector3(0f, 3f, -8f);
+			cam.camTr = Child(camRoot, "camTr", Vector3.zero);
+			cam.cam = cam.camTr.gameObject.AddComponent<Camera>();
 			var getOut = new GameObject("root_getOut").transform;
 			getOut.SetParent(go.transform, false);
 			getOut.localPosition = new Vector3(-2f, 0f, 0f);
@@ -389,7 +448,7 @@ namespace Host
 			Set(merge, "renderers", new List<Renderer> { r });
 		}
 
-		static StatR R(StatType t, float i, float f = 0f) => new StatR { t = t, i = i, f = f };
+		internal static StatR R(StatType t, float i, float f = 0f) => new StatR { t = t, i = i, f = f };
 		static StatS S(StatR r) => new StatS { t = r.t, i = r.i, m = r.i, c = r.i, l = 1, r = r };
 
 		static void Set(object o, string field, object value)

@@ -14,6 +14,11 @@ namespace Host
 			StandIn.RegisterScene(Title, () => TitleScene.Build(host.options));
 			Stages.Register();
 			Prefabs.Register();
+			ToolScenes.Register();
+			StageVisuals.flight = host.options.flight;
+			StageModes.Register();
+			StageWorld.Register();
+			StageTrade.Register();
 		}
 
 		static void BuildBoot()

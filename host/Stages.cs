@@ -23,6 +23,7 @@ namespace Host
 			new Info { name = "dm_factory", scene = "1_dm", mode = Stage.Mode.DeathMatch, modeEn = "Death match", modeKo = "데스매치", en = "Factory arena", ko = "공장 아레나", idx = 0, minLv = 1, maxLv = 30, maxPlayers = 8 },
 			new Info { name = "br_island", scene = "2_br", mode = Stage.Mode.BattleRoyal, modeEn = "Battle royale", modeKo = "배틀로얄", en = "Island", ko = "섬", idx = 1, minLv = 5, maxLv = 40, maxPlayers = 16 },
 			new Info { name = "wave_camp", scene = "3_wave", mode = Stage.Mode.Wave, modeEn = "Creature waves", modeKo = "웨이브", en = "Camp", ko = "캠프", idx = 2, minLv = 10, maxLv = 50, maxPlayers = 4 },
+			new Info { name = "relic_ruins", scene = "3_relic", mode = Stage.Mode.Wave, modeEn = "Relic defence", modeKo = "유물 방어", en = "Ruins", ko = "유적", idx = 3, minLv = 10, maxLv = 50, maxPlayers = 4 },
 			new Info { name = "race_track", scene = "5_race", mode = Stage.Mode.Race, modeEn = "Race", modeKo = "레이스", en = "Track", ko = "트랙", idx = 1000, minLv = 1, maxLv = 99, maxPlayers = 6 },
 			new Info { name = "tuto_base", scene = "4_tuto", mode = Stage.Mode.Tutorial, modeEn = "Tutorial", modeKo = "튜토리얼", en = "Training base", ko = "훈련소", idx = 1001, minLv = 1, maxLv = 99, maxPlayers = 1 },
 		};
@@ -60,6 +61,7 @@ namespace Host
 			{ Stage.Mode.TeamDeathMatch, new[] { (GameManager.State.Playing, 300f), (GameManager.State.Finish, 20f) } },
 			{ Stage.Mode.BattleRoyal, new[] { (GameManager.State.Waiting, 30f), (GameManager.State.Ready, 30f), (GameManager.State.Playing, 300f), (GameManager.State.Finish, 20f) } },
 			{ Stage.Mode.Wave, new[] { (GameManager.State.Waiting, 15f), (GameManager.State.Playing, 600f), (GameManager.State.Finish, 20f) } },
+			{ Stage.Mode.Race, new[] { (GameManager.State.Waiting, 10f), (GameManager.State.Playing, 300f) } },
 		};
 
 		// the round results the result panel titles
@@ -148,7 +150,8 @@ namespace Host
 			StageVisuals.Build(info, canvas);
 		}
 
-		// the on-screen controls besides the sticks: jump, dash, sprint and crouch, and the shortcut bar (six buttons, five more on the right)
+		// the on-screen controls besides the sticks: jump, dash, sprint and crouch, the item in hand's buttons, and the shortcut bar (six
+		// buttons, five more on the right)
 		static void Controls(UiControl control)
 		{
 			Transform pn = control.r.pn_ctrl.transform;
@@ -160,6 +163,18 @@ namespace Host
 				toggle.isOn = false;
 				StandIn.Wire(toggle.onValueChanged, control, "Toggle_" + tg);
 			}
+			// the item in hand, held while on: attack (an automatic gun fires, another gun aims and fires when let go, a blade strikes
+			// and a grenade is thrown when let go) and its second use (a blade guards, a gun reloads); a tap on aim turns aiming on or
+			// off (shown for a gun that has it); reload, as the R key
+			foreach (var (tg, method) in new[] { ("tg_attack", "Toggle_btn0_0"), ("tg_guard", "Toggle_btn0_1") })
+			{
+				var toggle = Ui(tg, pn, typeof(Toggle)).GetComponent<Toggle>();
+				toggle.isOn = false;
+				StandIn.Wire(toggle.onValueChanged, control, method);
+			}
+			control.r.btn_aim.transform.SetParent(pn, false);
+			StandIn.Wire(control.r.btn_aim.AddComponent<Button>().onClick, control, "Toggle_btn0_2", true);
+			StandIn.Wire(Ui("btn_reload", pn, typeof(Button)).GetComponent<Button>().onClick, control, "Reload");
 
 			var bar = control.r.pn_shortcut.AddComponent<UiShortCutManager>();
 			Transform right = Ui("rightBtnsRoot", bar.transform);
@@ -175,7 +190,8 @@ namespace Host
 			Set(b, "btn", t.GetComponent<Button>());
 			Set(b, "img_selectedMarks", new[] { Ui("img_selectedMark", t, typeof(Image)).GetComponent<Image>() });
 			StandIn.Wire(t.GetComponent<Button>().onClick, bar, "OnClick_shortCut", idx);
-			return Filler.Fill(b);
+			UnityEngine.Object.Destroy(Filler.Fill(b).thing.gameObject); // a button holds no item until the bar is set (a race ride never sets it)
+			return b;
 		}
 
 		// what the local pawn and the round show on the canvas: cross hair, spectator camera, mini score, player list, marks over pawns, chat
@@ -184,10 +200,13 @@ namespace Host
 			var cross = Ui("CrossHair", canvas).gameObject.AddComponent<CrossHair>();
 			Set(cross, "isOnMasterCanvas", true);
 			Filler.Fill(cross);
+			cross.cr_scope.gameObject.SetActive(false); // the scope shows only while a gun with one aims
 
 			var freeCam = Ui("FreeCam", canvas).gameObject.AddComponent<FreeCam>();
 			freeCam.camTr = new GameObject("freeCam", typeof(Camera)).transform;
 			Filler.Fill(freeCam);
+			// the killer's or ally's name and record show with the spectator camera, and go with it
+			Filler.Nest(freeCam, "camTr", "img_icon", "txt_name", "txt_record", "rootGo_markKiller");
 
 			var mini = Ui("UiMiniScore", canvas).gameObject.AddComponent<UiMiniScore>();
 			Transform li = Ui("li_score", mini.transform);

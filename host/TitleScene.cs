@@ -38,6 +38,7 @@ namespace Host
 			app.gameName = "Outpost"; app.version = 1.0f; app.marketUrl = "market://details?id=outpost";
 			app.gold = new App.Specific { name = new JLang.Data("Gold", "골드") };
 			app.exp = new App.Specific { name = new JLang.Data("Exp", "경험치") };
+			Set(app, "unityAdsGameId", "outpost"); // Unity Ads starts (its stand-in has no ad unless a test sets one)
 
 			var sc = Filler.Fill(Ui("SceneControl", root.transform).gameObject.AddComponent<SceneControl>());
 			AudioSource bgm = sc.gameObject.AddComponent<AudioSource>(), ambient = sc.gameObject.AddComponent<AudioSource>();
@@ -58,7 +59,7 @@ namespace Host
 			info.allCharcterSkins = Prefabs.characterSkins;
 			info.allMainWeaponSkinsForAi = Prefabs.mainWeaponSkins;
 			info.rankInfo = root.AddComponent<RankInfo>();
-			info.rankInfo.infos = new[] { (1, 0f), (5, 0.5f), (10, 1f) }.Select((r, i) => new RankInfo.Info { name = new JLang.Data("Rank " + (i + 1), (i + 1) + "등급"), minLv = r.Item1, minKDR = r.Item2 }).ToList();
+			info.rankInfo.infos = new[] { (1, 0f), (5, 0.5f), (10, 1f) }.Select((r, i) => new RankInfo.Info { name = new JLang.Data("Rank " + (i + 1), (i + 1) + "등급"), minLv = r.Item1, minKDR = r.Item2, score = 100f * (i + 1) }).ToList();
 			root.AddComponent<FactionManager>().factionInfos = new[] { Faction.A, Faction.R, Faction.H }
 				.Select(f => new FactionInfo { faction = f, title = new JLang.Data("Team " + f, f + "팀"), color = f == Faction.A ? new Color(0.2f, 0.4f, 1f, 1f) : Color.red }).ToList();
 			var curves = root.AddComponent<ACurveManager>();

@@ -130,22 +130,20 @@ public class Actor : SerializedMonoBehaviour
     }
 
     /// <summary>
-    /// Every branch returns null, so callers must handle a null actor.
+    /// Makes a copy of this prefab: a networked one as a scene object, others locally. Level and
+    /// condition are not applied.
     /// </summary>
     public virtual Actor Instantiate(Vector3 pos, Quaternion rot, int minLv, int maxLv, float minCon, float maxCon)
     {                
         pView = GetComponent<PhotonView>();
+        // mended: every branch returned null, so a Spawner never spawned anything
         if (pView == null)
         {
-            return null;
-        }
-        else if (this is Destroyable)
-        {
-            return null;
+            return Instantiate(this, pos, rot);
         }
         else
         {
-            return null;
+            return PhotonNetwork.InstantiateSceneObject(path, pos, rot, 0, null).GetComponent<Actor>();
         }
     }
 }

@@ -322,9 +322,10 @@ public class App : MonoBehaviour
         if (GameManager.ins)
         {
             // Hands the master role to another player's non-scene controller before the ad pauses
-            // this client; Find throws if no such controller exists.
-            var masterClient = GameManager.ins.GetCtrls().Find(x => !x.pView.isSceneView && x.pView.owner != PhotonNetwork.player).pView.owner;
-            PhotonNetwork.SetMasterClient(masterClient);
+            // this client.
+            var masterCtrl = GameManager.ins.GetCtrls().Find(x => !x.pView.isSceneView && x.pView.owner != PhotonNetwork.player);
+            // mended: alone in the room (no other player's controller) Find gave null and .pView threw; the master role stays
+            if (masterCtrl) PhotonNetwork.SetMasterClient(masterCtrl.pView.owner);
         }
 
         this.actOnUnityAdFinished = _actOnFinished;

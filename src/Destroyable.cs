@@ -27,6 +27,8 @@ public class Destroyable : Actor, IDestroyable
     {              
         // The starting hp becomes the maximum.
         hp.m = hp.c;
+        // mended: initHpR and destroySpan were never set (a NaN stage index); the last stage is the whole look
+        initHpR = 1f / hp.m; destroySpan = 1f / destroyedGos.Length; lastDestroyedGoIdx = destroyedGos.Length - 1;
         uiMarkCtrl.hp = hp;
         uiMarkCtrl.Init(fullName.ToStr(), icon);        
     }

@@ -39,6 +39,8 @@ public class FreeCam : MonoBehaviour {
     public void ToggleOn(Mode _mode, Controllable _targetCtrl) {
         // Calling again for the same target while shown is ignored.
         if (isShown && _targetCtrl == prevTargetCtrl) return;
+        // A death without a killer (a trap, a zone) leaves no one to watch; it threw here.
+        if (!_targetCtrl) return;
 
         // Stores the previous target from the earlier call, before targetCtrl is replaced below.
         prevTargetCtrl = targetCtrl;

@@ -671,6 +671,7 @@ public class GameManager : SerializedMonoBehaviour {
 
             case Stage.Mode.TeamDeathMatch:
             case Stage.Mode.Wave:
+            case Stage.Mode.Tutorial: // mended: the tutorial had no case and spawned nothing (null ctrlObj_)
                 var pawnS_ = User.ins.s.pawnSs[0];
                 pawnS_.name = User.ins.csd.nick;
                 pawnS_.rank = User.ins.csd.rank;
@@ -928,6 +929,7 @@ public class GameManager : SerializedMonoBehaviour {
         } else {
             faction_ = Faction.R;
         }
+        if (_faction != Faction.None) { faction_ = _faction; } // mended: the faction asked for (battle royale and tutorial: A) was ignored
         #endregion
         
         while (!SceneBase.ins.isSynced) { yield return new WaitForSeconds(.1f); }
@@ -1354,6 +1356,19 @@ public class GameManager : SerializedMonoBehaviour {
                         OnRoundReset();
                     }
                 });
+                break;
+
+            case Stage.Mode.Race: // mended: the race had no case (the loading message never hid, no ride was made): the ride waits, then races
+                actsByPhotonT.Add(new ActByPhotonT() { t = 0f, act = () => {
+                    state = State.Waiting;
+                    SceneControl.ins.ToggleLodingUiMini(false, string.Empty);
+                    if (PhotonNetwork.isMasterClient) { SceneBase.ins.InitByMC(); }
+                    if (!localCtrl) { ctrls.Add(SpawnLocalCtrl(Faction.A)); }
+                    actIdx++; } });
+                actsByPhotonT.Add(new ActByPhotonT() { t = modePhotonTs[State.Playing], act = () => {
+                    state = State.Playing; // the last act runs each second: the ranking takes in racers who joined late
+                    UiRaceRankingMini.ins.ToggleOn();
+                    UiRaceRankingMini.ins.Update_(); } });
                 break;
 
             case Stage.Mode.Wave:

@@ -13,9 +13,10 @@ public class Interactable : SerializedMonoBehaviour
     public bool isOnInteracting;
 
     public List<Interaction> interactions;
-    List<string> titles;
-    List<bool> isEnableds;
-    List<UnityAction> acts;
+    // made at once: interactions added later (quests) reach OnInteract, and lists made only when interactions existed at Awake were null
+    List<string> titles = new List<string>();
+    List<bool> isEnableds = new List<bool>();
+    List<UnityAction> acts = new List<UnityAction>();
 
     [HideInInspector] public Actor actor;
     [HideInInspector] public Transform tr;
@@ -31,8 +32,6 @@ public class Interactable : SerializedMonoBehaviour
         rg = GetComponent<Rigidbody>();
         actor = GetComponentInParent<Actor>();
 
-        // The title, flag and action lists are created only when interactions exist. OnInteract
-        // returns early otherwise, so it never touches them while they are null.
         if (interactions != null && interactions.Count > 0)
         {
             Renderer re = GetComponent<Renderer>();
@@ -40,9 +39,6 @@ public class Interactable : SerializedMonoBehaviour
             {
                 renderers.Add(re);
             }
-            titles = new List<string>();
-            isEnableds = new List<bool>();
-            acts = new List<UnityAction>();
         }
     }
     public virtual void Toggle(bool isOn)

@@ -61,8 +61,8 @@ public class JLine_circle : JLine
         // overlap the first and close the ring.
         ThetaScale = 1f / posCnt;
         Size = (int)((1f / ThetaScale) + 1f);
-        // Sizes the renderer's point buffer to Size + 1 before the points are written by index.
-        lr.SetPositions(new Vector3[Size + 1]);
+        // mended: SetPositions does not size the renderer's point buffer; positionCount does, before the points are written by index
+        lr.positionCount = Size + 1;
 
 
         for (int i = 0; i < Size + 1; i++)
@@ -99,8 +99,8 @@ public class JLine_triangle : JLine
         base.MakeLr("triangle",_width, _color, _root);
 
         // Five points trace the triangle and then repeat the first edge, so the closing corner is
-        // drawn fully.
-        lr.SetPositions(new Vector3[5]);
+        // drawn fully. (mended: SetPositions did not size the point buffer)
+        lr.positionCount = 5;
 
         // x = length * cos30 and y = length * cos60; with length 1 the corners are (0,1),
         // (0.866,-0.5) and (-0.866,-0.5).

@@ -247,6 +247,7 @@ public class PawnHuman : Pawn {
             if(s.thingSs[a].p==null) {
                 s.thingSs[a].p = Resources.Load<SlotItem>(s.thingSs[a].path);
             }
+            s.thingSs[a].owner = this; // only equipped things got their owner, so trading, selling or dumping an unequipped one threw
         }
         #endregion
 
@@ -296,6 +297,8 @@ public class PawnHuman : Pawn {
         hpRegen        = StatStatic.Get(s.statSs, StatType.HpRegen);
         stamina        = StatStatic.Get(s.statSs, StatType.Stamina);
         staminaRegen   = StatStatic.Get(s.statSs, StatType.StaminaRegen);
+        massCapa       = s.capacity; // never set, so every item with weight was refused (Pawn.AddSiS, CheckMass)
+        UpdateCurThingsMass(s.thingSs);
 
         for(int a=0; a<slots.Count; a++) {
             SlotItem si = slots[a].si;
@@ -680,7 +683,9 @@ public class PawnHuman : Pawn {
             }
 
             case Controllable.State.Swim: {
-                UiControl.ins.Toggle(false);
+                // mended: this turned the controls off for good, whoever swam (a bot too), so a swimmer could neither move nor
+                // leave the water; now the local swimmer's buttons hide while its input keeps running
+                if(isLocal) { UiControl.ins.Toggle(false); UiControl.ins.enabled = true; }
 
                 this.StopAllCoroutines();
 
@@ -900,6 +905,7 @@ public class PawnHuman : Pawn {
 
         switch(state){
             case State.Swim:{
+                if(!water) break; // mended: left the water, the swim (ended at the next FixedUpdate) read the water that was gone
                 rg.rotation *= Quaternion.Euler(new Vector3(0, _look.x*_delT * 250, 0));
                 lookAngX    -= _look.y * _delT * 250;
 
@@ -1253,6 +1259,11 @@ public class PawnHuman : Pawn {
         bodyHuman.Shout(0.75f);
     }
 
+    // R and the reload button press and let go the gun's reload (button 0, option 1); Controllable.Reload was empty.
+    public override void Reload(){
+        if(btnThings[0] is WeaponBase w && w.ammo) { ToggleBtnSlotItem(0, true, null, 1); ToggleBtnSlotItem(0, false, null, 1); }
+    }
+
     public override void Hold(Interactable _itr, Interaction.Hold _holdItr){
         base.Hold(_itr, _holdItr);
         if(btnThings[0]!=null) {
@@ -1548,7 +1559,7 @@ public class PawnHuman : Pawn {
                 _d.from.score += _d.dmg;
             }
 
-            if(_d.from.isExposed) {
+            if(_d.from.isExposed && !_d.from.pView.isSceneView) { // a bot (scene view) has no owner to send the hit mark to
                 _d.from.pView.RPC("Rpc_onAttackSuccess", _d.from.pView.owner, pView.viewID, _d.dmg, (int)_d.dmgType);
             }
             pView.RPC("Rpc_syncHp", PhotonTargets.All, hpC_, hp.m, _d.from.pView.viewID, _d.from.score);

@@ -60,6 +60,7 @@ public class PawnHumanAi : Ai {
 
 
 		StopAllCoroutines();
+		co_engage = null;
 		// Started by string name so StopCoroutine("...") elsewhere can stop them by the same name.
 		StartCoroutine("IEnum_fsm");
 		StartCoroutine("IEnum_findTarget");
@@ -119,12 +120,13 @@ public class PawnHumanAi : Ai {
 			if (pView.isMine) {
 				if (target) {
 					isLookAtTarget = true;
-					// Called every second while a target exists; engage runs only while targetCtrl
-					// is set, so a target without a Controllable gets no shots.
-					StartCoroutine("IEnum_engage");
+					// Engage starts once for a target and runs only while targetCtrl is set, so a
+					// target without a Controllable gets no shots.
+					if (co_engage == null) co_engage = StartCoroutine("IEnum_engage");
 				}
 				else {
 					StopCoroutine("IEnum_engage");
+					co_engage = null;
 					detector.TryFindTarget();
 				}
 				yield return new WaitForSeconds(1);
@@ -133,6 +135,7 @@ public class PawnHumanAi : Ai {
 		}
 	}
 	
+	Coroutine co_engage;
 	IEnumerator IEnum_engage() {
 		while (targetCtrl) {
 			// A dead target is dropped and the weapon button released before leaving the loop.
@@ -177,6 +180,7 @@ public class PawnHumanAi : Ai {
 			}
 			else yield return new WaitForSeconds(1);
 		}
+		co_engage = null;
 	}
 
 	IEnumerator IEnum_moveTo(Vector3[] _poss) {
@@ -226,12 +230,12 @@ public class PawnHumanAi : Ai {
 		if(human.btnThings[0] != null) {
 			if(human.btnThings[0].s.path != bWeapon.path) {
 				human.pView.RPC("Rpc_unequip", PhotonTargets.All);
-				human.pView.RPC("Rpc_equip", PhotonTargets.All, bWeapon.path, -1);
+				human.pView.RPC("Rpc_equip", PhotonTargets.All, bWeapon.path, -1, bWeapon.l, bWeapon.skinS.na, bWeapon.skinS.gr);
                 detector.ToggleUpdate(true);
 			}
 		}
 		else {
-			human.pView.RPC("Rpc_equip", PhotonTargets.All, bWeapon.path, -1);
+			human.pView.RPC("Rpc_equip", PhotonTargets.All, bWeapon.path, -1, bWeapon.l, bWeapon.skinS.na, bWeapon.skinS.gr);
             detector.ToggleUpdate(true);
         }
 
@@ -284,7 +288,7 @@ public class PawnHumanAi : Ai {
 	}
 
 	public override void OnAttacked(Actor _from) {
-		if (human.hp.c > 0) target = _from;
+		if (human.hp.c > 0) { target = _from; targetCtrl = _from as Controllable; }
 		else StopAllCoroutines();
 	}
 

@@ -30,9 +30,9 @@ public class Platform2D : MonoBehaviour
     void FixedUpdate() {
         if (slUser) {
             if (isInverse) {
-                // Shared Photon time keeps every client on the same spline point; the C# % of a
-                // negative value stays negative, giving t in (-1, 0] when inverted.
-                t = -GameManager.ins.photonT * intervalR % 1;
+                // Shared Photon time keeps every client on the same spline point; inverted, t runs from 1
+                // back to 0 (mended: it was negated, and the C# % of a negative value stays negative).
+                t = 1f - GameManager.ins.photonT * intervalR % 1;
             } else {
                 t = GameManager.ins.photonT * intervalR % 1;
             }

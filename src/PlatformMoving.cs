@@ -25,9 +25,9 @@ public class PlatformMoving : MonoBehaviour {
     void Update() {
         if (!PhotonNetwork.inRoom) { return; }
         if (angSpeed > 0) {
-            // The rotation derives from photon time at a fixed 5 deg/s, so clients agree; angSpeed
-            // acts only as an on/off switch.
-            angY = GameManager.ins.photonT * 5f;
+            // The rotation derives from photon time at angSpeed deg/s, so clients agree (mended: a
+            // fixed 5 deg/s, with angSpeed only an on/off switch).
+            angY = GameManager.ins.photonT * angSpeed;
             rg.MoveRotation(Quaternion.Euler(new Vector3(-90, 0, angY)));
             // The transform is set as well, so it matches the rigidbody within the same frame.
             tr.rotation = Quaternion.Euler(new Vector3(-90, 0, angY));

@@ -10,7 +10,7 @@ using UnityEngine;
 public class QuestManager : MonoBehaviour {
 	public static QuestManager ins;
 
-	[HideInInspector]	public QuestS		questS;
+	[System.NonSerialized]	public QuestS	questS;		// not serialized: as a serializable field it was never null (an empty QuestS), so a saved quest never resumed
 	[HideInInspector]	public Interactable	questCaster;
 	[HideInInspector]	public Interaction	questInteraction;
 
@@ -69,6 +69,9 @@ public class QuestManager : MonoBehaviour {
 		var quests_ = FindObjectsOfType<Quest>();
 		for (int i = 0; i < quests_.Length; i++) {
 			var quest_ = quests_[i];
+			// every saved quest of this stage gets its definition back (p is not saved; the journal reads it)
+			var saved_ = pawn_.s.questSs.Find(x => x.id == quest_.id);
+			if (saved_ != null) { saved_.p = quest_; }
 			if (stage != null && quest_ == stage.stageQuest) { continue; }
 			if (string.IsNullOrEmpty(quest_.info.casterName)) { continue; }
 
@@ -415,6 +418,8 @@ public class QuestManager : MonoBehaviour {
 		} else {
 			questS.isCompleted = true;
 			questS.clearCnt++;
+			// mended: the stage clear time never reached GameManager.records (Rpc_registRecord was never sent)
+			if (quest_.isStageQuest) { GameManager.ins.pView.RPC("Rpc_registRecord", PhotonNetwork.masterClient, Newtonsoft.Json.JsonConvert.SerializeObject(new GameManager.Record { ownerPId = questPawn.pView.viewID, record = GameManager.ins.photonT })); }
 			UiQuest.ins.ShowQuestPopup(UiQuest.QuestPopupMode.Complete, questInteraction as Interaction.Quest, questPawn, quest_);
 		}
 	}

@@ -42,12 +42,20 @@ public class Ride : Controllable {
         rider.tr.localPosition = Vector3.zero;
         rider.tr.localRotation = Quaternion.identity;
         rider.gameObject.SetActive(false);
+        // mended: the body a pawn detaches from itself stayed behind, seen and hit
+        rider.body.gameObject.SetActive(false);
 
         // Only the local rider's client takes physics control by making the body non-kinematic.
         if (_rider.isLocal) {
             enabled = true;
             print("fix");
             rg.isKinematic = false;
+            // mended: the controls never passed to the ride; now its weapons get ready for this client and it takes the
+            // controls with its own camera and shows its hud
+            isLocal = true;
+            InitThings();
+            UiControl.ins.Init(this, null, GetComponentInChildren<Cam>(true));
+            if (hud) hud.gameObject.SetActive(true);
         }
     }
     /// <summary>
@@ -59,6 +67,7 @@ public class Ride : Controllable {
         rider.tr.rotation = root_getOut.rotation;
 
         rider.gameObject.SetActive(true);
+        rider.body.gameObject.SetActive(true);
 
         if (rider.isLocal) {
             enabled = false;
@@ -66,6 +75,10 @@ public class Ride : Controllable {
             control.curCam.camRoot.gameObject.SetActive(false);
             rg.isKinematic = true;
             print("fix");
+            // mended: the controls never came back to the rider (its own camera is its first-person one)
+            isLocal = false;
+            if (hud) hud.gameObject.SetActive(false);
+            UiControl.ins.Init(rider, rider.GetComponentInChildren<Cam>(true));
         }
 
         rider = null;
@@ -89,6 +102,20 @@ public class Ride : Controllable {
             }
             else s.thingSs.Add(si_.s.Duplicate());
         }
+    }
+
+    // mended: the ride's weapons were never initialised (UpdateThings had no caller): each takes its saved entry, on its button
+    protected void InitThings() {
+        UpdateThings();
+        for (int i_ = 0; i_ < slotItems.Count; i_++) {
+            var ss_ = s.thingSs.Find(x => x.path == slotItems[i_].name);
+            btnThings[ss_.btn] = (Thing)slotItems[i_].InitInstance(this, ss_);
+        }
+    }
+
+    // mended: GameManager sends this to a ride it spawns for the local player (race), which had no such RPC
+    [PunRPC] void Rpc_syncFaction(int _faction) {
+        faction = (Faction)_faction;
     }
 
     void ClearThings() {

@@ -32,7 +32,10 @@ public class RideCar : Ride {
 		hp = StatStatic.Get(s.stats, StatType.Hp);
 
 		if (isLocal) {
-			UiControl.ins.Init(this);
+			// mended: Init(this) gave no camera, so UiControl's curCam.Init failed; the weapons were never made ready
+			InitThings();
+			UiControl.ins.Init(this, null, GetComponentInChildren<Cam>(true));
+			UiControl.ins.OnAfterCtrlSSetted(); // mended: a ride made as the local ctrl (race) left the hp bar without its hp
 
 		}
 		else {
@@ -51,9 +54,9 @@ public class RideCar : Ride {
 	void FixedUpdate() {
 		relVel = tr.InverseTransformVector(rg.velocity);
 
-		// Speed has no cap or decay here: holding throttle keeps adding moveInput.y each physics
-		// step, and releasing keeps the current speed.
-		speed += moveInput.y;
+		// Holding throttle adds moveInput.y each physics step, up to maxSpeed either way (mended: maxSpeed was never read);
+		// releasing keeps the current speed.
+		speed = Mathf.Clamp(speed + moveInput.y, -maxSpeed, maxSpeed);
 		vel = rg.rotation * new Vector3(0, 0, speed);
 		// The vertical velocity is kept so gravity still applies.
 		rg.velocity = new Vector3(vel.x, rg.velocity.y, vel.z);
@@ -91,7 +94,8 @@ public class RideCar : Ride {
 		body.tr.rotation = lerpedBodyRot;
 	}
 	public override SlotItem ToggleBtnSlotItem(int index, bool isOn, Actor _targetActor = null, int optIdx = 0) {
-		return null;
+		// mended: returned null, so the ride's weapons never fired; the button's weapon is used on the target
+		return btnThings[index] ? btnThings[index].Use(this, isOn, _targetActor, optIdx) : null;
 	}
 	public override void ToggleAccel(bool isOn) {
 	}

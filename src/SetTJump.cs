@@ -11,13 +11,13 @@ public class SetTJump : StateMachineBehaviour {
     [SerializeField] bool movedByRMotionOut;
 
     /// <summary>
-    /// Root motion is turned on at entry and stays on until tJump seconds have passed.
+    /// Root motion is set to movedByRMotionIn at entry (mended: always on) until tJump seconds have passed.
     /// </summary>
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
         isDone = false;
         t_ = tJump;
-        animator.SetBool(AnimParam.movedByRMotion, true);
+        animator.SetBool(AnimParam.movedByRMotion, movedByRMotionIn);
     }
 
     public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)

@@ -33,6 +33,12 @@ public class ShopInGameUnlimited : Actor, ITransactable
         ins = this;
     }
 
+    // mended: Init (the stock, and the button that opens the shop) had no caller
+    void Start()
+    {
+        Init();
+    }
+
     /// <summary>
     /// Builds sale copies from the configured items; calling it twice adds the stock and click
     /// listener again.

@@ -77,7 +77,8 @@ public class Skill : SlotItem
         coolTime = StatStatic.Get(s.statSs, StatType.CoolTime);
         // The current cooldown length is reset from r.i on every InitInstance, so earlier changes
         // to m are lost.
-        coolTime.m = coolTime.r.i;
+        // mended: r is not saved, so a saved skill's (its stats never made) was null; the skill's own StatR gives the length
+        coolTime.m = (coolTime.r ?? statRs.Get(StatType.CoolTime)).i;
         return this;
     }
     public override SlotItem Use(Controllable _ctrl, bool _isOn, Actor _to = null, int _idx = 0)

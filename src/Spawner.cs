@@ -28,6 +28,7 @@ public class Spawner : MonoBehaviour
 
     void Awake() {
         pView = GetComponent<PhotonView>();
+        Init(s); // mended: Init was never called, so nothing was ever spawned
     }
 
     public void Init(S _s) {
@@ -62,9 +63,9 @@ public class Spawner : MonoBehaviour
                             // each blocked root costs a 1 s wait.
                             if (!Physics.CheckSphere(r.position, 3f, (1 << 8) | (1 << 21))) {
                                 Actor ins_ = (Actor)info.actor.Instantiate(r.position, r.rotation * info.actor.transform.rotation, info.minLv, info.maxLv, info.minCon, info.maxCon);
-                                // The whole spawner is sent to the other clients so a new master
-                                // can continue from the same state.
-                                pView.RPC("Rpc_syncSpawnInfos", PhotonTargets.Others, JsonUtility.ToJson(this));
+                                // The spawn infos are sent to the other clients so a new master
+                                // can continue from the same state. (mended: the whole spawner was sent, read back as S)
+                                pView.RPC("Rpc_syncSpawnInfos", PhotonTargets.Others, JsonUtility.ToJson(s));
                                 info.actors.Add(ins_);
                                 break;
                             } else {

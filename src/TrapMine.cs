@@ -19,7 +19,9 @@ public class TrapMine : MonoBehaviour
         if(col.gameObject.layer == 8)
         {
             var _tr = PoolManager.ins.GetObjectFromPool(explosion.transform, tr.position, tr.rotation);
-            _tr.SendMessage("Init", new DmgInfo { dmg = dmg });
+            // mended: without an offense point the blast always counted as guarded (PawnHuman.Rpc_onHit guards when the
+            // defense point, 0 when not defending, is at least it); 500 as TrapCollision gives
+            _tr.SendMessage("Init", new DmgInfo { dmg = dmg, offensePoint = 500f });
         }
     }
 }

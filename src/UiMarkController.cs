@@ -69,6 +69,8 @@ public class UiMarkController : MonoBehaviour {
 				bool isOutOfLOS_ = ( type == UiMark.Type.Ally ) ? true : false;
 				uiMark = UiMarkManager.ins.AddUiMark( this, type, isOutOfLOS_ );
 				ctrl.uiMark = uiMark;
+				// mended: enemy marks never reached the lock-on's list in flight mode
+				if( type == UiMark.Type.Enemy && uiMark && UiMarkManager.ins.mode == UiMark.Mode.Flight ) { LockOnMark.uiMark_enemies.Add( uiMark ); }
 			}
 		// Set objective mark
 		} else {

@@ -322,6 +322,7 @@ public class UiPlayer : SerializedMonoBehaviour
                 ToggleSubPopup(false, false, false, false, false, true, true);
                 // Casts that throw unless the player is a Pawn and a Controllable.
                 SetSubPopup_journal((Pawn)player);
+                SetSubPopup_stat(((Pawn)player).s.statSs); // the stat list was shown but never filled (no caller)
                 UiSlotItemDetail.ins.UpdateUi((Controllable)(Pawn)player);
                 break;
             case Type.Learn:
@@ -644,7 +645,7 @@ public class UiPlayer : SerializedMonoBehaviour
 
                 // Transact works out the split, stack and weight result; the code below only
                 // carries it out in the UI after the checks.
-                TransactionInfo tInfo = _droppedUsi.uiSlot.owner.Transact(_recieverUs.owner, droppedSiS, sendCount);
+                TransactionInfo tInfo = TransactOrWeigh(_droppedUsi.uiSlot, _recieverUs, droppedSiS, sendCount);
 
                 // 1.5 : 무게 초우암.
                 if (tInfo.isExceedMassCapa)
@@ -674,6 +675,7 @@ public class UiPlayer : SerializedMonoBehaviour
                         ins.SelectUiSlotItem(ins.usis.Find(x=>x.siS.p == _droppedUsi.siS.p));  // 잊자.
                         GameObject.Destroy(_droppedUsi.gameObject); // 끔.
 
+                        tInfo = _droppedUsi.uiSlot.owner.Transact(_recieverUs.owner, droppedSiS, sendCount); // the sale, made on Yes
                         TransactSlide(tInfo, _recieverUs, _droppedUsi, droppedSiS, true);
                     }, () =>
                     {
@@ -713,6 +715,7 @@ public class UiPlayer : SerializedMonoBehaviour
                             // Cleared so the next drag of the same source makes a fresh copy.
                             _droppedUsi.duplicatedUsi = null;
                             
+                            tInfo = _droppedUsi.uiSlot.owner.Transact(_recieverUs.owner, droppedSiS, sendCount); // the purchase, made on Yes
                             TransactSlide(tInfo, _recieverUs, _droppedUsi, droppedSiS, false); // 원본usi의 data는 여전히 shop에 남아 있으나 복제품과 교대했으니 Destroy를 않는 setting
                         }, () =>
                         {
@@ -748,7 +751,7 @@ public class UiPlayer : SerializedMonoBehaviour
             // Taken before Transact, which may change the owner. TransactNoSlide needs the old
             // owner to clear its equip slot.
             Actor ownerBeforTransact = droppedSiS.owner; // 소유권 교체 이전 저장 - TransactNoSlide
-            TransactionInfo tInfo = _droppedUsi.uiSlot.owner.Transact(_recieverUs.owner, droppedSiS, droppedSiS.GetQuantity());
+            TransactionInfo tInfo = TransactOrWeigh(_droppedUsi.uiSlot, _recieverUs, droppedSiS, droppedSiS.GetQuantity());
 
             // 1.5 : 무게 초우암.
             if (tInfo.isExceedMassCapa)
@@ -777,6 +780,7 @@ public class UiPlayer : SerializedMonoBehaviour
                     ins.SelectUiSlotItem(ins.usis.Find(x => x.siS.p == _droppedUsi.siS.p)); // 잊자.
                     GameObject.Destroy(_droppedUsi.gameObject); // 끔
 
+                    tInfo = _droppedUsi.uiSlot.owner.Transact(_recieverUs.owner, droppedSiS, droppedSiS.GetQuantity()); // the sale, made on Yes
                     TransactNoSlide(tInfo, _recieverUs, _droppedUsi, droppedSiS, ownerBeforTransact);
                 }, () =>
                 {
@@ -807,6 +811,7 @@ public class UiPlayer : SerializedMonoBehaviour
                         _droppedUsi.duplicatedUsi.Select(true); // 복제품이 상세정보창에 나타남.
                         _droppedUsi.duplicatedUsi = null;
 
+                        tInfo = _droppedUsi.uiSlot.owner.Transact(_recieverUs.owner, droppedSiS, droppedSiS.GetQuantity()); // the purchase, made on Yes
                         TransactNoSlide(tInfo, _recieverUs, _droppedUsi, droppedSiS, ownerBeforTransact);
                     }, () => // = CANCEL버튼.
                     {
@@ -831,8 +836,18 @@ public class UiPlayer : SerializedMonoBehaviour
         }
     }
 
+    // Mended: a trade with the shop was made before its buy or sell was confirmed, so No (or too little gold) still moved the
+    // item. With the shop it is only weighed here, as a move of the dragged item; Yes makes it.
+    TransactionInfo TransactOrWeigh(UiSlot _from, UiSlot _to, SlotItemS _siS, int _quantity)
+    {
+        if (!(_from.owner is ShopInGameUnlimited) && !(_to.owner is ShopInGameUnlimited)) return _from.owner.Transact(_to.owner, _siS, _quantity);
+        return new TransactionInfo { from = _from.owner, to = _to.owner, siSToBeMoved = _siS, isExceedMassCapa = !_to.owner.CheckMass(_siS.GetMass() * _quantity) };
+    }
+
     private void TransactSlide(TransactionInfo tInfo, UiSlot _receiverUs, UiSlotItem _droppedUsi, SlotItemS droppedSiS, bool _makeRemaindUsi)
     {
+        // mended: a whole stack traded away stayed equipped in its slot (only a single thing left its slot, in TransactNoSlide)
+        if (tInfo.isTransactAll && tInfo.from is Controllable && ((Controllable)tInfo.from).TryRemoveSiFromSlotByUiPlayer(droppedSiS)) droppedSiS.slot = _receiverUs.uiSlotIdx;
         // Compare siS
         if (tInfo.siSToBeStacked == null)
         {

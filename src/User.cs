@@ -172,8 +172,8 @@ public class User : MonoBehaviour
         // gives 1.
         float kdr_ = Mathf.Min(1f, csd.kills / (float)Mathf.Max(1, csd.deaths));
         int oldRank = csd.rank;
-        // Takes the first rank entry matching; -1 when none does.
-        int nextRank = GameInfo.ins.rankInfo.infos.FindIndex(x => x.minLv >= csd.lv && x.minKDR <= kdr_);
+        // The highest rank whose level and KDR minimums are met (ranks ascend); FindIndex with minLv >= lv gave the wrong rank or -1.
+        int nextRank = GameInfo.ins.rankInfo.infos.FindLastIndex(x => x.minLv <= csd.lv && x.minKDR <= kdr_);
         csd.rank = nextRank;
         return oldRank < nextRank;
     }

@@ -82,17 +82,18 @@ public class WeaponBase : Thing
     /// </summary>
     public void InitAmmoS(bool _isRefill)
     {
-        // The owner must be a Pawn here, or the cast throws.
-        var owner = (Pawn)s.owner;
+        // The owner is a Pawn or (mended: the cast threw for a vehicle weapon) a Ride; its saved things hold the ammo.
+        var thingSs_ = s.owner is Ride ? ((Ride)s.owner).s.thingSs : ((Pawn)s.owner).s.thingSs;
         if (ammo != null)
         {
             //ammo인스턴스 초기화/////////////////////////
-            ammoS = owner.s.thingSs.Find(x => x.path == ammo.s.path);
+            ammoS = thingSs_.Find(x => x.path == ammo.s.path);
             bool split = false;
             if (ammoS == null)
             {
                 ammoS = ammo.s.Duplicate();
-                owner.s.thingSs.Add(ammoS);
+                ammoS.p = ammo; ammoS.owner = s.owner; // the new stack had no prefab or owner, so the inventory could not show or trade it
+                thingSs_.Add(ammoS);
                 split = true;
             }
              

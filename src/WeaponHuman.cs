@@ -247,7 +247,8 @@ public class WeaponHuman : WeaponBase
 
         if (tpsWeapon)
         {
-            tpsWeapon.GetComponentInChildren<Collider>().enabled = false;
+            // includeInactive: the item is inactive here (Slot.MoveTo), so the plain search found no collider.
+            tpsWeapon.GetComponentInChildren<Collider>(true).enabled = false;
             tpsWeapon.gameObject.SetActive(false);
         }
         if (fpsWeapon)
@@ -333,6 +334,7 @@ public class WeaponHuman : WeaponBase
                 if (_ss != null)
                 {
                     _ss.ins = null;
+                    _ss.p = Resources.Load<SlotItem>(_ss.path); // a saved skill had no prefab to make its slot item from
                     activeSkillSlots[i].SetSlotItemInThisSlot(human, _ss, null);
                 }
                 else
@@ -398,7 +400,7 @@ public class WeaponHuman : WeaponBase
         {
             if (tpsWeapon)
             {
-                tpsWeapon.GetComponentInChildren<Collider>().enabled = false;
+                tpsWeapon.GetComponentInChildren<Collider>(true).enabled = false; // the model is still inactive here (InitInstance)
                 // Remote copies show the third-person model in the right hand and move the muzzle
                 // effect and fire root onto the third-person muzzle, so their shots start from the
                 // visible gun.
@@ -494,9 +496,9 @@ public class WeaponHuman : WeaponBase
                 {
                     _ctrl.pView.RPC("Rpc_syncWeight1",PhotonTargets.All,1f);
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "punch001_defense", 0.02f,1);
-                    // Setting the backing field skips the property setter, so the shield collider
-                    // is not toggled on this path.
-                    _isOndefense = true;
+                    // The property, so the shield collider shows in defence (the backing field
+                    // skipped the setter, and the shield never showed).
+                    isOnDefense = true;
                 }
                 break;
                 case Type.Pistol: case Type.ManualRifle: case Type.SniperRifle: case Type.GLauncher: case Type.Rpg:
@@ -653,7 +655,7 @@ public class WeaponHuman : WeaponBase
                 else
                 {
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "melee001_defence", 0.15f,1);
-                    _isOndefense = true;
+                    isOnDefense = true;
                 }
                 break;
                 case Type.Flash:
@@ -668,7 +670,7 @@ public class WeaponHuman : WeaponBase
                 else
                 {
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "knife001_defense", 0.15f,1);
-                    _isOndefense = true;
+                    isOnDefense = true;
                 }
                 break;
                 case Type.FpsFist:
@@ -739,7 +741,7 @@ public class WeaponHuman : WeaponBase
                 {
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "punch001_idle", 0.15f, 1);
                     _ctrl.pView.RPC("Rpc_syncWeight1", PhotonTargets.All, 0f);
-                    _isOndefense = false;
+                    isOnDefense = false;
                 }
                 break;
                 case Type.Pistol: case Type.ManualRifle: case Type.SniperRifle: case Type.GLauncher: case Type.Rpg:
@@ -822,7 +824,7 @@ public class WeaponHuman : WeaponBase
                 else
                 {
                     _ctrl.pView.RPC("Rpc_animCrossFade",PhotonTargets.All, "melee001_idle", 0.15f,1);
-                    _isOndefense = false;
+                    isOnDefense = false;
                 }
                 break;
                 case Type.Flash:
@@ -837,13 +839,13 @@ public class WeaponHuman : WeaponBase
                 else
                 {
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "knife001_idle", 0.15f,1);
-                    _isOndefense = false;
+                    isOnDefense = false;
                 }
                 break;
                 case Type.Grenade:
                 if (!canFire) return this;
                 if (isOnReload) return this;
-                StartCoroutine("IEnum_throw");
+                StartCoroutine(IEnum_throw()); // by name it found no IEnum_throw without arguments, so nothing was thrown
                 break;
                 case Type.FpsFist:
                     StopCoroutine(co_autoMelee);
@@ -958,6 +960,8 @@ public class WeaponHuman : WeaponBase
     IEnumerator IEnum_meleeAttack(float _rayRadius,float _rayDist, float _delayBefore = 0.2f, float _rayDuration = 0.3f, float _delayAfter = 0.2f)
     {
         human.aSource.PlayOneShot(ac_fire);
+        // Each swing rolls its critical as a shot does (critcalRateVal was never set, so no blow was critical).
+        critcalRateVal = UnityEngine.Random.Range(0f, 1f) < crtChance.c ? crtRate.c : 1;
         yield return new WaitForSeconds(_delayBefore);
         if (UnityEngine.Random.Range(0f, 1f) < 0.4f)
         {
@@ -1159,9 +1163,8 @@ public class WeaponHuman : WeaponBase
         {
             canFire = false;
             isOnReload = true;
-            // Stops only a loop started by name; loops started from an IEnumerator instance in Use
-            // are not matched by this call.
-            StopCoroutine("IEnum_automaticFire");
+            // Stops the fire loop Use started (from an IEnumerator, so stopping it by name missed it).
+            if (cor_automaticFire != null) StopCoroutine(cor_automaticFire);
 
             if (human.isLocal)
             {
@@ -1238,19 +1241,20 @@ public class WeaponHuman : WeaponBase
                     {
                         yield return new WaitForSeconds(0.1f);
                     }
-                    // Same refill rule as the other branches: min(stack, capacity) - current
-                    // rounds. Example: stack 30, capacity 12, magazine 4 gives 8, so the magazine
-                    // ends at 12 and the stack at 22.
-                    float reloadingAmmoCnt = Mathf.Min(ammoS.q, magCapa.c) - ammoInMag.v;
+                    // The rounds the magazine can take, capped by what the stack holds: stack 30,
+                    // capacity 12, magazine 4 gives 8; stack 5, magazine 10 of 30 gives 5 (min(stack,
+                    // capacity) - magazine gave -5, moving rounds back to the stack).
+                    float reloadingAmmoCnt = Mathf.Min(ammoS.q, magCapa.c - ammoInMag.v);
                     ammoInMag.v += reloadingAmmoCnt;
                     ammoS.q -= (int)reloadingAmmoCnt;
+                    fpsAnim.speed = 1; // back from the reload speed, which was left on for every later motion
                     isOnReload = false;
                     canFire = true;
                 }
                 else
                 {
                     yield return new WaitForSeconds(1.5f);
-                    float reloadingAmmoCnt = Mathf.Min(ammoS.q, magCapa.c) - ammoInMag.v;
+                    float reloadingAmmoCnt = Mathf.Min(ammoS.q, magCapa.c - ammoInMag.v); // as above
                     ammoInMag.v += reloadingAmmoCnt;
                     ammoS.q -= (int)reloadingAmmoCnt;
                     isOnReload = false;

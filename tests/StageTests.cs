@@ -79,7 +79,7 @@ namespace Tests
 					Assert.Equal(("Rookie", 5), (p.s.name, p.s.l));
 					Assert.Equal("Lv.5 Rookie", p.uiMarkCtrl.displayedName);
 					Assert.Equal("Skin/survivor_urban", p.skin.path);
-					Assert.Equal(new[] { "rifle_m4", "pistol_p9", "knife_combat", "grenade_frag", "armor_vest" }, p.slots.Select(x => x.si.s.path));
+					Assert.Equal(new[] { "rifle_m4", "pistol_p9", "knife_combat", "grenade_frag", "armor_vest", "skill_battlecry" }, p.slots.Select(x => x.si.s.path));
 					Assert.Equal("rifle_m4", p.btnThings[0].s.path);
 					Assert.Equal(p.faction.ToString(), p.tag);
 					Assert.True(AtSpawnRoot(p, 0.1f));
@@ -163,6 +163,7 @@ namespace Tests
 		{
 			using (var play = Enter(new Play()))
 			{
+				GameManager.ins.StopCoroutine("IEnum_tdmAi");   // no bots: their guns would stop the runner in the middle of the field
 				PawnHuman p = Local;
 				Vector3 from = p.tr.position;
 				play.Run("key LeftShift 1");

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator: keeps parameters and the current state per layer (no clips, no root motion).
+// Stand-in for Unity's Animator: keeps parameters and the current state per layer (no clips; root motion only where the host gives a state one).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,7 +21,21 @@ namespace UnityEngine
         float speed_ = 1;
 
         public AnimatorCullingMode cullingMode { get; set; }
-        public Vector3 deltaPosition => Vector3.zero;
+        // Root motion: Unity reads it from the clips; here a state moves the body only where the host gave it a motion
+        // (StandIn.SetRootMotion): a velocity in the animator's frame, times a float parameter when one is named (a blend
+        // tree on it), over the last step of time; a looping state plays until another is entered.
+        Dictionary<int, (Vector3 velocity, int scaledBy, bool loop)> motions = new Dictionary<int, (Vector3, int, bool)>();
+        internal void SetMotion(string state, Vector3 velocity, string scaledBy, bool loop) => motions[StringToHash(state)] = (velocity, scaledBy == null ? 0 : StringToHash(scaledBy), loop);
+
+        public Vector3 deltaPosition
+        {
+            get
+            {
+                Sync();
+                if (!enabled || !gameObject.activeInHierarchy || !motions.TryGetValue(GetLayer(0).hash, out var m)) return Vector3.zero;
+                return transform.rotation * m.velocity * ((m.scaledBy == 0 ? 1f : GetFloat(m.scaledBy)) * Time.deltaTime * speed_);
+            }
+        }
 
         public float speed
         {
@@ -104,9 +118,16 @@ namespace UnityEngine
             {
                 if (l.name.Length == 0) continue;
                 l.time += dt * speed_;
-                if (l.time >= StateLength) { l.hash = 0; l.name = ""; l.time = 0; }
+                if (l.time >= StateLength && motions.TryGetValue(l.hash, out var m) && m.loop) l.time %= StateLength;
+                else if (l.time >= StateLength) { l.hash = 0; l.name = ""; l.time = 0; }
             }
         }
+    }
+
+    public static partial class StandIn
+    {
+        // what a state's clips would give: its root motion (Animator.deltaPosition), optionally scaled by a float parameter, looping or not
+        public static void SetRootMotion(Animator animator, string state, Vector3 velocity, string scaledBy = null, bool loop = false) => animator.SetMotion(state, velocity, scaledBy, loop);
     }
 
     public struct AnimatorStateInfo

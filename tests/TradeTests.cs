@@ -1,0 +1,298 @@
+using System;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using Xunit;
+
+namespace Tests
+{
+	// J22 inventory and trade, J23 item use, buffs, skills and stats, J30 the spectator's ad buff: the team death match stage, its
+	// trading post (locker, repair bench, ammo station), the general store and the inventory screen.
+	public class TradeTests
+	{
+		static PawnHuman Local => (PawnHuman)GameManager.ins.localCtrl;
+
+		// title, quick play, team death match; `dress` changes the saved pawn first, as an earlier game would have
+		static Play Enter(Action<PawnS> dress = null)
+		{
+			var play = new Play();
+			play.Run("wait 3");
+			dress?.Invoke(User.ins.s.pawnSs[0]);
+			play.Run("click btn_quickPlay", "click Team death match", "wait 12");
+			return play;
+		}
+
+		// the local pawn stands a step south of a thing of the trading post, facing it, and uses it through the interact button
+		static string Use(Play play, Vector3 thing)
+		{
+			Vector3 at = new Vector3(thing.x, 0f, thing.z - 1.5f);
+			Local.tr.position = at; Local.rg.position = at;
+			Local.tr.rotation = Quaternion.identity; Local.rg.rotation = Quaternion.identity;
+			return play.Run("wait 0.7", "click btn_interact", "wait 1");
+		}
+
+		static string Things() => string.Join(",", Local.s.thingSs.Select(t => t.path + "x" + t.q + "@" + t.slot));
+
+		static SlotItemS Thing(string path) => Resources.Load<Thing>(path).s.Duplicate();
+
+		// J22: the inventory opens on its tabs (the things, the skills, the character with its stats and journal) and closes; the
+		// pawn's input waits while it is open
+		[Fact]
+		public void InventoryOpensOnItsTabsAndCloses()
+		{
+			using (var play = Enter())
+			{
+				string shown = play.Run("click Inventory");
+				Assert.Contains("txt_playerGold (text): 100G", shown);
+				Assert.Contains("txt_playerInvenWeight (text): 12.82", shown);
+				Assert.Contains("li_slot(Clone)/txt_tpye #4 (text): Frag grenade equiped", shown);
+				Assert.Contains("slot_inventory/usi(Clone)/txt_name #3 (text): 9mm rounds", shown);
+				Assert.Contains("UiSlotItemDetail/txt_stat (text): Power : 24 | AtkInterval : 0.1 |", shown);
+				Assert.False(UiControl.ins.isUpdateLocalInput);
+
+				shown = play.Run("click tgl_skill");
+				Assert.Contains("li_slot(Clone)/txt_tpye (text): (gone)", shown);
+				Assert.Contains("slot_inventory/usi(Clone)/txt_name (text): (gone)", shown);
+				shown = play.Run("click tgl_character");
+				Assert.Contains("UiSlotItemDetail/txt_name (text): Survivor", shown);
+				Assert.Contains("UiSlotItemDetail/txt_stat (text): 0 kills | 0 death", shown);
+				Assert.Contains("li_stat(Clone)/txt_stat #5 (text): Strength : 10", shown);
+				shown = play.Run("click tgl_inventory");
+				Assert.Contains("li_slot(Clone)/txt_tpye (text): M4 rifle equiped", shown);
+
+				shown = play.Run("click Close");
+				Assert.Contains("txt_playersName (text): (gone)", shown);
+				Assert.True(UiControl.ins.isUpdateLocalInput);
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J22: the locker's things and the pawn's move both ways by drag and drop: part of a stack (the slider) and then the rest,
+		// which leaves its slot; food taken fills the empty slot of its kind; what is too heavy is refused; the locker keeps what it got
+		[Fact]
+		public void LockerTradesBothWaysSplitsStacksRefusesTooHeavyAndEquipsWhatArrives()
+		{
+			using (var play = Enter())
+			{
+				string shown = Use(play, StageTrade.locker);
+				Assert.Contains("txt_othersName (text): Locker", shown);
+				Assert.Contains("slot_others/usi(Clone)/txt_name #3 (text): Old helmet", shown);
+
+				shown = play.Run("drag slot_inventory/Frag grenade slot_others");
+				Assert.Contains("txt_popupSlideVal (text): 3", shown);
+				play.Run("slide slider_popupSlide 1", "click btn_popupSlideYes", "wait 0.2");
+				Assert.Equal("2", play.Text("btn_shortCut3/txt_ammo"));
+				play.Run("drag slot_inventory/Frag grenade slot_others", "click btn_popupSlideYes");
+				Assert.DoesNotContain("grenade_frag", Things());
+				Assert.Null(Local.slots[3].si);
+				Assert.Null(play.Text("btn_shortCut3/txt_name"));
+
+				play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupSlideYes", "wait 0.2");
+				Assert.Equal(("Canned food", "3"), (play.Text("btn_shortCut3/txt_name"), play.Text("btn_shortCut3/txt_ammo")));
+				Assert.Equal("food_can", Local.slots[3].si.s.path);
+
+				Assert.Contains("txt_toast (text): Weight exceeded.", play.Run("drag slot_others/Generator slot_inventory"));
+				Assert.DoesNotContain("generator", Things());
+				Assert.Contains("txt_playerInvenWeight (text): 14.02 / 50KG", play.Run("drag slot_others/Old helmet slot_inventory"));
+				Assert.Contains("helmet_oldx1@1000", Things());
+
+				// closed and opened again, the locker has the grenades and the generator
+				play.Run("click Close");
+				shown = Use(play, StageTrade.locker);
+				Assert.Contains("slot_others/usi(Clone)/txt_name (text): Generator", shown);
+				Assert.Contains("slot_others/usi(Clone)/txt_quantity #2 (text): X3", shown);
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J22: the general store sells and buys only on Yes: too little gold refuses, No leaves gold and things as they were
+		[Fact]
+		public void StoreBuysAndSellsOnlyOnYes()
+		{
+			using (var play = Enter())
+			{
+				Assert.Contains("txt_othersName (text): General store", play.Run("click Shop"));
+				Assert.Contains("txt_toast (text): Not enough gold", play.Run("drag slot_others/Plated vest slot_inventory"));
+				string before = Things();
+				Assert.Contains("txt_popupYesNo (text): buy?", play.Run("drag slot_others/Canned food slot_inventory"));
+				play.Run("click btn_popupNo");
+				Assert.Equal((100f, before), (User.ins.csd.gold, Things()));
+
+				play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupYes");
+				Assert.Equal((80f, "80G"), (User.ins.csd.gold, play.Text("txt_playerGold")));
+				Assert.Contains("food_canx1@1000", Things());
+
+				Assert.Contains("txt_popupYesNo (text): sell?", play.Run("drag slot_inventory/P9 pistol slot_others"));
+				play.Run("click btn_popupNo");
+				Assert.Equal((80f, "pistol_p9"), (User.ins.csd.gold, Local.slots[1].si.s.path));
+				Assert.Same(Local, Local.s.thingSs.First(t => t.path == "pistol_p9").owner);
+
+				play.Run("drag slot_inventory/P9 pistol slot_others", "click btn_popupYes");
+				Assert.Equal(140f, User.ins.csd.gold);
+				Assert.DoesNotContain("pistol_p9", Things());
+				Assert.Null(Local.slots[1].si);
+				Assert.Null(play.Text("btn_shortCut1/txt_name"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J22: a worn helmet is repaired at the bench for 100 gold, then dumped out of the inventory onto the ground before the pawn;
+		// the ammo station fills the rifle's magazine and reserve
+		[Fact]
+		public void BenchRepairsForGoldDumpedThingsLieInTheWorldAndTheAmmoStationRefills()
+		{
+			using (var play = Enter(s => s.thingSs.Add(Thing("helmet_old"))))
+			{
+				Use(play, StageTrade.bench);
+				Assert.Contains("Condition : 35 ( - 65 )", play.Run("click Old helmet"));
+				string shown = play.Run("click btn_repair");
+				Assert.Contains("txt_playerGold (text): 0G", shown);
+				Assert.Contains("Condition : 100 |", shown);
+				Assert.Equal(0f, User.ins.csd.gold);
+
+				play.Run("click Close", "click Inventory", "click Old helmet");
+				Assert.Contains("txt_playerInvenWeight (text): 12.82", play.Run("click btn_dump", "wait 1"));
+				Assert.DoesNotContain("helmet_old", Things());
+				Thing dumped = UnityEngine.Object.FindObjectsOfType<Thing>().Single(t => t.name == "helmet_old(Clone)");
+				Assert.InRange(Vector3.Distance(dumped.transform.position, Local.tr.position + Local.tr.forward * 1.5f), 0f, 1f);
+
+				var rifle = (WeaponBase)Local.slots[0].si;
+				rifle.ammoS.q = 7; rifle.s.datas[0].v = 3; // as shots would leave them
+				play.Run("click Close", "wait 0.2");
+				Assert.Equal("3/7", play.Text("btn_shortCut0/txt_ammo"));
+				Use(play, StageTrade.ammoStation);
+				Assert.Equal("30/120", play.Text("btn_shortCut0/txt_ammo"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J23: food eaten from the shortcut bar heals 5 a second five times with its icon counting down; while it cools down it
+		// cannot be eaten, after that it can
+		[Fact]
+		public void FoodHealsOverTimeWithItsIconAndCoolsDown()
+		{
+			Action<PawnS> food = s =>
+			{
+				SlotItemS can = Thing("food_can");
+				(can.slot, can.q) = (3, 3);
+				s.thingSs[s.thingSs.FindIndex(t => t.slot == 3)] = can;
+			};
+			using (var play = Enter(food))
+			{
+				play.Run("wait 5"); // the cooldown a thing starts its round with
+				Local.hp.c = 50f; // as a hit would leave it
+				Assert.Contains("uiBuffIcon(Clone)/txt_remainT (text): 4", play.Run("click btn_shortCut3", "wait 0.2"));
+				Assert.Equal(("2", 1), (play.Text("btn_shortCut3/txt_ammo"), Local.buffs.Count));
+				play.Run("wait 1.2");
+				Assert.InRange(Local.hp.c, 56f, 57f);
+				play.Run("click btn_shortCut3", "wait 0.2");
+				Assert.Equal("2", play.Text("btn_shortCut3/txt_ammo"));
+
+				string shown = play.Run("wait 5");
+				Assert.Contains("uiBuffIcon(Clone)/txt_remainT (text): (gone)", shown);
+				Assert.Contains("btn_shortCut3/img_coolTime (bar): 0.00", shown);
+				Assert.InRange(Local.hp.c, 80f, 82f); // 25 from the food and 1 a second from regeneration
+				Assert.Empty(Local.buffs);
+				play.Run("click btn_shortCut3", "wait 0.2");
+				Assert.Equal(("1", 1), (play.Text("btn_shortCut3/txt_ammo"), Local.buffs.Count));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J23: the battle cry socketed in the rifle is on the bar while the rifle is in hand; used, it shouts and cools down for
+		// eight seconds, refusing a second use meanwhile
+		[Fact]
+		public void SkillSocketedInTheWeaponInHandIsUsedFromTheBarAndCoolsDown()
+		{
+			using (var play = Enter())
+			{
+				Assert.Equal("Battle cry", play.Text("btn_shortCut4/txt_name"));
+				play.Run("click btn_shortCut4");
+				Assert.True(Local.anim.GetCurrentAnimatorStateInfo(0).IsName("Shout"));
+				var skill = (Skill)Local.slots[5].si;
+				Assert.False(skill.isCoolTimeEnd);
+				play.Run("wait 4");
+				float left = skill.s.statSs.Get(StatType.CoolTime).c;
+				Assert.InRange(left, 3f, 6f); // the game counts it down 0.1 every 0.1 s or more
+				Local.anim.Play("Idle");
+				play.Run("click btn_shortCut4");
+				Assert.False(Local.anim.GetCurrentAnimatorStateInfo(0).IsName("Shout"));
+				Assert.Equal(left, skill.s.statSs.Get(StatType.CoolTime).c, 1);
+				play.Run("wait 7.5");
+				Assert.True(skill.isCoolTimeEnd);
+
+				play.Run("click btn_shortCut1", "wait 2");
+				Assert.Null(play.Text("btn_shortCut4/txt_name"));
+				play.Run("click btn_shortCut0", "wait 2");
+				Assert.Equal("Battle cry", play.Text("btn_shortCut4/txt_name"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J23: the urban skin's grade multiplies the pawn's hp and its option the hp regeneration; the desert rifle's grade
+		// multiplies its power and its option shortens its attack interval; the stat list and the detail show them
+		[Fact]
+		public void SkinAndItemOptionsChangeTheComputedStatsTheListsShow()
+		{
+			Action<PawnS> dress = s =>
+			{
+				s.skinIdx = 1;
+				SlotItemS rifle = s.thingSs.First(t => t.slot == 0), desert = s.thingSs.First(t => t.skinS.na == "rifle_m4_desert");
+				(rifle.slot, rifle.btn, desert.slot, desert.btn) = (1000, -1, 0, 0);
+			};
+			using (var play = Enter(dress))
+			{
+				Assert.Equal(105f, Local.hp.m, 3);
+				Assert.Equal(1.5f, Local.s.statSs.Get(StatType.HpRegen).c, 3);
+				SlotItemS rifle = Local.slots[0].si.s;
+				Assert.Equal("rifle_m4_desert", rifle.skinS.na);
+				Assert.Equal(25.2f, rifle.statSs.Get(StatType.Power).c, 3);
+				Assert.Equal(0.09f, rifle.statSs.Get(StatType.AtkInterval).c, 3);
+
+				Assert.Contains("UiSlotItemDetail/txt_stat (text): Power : 25.2 | AtkInterval : 0.09 ( - 0.01 ) |", play.Run("click Inventory", "click li_slot(Clone)/M4 rifle"));
+				string shown = play.Run("click tgl_character");
+				Assert.Contains("li_stat(Clone)/txt_stat (text): Hp : 105", shown);
+				Assert.Contains("li_stat(Clone)/txt_stat #2 (text): HpRegen : 1.5", shown);
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J30: dead and watching the killer, the ad for the revenge buff fails with the ads stand-in (the game's own message); when a
+		// test makes the next ad finish, the buff marks the killer after the respawn, and the mark goes a minute later
+		[Fact]
+		public void SpectatorsAdBuffFailsWithoutAnAdAndAFinishedAdMarksTheKillerForAMinute()
+		{
+			using (var play = Enter())
+			{
+				while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
+				var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
+				bot.ai.enabled = false;
+				bot.ai.StopAllCoroutines();
+				void KilledByTheBot()
+				{
+					bot.tr.position = Local.tr.position - Local.tr.forward * 3f;
+					play.Run("wait 0.2");
+					var box = Local.body.GetComponentsInChildren<ActorHitBox>().First(b => b.name == "hitBox_chest");
+					Vector3 front = box.transform.root.forward;
+					PoolManager.ins.GetShot(Resources.Load<Ammo>("ammo_556").p_shot, box.transform.position + front, Quaternion.LookRotation(-front))
+						.Init(new DmgInfo { dmg = 500f, from = bot, speed = 400f, crtRate = 1f, offensePoint = 10f });
+					play.Run("wait 6.5");
+					Assert.Equal("Lv.1 AI killed you.", play.Text("freeCam/txt_name"));
+				}
+
+				KilledByTheBot();
+				string shown = play.Run("click btn_buffByAd", "wait 6");
+				Assert.Contains("txt_toast (text): Ads failed.", shown);
+				Assert.DoesNotContain("uiMark_enemyTarget", shown);
+
+				KilledByTheBot();
+				Advertisement.StandInNextResult = ShowResult.Finished;
+				Assert.Contains("txt_toast (text): Buff will be applied at next respawn.", play.Run("click btn_buffByAd"));
+				Assert.Contains("uiMark_enemyTarget(Clone)/uiRootGo/txt_targetName (text): Lv.1 AI", play.Run("wait 5"));
+				Assert.Contains("uiMark_enemyTarget(Clone)/uiRootGo/txt_targetName (text): (gone)", play.Run("wait 60"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+	}
+}
