@@ -397,7 +397,7 @@ namespace Host
 
 		static AudioClip Clip(string name) => Resources.Load<AudioClip>("Sounds/" + name);
 
-		// a car for the lobby showroom, the race and the stage: rigidbody, box, view, engine sound source, a mesh that is its body
+		// a car for the lobby showroom, the race and the stage: rigidbody, box, view (its state synced by RideCarNet), engine sound source, a mesh that is its body
 		// (it trails the car while driven), no weapons of its own, the camera behind it (its root turns on when the car takes the
 		// controls) and the point the rider gets out at; maxSpeed in metres a second
 		static RideCar Ride(string name, string en, string ko, string descEn, string descKo, float maxSpeed, params StatR[] stats)
@@ -419,6 +419,7 @@ namespace Host
 			meshRoot.SetParent(go.transform, false);
 			Mesh(meshRoot, name, null);
 			Set(ride, "meshRoot", meshRoot);
+			go.AddComponent<RideCarNet>();
 			ride.body = meshRoot.gameObject.AddComponent<BodyCreature>();
 			ride.body.tr = meshRoot;
 			Set(ride, "slotItems", new List<SlotItem>());

@@ -9,7 +9,7 @@ namespace Host
 {
 	// The team death match stage's yard south of the spawns (away from the bots' roaming lines), J26 and J27: an armed jeep the
 	// pawn boards through its door (a heat-limited machine gun and a cannon with a magazine, the ride's hud with its fire and get
-	// out buttons); a turntable, a lift on a 2D spline, a jump pad launching onto a cushion and a dash pad; spikes, a pendulum
+	// out buttons); a turntable, a lift on a 2D spline, a jump pad throwing a pawn that lands on it towards a cushion, and a dash pad; spikes, a pendulum
 	// and a mine; each team's healing zone, a gate its trigger opens, a pool with a floating crate and an acid pit (the dead zone).
 	// Moving and solid parts carry kinematic rigidbodies and triggers sit on Ignore Raycast, so none is a bot's roaming point
 	// or stops a shot; the pool is on the Water layer.
@@ -34,7 +34,7 @@ namespace Host
 			Jeep(yard, Hud(canvas, control));
 			Platforms(yard);
 			Traps(yard);
-			Zones(yard, canvas);
+			Zones(yard);
 			Pool(yard);
 		}
 
@@ -170,8 +170,9 @@ namespace Host
 
 			Transform pad = Volume(yard, "jumpPad", jumpPadAt, new Vector3(2f, 0.3f, 2f));
 			var jump = pad.gameObject.AddComponent<PlatformJump>();
-			Set(jump, "jumpDirRoot", Child(pad, "jumpDir", Vector3.zero));
-			((Transform)Get(jump, "jumpDirRoot")).rotation = Quaternion.Euler(-70f, 180f, 0f);
+			Transform dir = Child(pad, "jumpDir", Vector3.zero);
+			dir.rotation = Quaternion.Euler(-70f, 180f, 0f);
+			Set(jump, "jumpDirRoot", dir);
 			Set(jump, "jumpVelY", 20f);
 			Volume(yard, "cushion", cushionAt, new Vector3(4f, 1.5f, 4f)).gameObject.AddComponent<PlatformCusion>().cusionFactor = 75f;
 			var dash = Volume(yard, "dashPad", dashPadAt, new Vector3(2f, 0.3f, 2f)).gameObject.AddComponent<PlatformForceAnim>();
@@ -194,8 +195,9 @@ namespace Host
 
 			Explosion blast = null;
 			StandIn.BuildPrefabs(() => blast = Blast("explosion_mine", 3f));
-			Volume(yard, "mine", mineAt, new Vector3(0.8f, 0.2f, 0.8f)).gameObject.AddComponent<TrapMine>().explosion = blast;
-			yard.Find("mine").GetComponent<TrapMine>().dmg = 40f;
+			var mine = Volume(yard, "mine", mineAt, new Vector3(0.8f, 0.2f, 0.8f)).gameObject.AddComponent<TrapMine>();
+			mine.explosion = blast;
+			mine.dmg = 40f;
 		}
 
 		static void Hurts(Transform t, float dmg, float force)
@@ -208,7 +210,7 @@ namespace Host
 
 		// each team's healing zone (its tag: hp regeneration ten times while inside), a trigger that opens the gate for either team,
 		// and the acid pit
-		static void Zones(Transform yard, Transform canvas)
+		static void Zones(Transform yard)
 		{
 			if (!GameInfo.ins.buffs.Exists(b => b.type == HealBuff))
 			{
@@ -305,7 +307,6 @@ namespace Host
 				if (t.GetField(name, Filler.Fields | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
 			throw new MissingFieldException(o.GetType().Name, name);
 		}
-		static object Get(object o, string field) => Field(o, field).GetValue(o);
 		static void Set(object o, string field, object value) => Field(o, field).SetValue(o, value);
 	}
 }

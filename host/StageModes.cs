@@ -14,7 +14,7 @@ namespace Host
 	// Race: the waiting list the local ride is made through and the race ranking.
 	static class StageModes
 	{
-		public const string Creature = "Creatures/ghoul", Box = "Containers/box_wood", Target = "target_dummy";
+		public const string Creature = "Creatures/ghoul", Box = "Containers/box_wood", Target = "target_dummy", RelicStage = "relic_ruins";
 
 		public static void Register()
 		{
@@ -25,7 +25,7 @@ namespace Host
 				LootBox();
 				BattleRoyal(Stage("br_island"));
 				Waves(Stage("wave_camp"), (2, 1), (3, 2));
-				Relics(Stage("relic_ruins"));
+				Relics(Stage(RelicStage));
 				Tutorial(Stage("tuto_base"));
 			});
 		}
@@ -35,15 +35,12 @@ namespace Host
 
 		public static void Build(Stages.Info info, Transform canvas)
 		{
-			var gm = UnityEngine.Object.FindObjectOfType<GameManager>();
-			gm.deadCreatures = new List<Controllable>();
-			switch (info.mode)
-			{
-				case global::Stage.Mode.BattleRoyal: BattleRoyalScene(canvas); break;
-				case global::Stage.Mode.Race: RaceScene(canvas); break;
-				case global::Stage.Mode.Tutorial: StageClear(canvas); StageQuest(canvas); Marks(canvas, UiMark.Type.Object); break;
-				case global::Stage.Mode.Wave: Marks(canvas, UiMark.Type.Objective); break;
-			}
+			// the pool of dead creatures, a serialized list (which Unity never leaves null)
+			UnityEngine.Object.FindObjectOfType<GameManager>().deadCreatures = new List<Controllable>();
+			if (info.mode == global::Stage.Mode.BattleRoyal) BattleRoyalScene(canvas);
+			if (info.mode == global::Stage.Mode.Race) RaceScene(canvas);
+			if (info.mode == global::Stage.Mode.Tutorial) { StageClear(canvas); StageQuest(canvas); Marks(canvas, UiMark.Type.Object); }
+			if (info.name == RelicStage) Marks(canvas, UiMark.Type.Objective);
 		}
 
 		// ---- battle royale ----
@@ -101,13 +98,12 @@ namespace Host
 			Transform places = Child(sceneBase.transform, "sceneActors", Vector3.zero);
 			places.gameObject.SetActive(false);
 			Set(sceneBase, "sceneActorsRoot", places);
-			var template = Resources.Load<Container>(Box);
 			sceneBase.sceneActors = new[] { new Vector3(-40f, 0f, 8f), new Vector3(-20f, 0f, -8f), new Vector3(-30f, 0f, 20f), new Vector3(-45f, 0f, -15f) }.Select((p, i) =>
 			{
 				var c = new GameObject("box" + i).AddComponent<Container>();
 				c.transform.SetParent(places, false);
 				c.transform.position = p;
-				c.path = template.path;
+				c.path = Box;
 				c.thingSs = new List<SlotItemS>();
 				return (Actor)c;
 			}).ToList();
@@ -135,10 +131,8 @@ namespace Host
 			hitBox.AddComponent<ActorHitBox>();
 			var mark = Child(go.transform, "uiMark", Vector3.zero).gameObject.AddComponent<UiMarkController>();
 			mark.markOffsetY = 1.9f;
-			mark.type = UiMark.Type.Enemy;
 
 			var ghoul = go.AddComponent<PawnCreature>();
-			ghoul.tr = go.transform; ghoul.rg = go.GetComponent<Rigidbody>(); ghoul.pView = go.GetComponent<PhotonView>();
 			ghoul.path = Creature;
 			ghoul.fullName = new JLang.Data("Ghoul", "구울");
 			ghoul.description = new JLang.LongData("It spits acid at whatever it hunts.", "사냥감에게 산성액을 뱉습니다.");
@@ -154,7 +148,7 @@ namespace Host
 			Set(ghoul, "detectMode", Detector.Mode.ClosestInExposedCtrls);
 			Set(ghoul, "attacks", new[] { new PawnCreature.Attack
 			{
-				ani = "spit", attackDist = 8f, chance = 1f, dmg = 8f, knockBack = 1f, rayDelay = 0.4f, endDelay = 1.2f,
+				ani = "spit", attackDist = 8f, chance = 1f, dmg = 8f, rayDelay = 0.4f, endDelay = 1.2f,
 				firePos = Child(go.transform, "firePos", new Vector3(0f, 1f, 0.7f)), p_shot = spit,
 			} });
 			JMethod.ChangeTagsRecursively(go.transform, "H");
@@ -202,8 +196,6 @@ namespace Host
 			var mark = t.gameObject.AddComponent<UiMarkController>();
 			mark.type = UiMark.Type.Objective; mark.markOffsetY = 2.5f;
 			var relic = t.gameObject.AddComponent<Relic>();
-			relic.tr = t;
-			relic.path = "relic";
 			relic.fullName = new JLang.Data("Relic", "유물");
 			relic.icon = Resources.Load<Sprite>("Icons/relic");
 			relic.hp = new StatS { t = StatType.Hp, c = 200f };
@@ -221,7 +213,7 @@ namespace Host
 			var burst = new GameObject("burst_wood", typeof(ParticleSystem)).transform;
 			Destroyable target = TrainingTarget(null, 0, Vector3.zero, debris, burst);
 			StandIn.RegisterResource(Target, target);
-			Destroyable[] targets = new[] { new Vector3(-20f, 0f, -6f), new Vector3(-20f, 0f, 0f), new Vector3(-20f, 0f, 6f) }
+			Destroyable[] targets = new[] { new Vector3(-20f, 0f, -2f), new Vector3(-20f, 0f, 2f), new Vector3(-20f, 0f, 6f) }
 				.Select((p, i) => TrainingTarget(stage.transform, i, p, debris, burst)).ToArray();
 			var quest = Child(stage.transform, "stageQuest", Vector3.zero).gameObject.AddComponent<Quest>();
 			quest.id = 1001;
@@ -247,7 +239,6 @@ namespace Host
 			var mark = t.gameObject.AddComponent<UiMarkController>();
 			mark.type = UiMark.Type.Object; mark.markOffsetY = 2.3f;
 			var target = t.gameObject.AddComponent<Destroyable>();
-			target.tr = t;
 			target.path = Target;
 			target.fullName = new JLang.Data("Training target", "훈련용 표적");
 			target.icon = Resources.Load<Sprite>("Icons/" + Target);

@@ -64,6 +64,7 @@ namespace Tests
 
 				var enemy = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.faction != Local.faction);
 				enemy.ai.enabled = false;
+				enemy.ai.StopAllCoroutines();
 				enemy.tr.position = jeep.tr.position + jeep.tr.forward * 15f;
 				enemy.rg.velocity = Vector3.zero;
 				play.Run("wait 0.3");

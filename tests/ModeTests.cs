@@ -141,7 +141,7 @@ namespace Tests
 				Hit(Local, null, 1000f);
 				Assert.Contains("txt_msg (text): All players Die (10)", play.Run("wait 0.5"));
 				Assert.Equal(GameManager.Result.LoseSurvive, GameManager.ins.result);
-				play.Run("wait 9");
+				play.Run("wait 10");
 				Assert.Equal((GameManager.State.Finish, "Failed"), (GameManager.ins.state, play.Text("txt_titleBar")));
 				Assert.Empty(StandIn.errors);
 			}
@@ -219,6 +219,7 @@ namespace Tests
 				Hit(targets[0], Local, 40f);
 				play.Run("wait 0.1");
 				Assert.True(targets[0] == null);
+				Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "burst_wood(Clone)");
 				Assert.Equal("Training target 1/3", QuestManager.ins.GetKillDescription(Local));
 
 				Hit(targets[1], Local, 90f);
