@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -284,29 +285,7 @@ namespace Host
 			return go.transform;
 		}
 
-		static Transform Child(Transform parent, string name, Vector3 localPos)
-		{
-			var t = new GameObject(name).transform;
-			t.SetParent(parent, false);
-			t.localPosition = localPos;
-			return t;
-		}
-
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
 		static StatR R(StatType t, float i) => new StatR { t = t, i = i };
 
-		static FieldInfo Field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-				if (t.GetField(name, Filler.Fields | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-		static void Set(object o, string field, object value) => Field(o, field).SetValue(o, value);
 	}
 }

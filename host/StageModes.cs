@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -330,26 +331,5 @@ namespace Host
 			});
 		}
 
-		static Transform Child(Transform parent, string name, Vector3 localPos)
-		{
-			var t = new GameObject(name).transform;
-			t.SetParent(parent, false);
-			t.localPosition = localPos;
-			return t;
-		}
-
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
-		static void Set(object o, string field, object value)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-				if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) { f.SetValue(o, value); return; }
-			throw new MissingFieldException(o.GetType().Name, field);
-		}
 	}
 }

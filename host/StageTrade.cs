@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -300,21 +301,6 @@ namespace Host
 			foreach (Component c in parts) c.transform.SetParent(parent, false);
 		}
 
-		static Text Text(string name, Transform parent) => Ui(name, parent, typeof(Text)).GetComponent<Text>();
-
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
-		static FieldInfo Field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType) if (t.GetField(name, Filler.Fields | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-		static object Get(object o, string field) => Field(o, field).GetValue(o);
 		static void Set(object o, params object[] fieldsAndValues)
 		{
 			for (int i = 0; i < fieldsAndValues.Length; i += 2) Field(o, (string)fieldsAndValues[i]).SetValue(o, fieldsAndValues[i + 1]);

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -88,11 +89,5 @@ namespace Host
 			return go;
 		}
 
-		static void Set(object o, string field, object value)
-		{
-			for (System.Type t = o.GetType(); t != null; t = t.BaseType)
-				if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) { f.SetValue(o, value); return; }
-			throw new System.MissingFieldException(o.GetType().Name, field);
-		}
 	}
 }

@@ -64,27 +64,27 @@ namespace Host
 			Block(root, "shelf", new Vector3(herb0.x + 7f, 0.55f, 35.2f), new Vector3(15f, 1.1f, 0.6f));
 			Thing[] herbs = { Place(root, Resources.Load<Thing>("herb"), herb0), Place(root, Resources.Load<Thing>("herb"), herb1) };
 			Thing keyThing = Place(root, Resources.Load<Thing>("key_shed"), key);
-			foreach (Thing t in herbs.Append(keyThing)) Interactable(t.gameObject, new Size(0.3f), Take(t));
+			foreach (Thing t in herbs.Append(keyThing)) Interactable(t.gameObject, 0.3f, Take(t));
 
 			var crateRg = Block(root, "crate_wood", crate, new Vector3(0.5f, 0.5f, 0.5f)).gameObject.AddComponent<Rigidbody>();
 			crateRg.isKinematic = true;
-			Interactable(crateRg.gameObject, null, new Interaction.Hold { offsetFromCam = 2f });
-			Interactable(Block(root, "board_notice", notice, new Vector3(0.8f, 0.6f, 0.1f)).gameObject, null, new Interaction.Investigate { requiredTime = 1.5f });
-			Interactable(Block(root, "valve_steam", valve, new Vector3(0.4f, 0.4f, 0.2f)).gameObject, null, new Interaction.Serise { requiredTime = 0.5f, itrs = new Interaction[0] });
+			Interactable(crateRg.gameObject, 0f, new Interaction.Hold { offsetFromCam = 2f });
+			Interactable(Block(root, "board_notice", notice, new Vector3(0.8f, 0.6f, 0.1f)).gameObject, 0f, new Interaction.Investigate { requiredTime = 1.5f });
+			Interactable(Block(root, "valve_steam", valve, new Vector3(0.4f, 0.4f, 0.2f)).gameObject, 0f, new Interaction.Serise { requiredTime = 0.5f, itrs = new Interaction[0] });
 
 			Transform lamp = Block(root, "lamp_post", new Vector3(lampSwitch.x, 1.5f, 37f), new Vector3(0.2f, 3f, 0.2f));
 			var light = new GameObject("lamp_light", typeof(Light)).AddComponent<PointLightFliker>();
 			light.transform.SetParent(lamp, false);
 			light.transform.localPosition = new Vector3(0f, 1.6f, 0f);
-			Interactable(Block(root, "switch_lamp", lampSwitch, new Vector3(0.3f, 0.4f, 0.1f)).gameObject, null,
+			Interactable(Block(root, "switch_lamp", lampSwitch, new Vector3(0.3f, 0.4f, 0.1f)).gameObject, 0f,
 				new Interaction.ToggleGameobjects { requiredTime = 0.3f, gos = new[] { light.gameObject }, isOn = true });
-			Interactable(Block(root, "switch_flicker", flickerSwitch, new Vector3(0.3f, 0.4f, 0.1f)).gameObject, null,
+			Interactable(Block(root, "switch_flicker", flickerSwitch, new Vector3(0.3f, 0.4f, 0.1f)).gameObject, 0f,
 				new Interaction.ToggleMonobehaviors { requiredTime = 0.3f, mbs = new MonoBehaviour[] { light }, isOn = true });
 			GameObject bars = Block(root, "gate_bars", new Vector3(lever.x, 1.5f, 39f), new Vector3(3f, 3f, 0.2f)).gameObject;
 			var gate = new Interaction.ToggleUnityEvent { requiredTime = 0.5f, e_onOn = new UnityEvent<Interactable>(), e_onOff = new UnityEvent<Interactable>() };
 			StandIn.Wire(gate.e_onOn, bars, "SetActive", false);
 			StandIn.Wire(gate.e_onOff, bars, "SetActive", true);
-			Interactable(Block(root, "lever_gate", lever, new Vector3(0.2f, 0.5f, 0.2f)).gameObject, null, gate);
+			Interactable(Block(root, "lever_gate", lever, new Vector3(0.2f, 0.5f, 0.2f)).gameObject, 0f, gate);
 
 			Transform ammo = Block(root, "box_ammo", ammoBox, new Vector3(0.6f, 0.4f, 0.4f));
 			var container = ammo.gameObject.AddComponent<Container>();
@@ -93,7 +93,7 @@ namespace Host
 			container.thingInfos = new List<ThingInfo>();
 			container.thingSs = new List<SlotItemS>();
 			container.fullName = new JLang.Data("Ammo box", "탄약 상자");
-			Interactable(ammo.gameObject, null, new Interaction.Action { requiredTime = 1f, overridedTitle = new JLang.Data("Refill ammo", "탄약 보충") });
+			Interactable(ammo.gameObject, 0f, new Interaction.Action { requiredTime = 1f, overridedTitle = new JLang.Data("Refill ammo", "탄약 보충") });
 
 			Instantiate(Resources.Load<Destroyable>("scarecrow"), root, scarecrow, 180f);
 			Door(root);
@@ -103,11 +103,11 @@ namespace Host
 			portalGo.AddComponent<Portal>().stages = Stages.all.Where(s => s.name != StageName && s.mode != Stage.Mode.Tutorial).Select(s => Resources.Load<Stage>("Stages/" + s.name)).ToList();
 			portalGo.layer = InteractLayer;
 
-			Quest(root, stage.transform, elderNpc, wellTr);
+			Quest(root, elderNpc, wellTr);
 		}
 
 		// the elder's quest: reach the well, talk to the smith, gather two herbs, destroy the scarecrow, bring the herbs to the elder
-		static void Quest(Transform root, Transform stage, Interactable caster, Transform wellTr)
+		static void Quest(Transform root, Interactable caster, Transform wellTr)
 		{
 			var quest = new GameObject("quest_herbs").AddComponent<Quest>();
 			quest.transform.SetParent(root, false);
@@ -150,19 +150,18 @@ namespace Host
 			go.transform.localRotation = Quaternion.Euler(0f, yaw, 0f);
 			var capsule = go.GetComponent<CapsuleCollider>();
 			capsule.height = 1.8f; capsule.radius = 0.35f; capsule.center = new Vector3(0f, 0.9f, 0f);
-			return Interactable(go, null, interactions);
+			return Interactable(go, 0f, interactions);
 		}
 
-		static Interactable Interactable(GameObject go, Size size, params Interaction[] interactions)
+		// on the interaction layer, with a box of that size where it has no collider
+		static Interactable Interactable(GameObject go, float box, params Interaction[] interactions)
 		{
 			go.layer = InteractLayer;
-			if (size != null && !go.GetComponent<Collider>()) go.AddComponent<BoxCollider>().size = Vector3.one * size.v;
+			if (box > 0f) go.AddComponent<BoxCollider>().size = Vector3.one * box;
 			var i = go.AddComponent<Interactable>();
 			i.interactions = interactions.ToList();
 			return i;
 		}
-
-		class Size { public float v; public Size(float v) { this.v = v; } }
 
 		static Interaction.Take Take(Thing t) => Set(new Interaction.Take { requiredTime = 0.5f }, "thing", t);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -280,23 +281,10 @@ namespace Host
 			}).ToArray();
 		}
 
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
 		static void Hide(Component c, params string[] fields)
 		{
 			foreach (string f in fields) ((Component)Get(c, f)).gameObject.SetActive(false);
 		}
 
-		static System.Reflection.FieldInfo Field(object o, string name)
-		{
-			for (Type t = o.GetType(); ; t = t.BaseType) if (t.GetField(name, Filler.Fields) is System.Reflection.FieldInfo f) return f;
-		}
-		static object Get(object o, string field) => Field(o, field).GetValue(o);
-		static void Set(object o, string field, object value) => Field(o, field).SetValue(o, value);
 	}
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -79,14 +80,5 @@ namespace Host
 			return li;
 		}
 
-		static Button Btn(string name, Transform parent)
-		{
-			var go = new GameObject(name, typeof(RectTransform), typeof(Button));
-			go.transform.SetParent(parent, false);
-			return go.GetComponent<Button>();
-		}
-
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, Filler.Fields).SetValue(o, value);
-		static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, Filler.Fields).GetValue(o);
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -153,15 +154,5 @@ namespace Host
 			otherItems = items.Select(i => new UiGamble.Item { grade = (Grade)i.g, skin = Resources.Load<Skin>("Skin/" + i.skin) }).ToList(),
 		};
 
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
-		static Button Btn(string name, Transform parent) => Ui(name, parent, typeof(Button)).GetComponent<Button>();
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, Filler.Fields).SetValue(o, value);
-		static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, Filler.Fields).GetValue(o);
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -34,10 +35,10 @@ namespace Host
 			Set(g, "uiGoldBurst", GoldBurst(g.transform));
 			Set(g, "iapItems", packs.Select(p =>
 			{
-				Button b = Btn("btn_" + p.sku, root, g, p.sku);
+				Button b = PackBtn("btn_" + p.sku, root, g, p.sku);
 				return new UiGetGold.IapItem { sku = p.sku, gold = p.gold, txt_price = Ui("txt_price", b.transform, typeof(Text)).GetComponent<Text>() };
 			}).ToList());
-			Btn("btn_" + adSku, root, g, adSku);
+			PackBtn("btn_" + adSku, root, g, adSku);
 			StandIn.Wire(Btn("btn_back", root).onClick, g, "Hide");
 			g.gameObject.SetActive(true);
 		}
@@ -76,24 +77,13 @@ namespace Host
 			StandIn.Wire(Btn("btn_preference", canvas).onClick, p, "Toggle");
 		}
 
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
-		static Button Btn(string name, Transform parent) => Ui(name, parent, typeof(Button)).GetComponent<Button>();
-
 		// a button calling UiGetGold.OnClick with its sku, as the inspector's string argument does
-		static Button Btn(string name, Transform parent, UiGetGold g, string sku)
+		static Button PackBtn(string name, Transform parent, UiGetGold g, string sku)
 		{
 			Button b = Btn(name, parent);
 			StandIn.Wire(b.onClick, g, "OnClick", sku);
 			return b;
 		}
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, Filler.Fields).SetValue(o, value);
-		static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, Filler.Fields).GetValue(o);
 	}
 }

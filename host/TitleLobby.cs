@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -50,6 +51,5 @@ namespace Host
 			StandIn.Wire(go.GetComponent<Button>().onClick, lobby, method);
 		}
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, Filler.Fields).SetValue(o, value);
 	}
 }

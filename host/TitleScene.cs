@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -150,21 +151,10 @@ namespace Host
 
 		static AnimationCurve Curve(params float[] v) => new AnimationCurve(v.Select((y, i) => new Keyframe(i / (v.Length - 1f), y)).ToArray());
 
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
-		static Button Btn(string name, Transform parent) => Ui(name, parent, typeof(Button)).GetComponent<Button>();
-
 		static void Under(Component parent, params Component[] parts)
 		{
 			foreach (Component p in parts) p.transform.SetParent(parent.transform, false);
 		}
 
-		static void Set(object o, string field, object value) => o.GetType().GetField(field, Filler.Fields).SetValue(o, value);
-		static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, Filler.Fields).GetValue(o);
 	}
 }

@@ -6,6 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -232,18 +233,5 @@ namespace Host
 			return new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
 		}
 
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
-		static void Set(object o, string field, object value)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-				if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) { f.SetValue(o, value); return; }
-			throw new MissingFieldException(o.GetType().Name, field);
-		}
 	}
 }
