@@ -5,6 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using static Host.Kit;
 
 namespace Host
 {
@@ -376,21 +377,6 @@ namespace Host
 
 		static void Label(Transform t, string en, string ko) => Text("txt_label", t).text = JLang.Get(en, ko);
 
-		static Text Text(string name, Transform parent) => Ui(name, parent, typeof(Text)).GetComponent<Text>();
-
-		static Transform Ui(string name, Transform parent, params Type[] components)
-		{
-			var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
-		static FieldInfo Field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType) if (t.GetField(name, Filler.Fields | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-		static object Get(object o, string field) => Field(o, field).GetValue(o);
 		static T Set<T>(T o, params object[] fieldsAndValues)
 		{
 			for (int i = 0; i < fieldsAndValues.Length; i += 2) Field(o, (string)fieldsAndValues[i]).SetValue(o, fieldsAndValues[i + 1]);
