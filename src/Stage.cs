@@ -159,11 +159,10 @@ public class Stage : SerializedMonoBehaviour
         switch(mode)
         {
             case Mode.DeathMatch:
-                // The list is only created here, never filled, so in this state Random.Range(0, 0)
-                // returns 0 and indexing throws.
+                // Every faction's spawn points serve the death match.
                 if (spawnRootsForDM == null)
                 {
-                    spawnRootsForDM = new List<Transform>();
+                    spawnRootsForDM = spawnRoots.Values.SelectMany(x => x).ToList();
                 }
 
                 return spawnRootsForDM[
