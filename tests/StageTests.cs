@@ -114,8 +114,7 @@ namespace Tests
 				Assert.Equal(4, GameManager.ins.GetExposedCtrls().Count);
 				Assert.Contains("li_score(Clone)/txt_name #4 (text): Lv.1 AI", shown);
 				Assert.Contains("AI generated.", shown);
-				// a local reload (when its auto fire empties the magazine at a bot) still wants the first-person model (J18)
-				Assert.Empty(StandIn.errors.Where(e => !e.Contains("WeaponHuman.IEnum_reload")));
+				Assert.Empty(StandIn.errors);
 			}
 		}
 

@@ -262,7 +262,7 @@ namespace Tests
 				Assert.Equal(2, now.Length);
 				Assert.Contains(kept, now);
 				Assert.NotEqual(kept.transform.position, now.Single(c => c != kept).transform.position);
-				Assert.Empty(StandIn.errors.Where(e => !e.Contains("WeaponHuman.IEnum_reload")));
+				Assert.Empty(StandIn.errors);
 			}
 		}
 	}

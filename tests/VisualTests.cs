@@ -51,7 +51,7 @@ namespace Tests
 				Assert.True(enemy.uiMark.losAng > 15f);
 				Assert.Equal(LockOnMark.State.Deactivated, lockOn.state);
 				Assert.False(root.gameObject.activeSelf);
-				Assert.Empty(StandIn.errors.Where(e => !e.Contains("WeaponHuman.IEnum_reload")));
+				Assert.Empty(StandIn.errors);
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace Tests
 				Assert.All(pulse, c => Assert.InRange(c.r, 0.1f, 1f));
 				Assert.True(pulse.Max(c => c.r) - pulse.Min(c => c.r) > 0.5f);
 				Assert.InRange(renders, 2, 3);
-				Assert.Empty(StandIn.errors.Where(e => !e.Contains("WeaponHuman.IEnum_reload")));
+				Assert.Empty(StandIn.errors);
 			}
 		}
 	}
