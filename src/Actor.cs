@@ -136,7 +136,6 @@ public class Actor : SerializedMonoBehaviour
     public virtual Actor Instantiate(Vector3 pos, Quaternion rot, int minLv, int maxLv, float minCon, float maxCon)
     {                
         pView = GetComponent<PhotonView>();
-        // mended: every branch returned null, so a Spawner never spawned anything
         if (pView == null)
         {
             return Instantiate(this, pos, rot);

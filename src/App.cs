@@ -322,9 +322,8 @@ public class App : MonoBehaviour
         if (GameManager.ins)
         {
             // Hands the master role to another player's non-scene controller before the ad pauses
-            // this client.
+            // this client; alone in the room it keeps the role.
             var masterCtrl = GameManager.ins.GetCtrls().Find(x => !x.pView.isSceneView && x.pView.owner != PhotonNetwork.player);
-            // mended: alone in the room (no other player's controller) Find gave null and .pView threw; the master role stays
             if (masterCtrl) PhotonNetwork.SetMasterClient(masterCtrl.pView.owner);
         }
 
@@ -334,7 +333,7 @@ public class App : MonoBehaviour
         this.isUnityAdsWatchingEnd = false;
         ShowOptions options = new ShowOptions();
         options.resultCallback = AdCallbackhandler;
-        // Mended: the wait for a ready rewardedVideo ad had no timeout, so with none the caller never heard back; after 5 s Show reports the result (Failed).
+        // Waits up to 5 s until a rewardedVideo ad is ready; without one Show reports the result (Failed).
         for (float waited = 0f; !Advertisement.IsReady("rewardedVideo") && waited < 5f; waited += Time.unscaledDeltaTime)
         {
             yield return null;

@@ -149,8 +149,12 @@ public class Controllable : Actor, IDestroyable, ITransactable
 
     public virtual SlotItem UseSlotItem(SlotItemS _siS = null) { return null; }
 
-    // Was empty, so a thing traded away from its slot stayed equipped there: the slot lets it go and it returns to the pool.
-    public virtual void RemoveSiFromSlotByUiPlayer(SlotItem _si, System.Action act_onComplete) { slots.Find(x => x.si == _si).ClearSlotItemInThisSlot(act_onComplete, Slot.ClearType.ToOther); PoolManager.ins.ReturnObjToPool(_si.tr); }
+    // A thing traded away from its slot: the slot lets it go and it returns to the pool.
+    public virtual void RemoveSiFromSlotByUiPlayer(SlotItem _si, System.Action act_onComplete)
+    {
+        slots.Find(x => x.si == _si).ClearSlotItemInThisSlot(act_onComplete, Slot.ClearType.ToOther);
+        PoolManager.ins.ReturnObjToPool(_si.tr);
+    }
 
     public virtual void ApplyInput(Vector2 _move, Vector2 _look, float _deltaT) { }
 
@@ -247,8 +251,14 @@ public class Controllable : Actor, IDestroyable, ITransactable
 
     public virtual void OnDie(Die.Type _type, PhotonPlayer _killer, Vector3 _force) { }
 
-    // A blocked hit (a shield or a shield hit box) tells the attacker, whose blow bounces off; this was empty, so OnBlocked had no caller.
-    public virtual void OnBlock(DmgInfo _d) { if (_d.from) _d.from.OnBlocked(_d); }
+    // A blocked hit (a shield or a shield hit box) tells the attacker, whose blow bounces off.
+    public virtual void OnBlock(DmgInfo _d)
+    {
+        if (_d.from)
+        {
+            _d.from.OnBlocked(_d);
+        }
+    }
 
     public virtual void OnBlocked(DmgInfo _d) { }
 

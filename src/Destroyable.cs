@@ -27,8 +27,10 @@ public class Destroyable : Actor, IDestroyable
     {              
         // The starting hp becomes the maximum.
         hp.m = hp.c;
-        // mended: initHpR and destroySpan were never set (a NaN stage index); the last stage is the whole look
-        initHpR = 1f / hp.m; destroySpan = 1f / destroyedGos.Length; lastDestroyedGoIdx = destroyedGos.Length - 1;
+        // Each damage stage covers an equal share of the hp; the last stage is the whole look.
+        initHpR = 1f / hp.m;
+        destroySpan = 1f / destroyedGos.Length;
+        lastDestroyedGoIdx = destroyedGos.Length - 1;
         uiMarkCtrl.hp = hp;
         uiMarkCtrl.Init(fullName.ToStr(), icon);        
     }

@@ -39,7 +39,7 @@ public class FreeCam : MonoBehaviour {
     public void ToggleOn(Mode _mode, Controllable _targetCtrl) {
         // Calling again for the same target while shown is ignored.
         if (isShown && _targetCtrl == prevTargetCtrl) return;
-        // A death without a killer (a trap, a zone) leaves no one to watch; it threw here.
+        // A death without a killer (a trap, a zone) leaves no one to watch.
         if (!_targetCtrl) return;
 
         // Stores the previous target from the earlier call, before targetCtrl is replaced below.

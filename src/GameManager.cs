@@ -671,7 +671,7 @@ public class GameManager : SerializedMonoBehaviour {
 
             case Stage.Mode.TeamDeathMatch:
             case Stage.Mode.Wave:
-            case Stage.Mode.Tutorial: // mended: the tutorial had no case and spawned nothing (null ctrlObj_)
+            case Stage.Mode.Tutorial:
                 var pawnS_ = User.ins.s.pawnSs[0];
                 pawnS_.name = User.ins.csd.nick;
                 pawnS_.rank = User.ins.csd.rank;
@@ -929,7 +929,7 @@ public class GameManager : SerializedMonoBehaviour {
         } else {
             faction_ = Faction.R;
         }
-        if (_faction != Faction.None) { faction_ = _faction; } // mended: the faction asked for (battle royale and tutorial: A) was ignored
+        if (_faction != Faction.None) { faction_ = _faction; } // the faction asked for (battle royale and tutorial: A) wins
         #endregion
         
         while (!SceneBase.ins.isSynced) { yield return new WaitForSeconds(.1f); }
@@ -1358,17 +1358,24 @@ public class GameManager : SerializedMonoBehaviour {
                 });
                 break;
 
-            case Stage.Mode.Race: // mended: the race had no case (the loading message never hid, no ride was made): the ride waits, then races
-                actsByPhotonT.Add(new ActByPhotonT() { t = 0f, act = () => {
-                    state = State.Waiting;
-                    SceneControl.ins.ToggleLodingUiMini(false, string.Empty);
-                    if (PhotonNetwork.isMasterClient) { SceneBase.ins.InitByMC(); }
-                    if (!localCtrl) { ctrls.Add(SpawnLocalCtrl(Faction.A)); }
-                    actIdx++; } });
-                actsByPhotonT.Add(new ActByPhotonT() { t = modePhotonTs[State.Playing], act = () => {
-                    state = State.Playing; // the last act runs each second: the ranking takes in racers who joined late
-                    UiRaceRankingMini.ins.ToggleOn();
-                    UiRaceRankingMini.ins.Update_(); } });
+            case Stage.Mode.Race: // the ride waits, then races
+                actsByPhotonT.Add(new ActByPhotonT() {
+                    t = 0f, act = () => {
+                        state = State.Waiting;
+                        SceneControl.ins.ToggleLodingUiMini(false, string.Empty);
+                        if (PhotonNetwork.isMasterClient) { SceneBase.ins.InitByMC(); }
+                        if (!localCtrl) { ctrls.Add(SpawnLocalCtrl(Faction.A)); }
+                        actIdx++;
+                    }
+                });
+
+                actsByPhotonT.Add(new ActByPhotonT() {
+                    t = modePhotonTs[State.Playing], act = () => {
+                        state = State.Playing; // the last act runs each second: the ranking takes in racers who joined late
+                        UiRaceRankingMini.ins.ToggleOn();
+                        UiRaceRankingMini.ins.Update_();
+                    }
+                });
                 break;
 
             case Stage.Mode.Wave:

@@ -13,7 +13,6 @@ public class Interactable : SerializedMonoBehaviour
     public bool isOnInteracting;
 
     public List<Interaction> interactions;
-    // made at once: interactions added later (quests) reach OnInteract, and lists made only when interactions existed at Awake were null
     List<string> titles = new List<string>();
     List<bool> isEnableds = new List<bool>();
     List<UnityAction> acts = new List<UnityAction>();

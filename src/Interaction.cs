@@ -185,7 +185,7 @@ public abstract class Interaction
             thingS.slot = 1000;
             if (_ctrl.AddSiS(thingS))
             {
-                // a thing taken is gathered (a quest's gather step counts it on the entry now holding it); only trades reported it
+                // a thing taken is gathered (a quest's gather step counts it on the entry now holding it)
                 QuestManager.ins.OnThingGathered(_ctrl.GetSiSs().Find(x => x.path == thingS.path && x.l == thingS.l), thingS.GetQuantity(), _ctrl);
                 GameObject.Destroy(thing.gameObject);
             }

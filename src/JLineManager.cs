@@ -61,7 +61,7 @@ public class JLine_circle : JLine
         // overlap the first and close the ring.
         ThetaScale = 1f / posCnt;
         Size = (int)((1f / ThetaScale) + 1f);
-        // mended: SetPositions does not size the renderer's point buffer; positionCount does, before the points are written by index
+        // Sizes the renderer's point buffer to Size + 1 before the points are written by index.
         lr.positionCount = Size + 1;
 
 
@@ -99,7 +99,7 @@ public class JLine_triangle : JLine
         base.MakeLr("triangle",_width, _color, _root);
 
         // Five points trace the triangle and then repeat the first edge, so the closing corner is
-        // drawn fully. (mended: SetPositions did not size the point buffer)
+        // drawn fully.
         lr.positionCount = 5;
 
         // x = length * cos30 and y = length * cos60; with length 1 the corners are (0,1),

@@ -166,14 +166,16 @@ public class Jui : MonoBehaviour {
 	// The popup is closed before the callback runs, so a callback may open the same popup again.
 	void OnClick_popupYes () {
 		var act_ = act_yes;
-		act_yes = null; act_no = null;
+		act_yes = null;
+		act_no = null;
 		go_popupYesNo.SetActive(false);
 		if (act_ != null) { act_(); }
 	}
 
 	void OnClick_popupNo () {
 		var act_ = act_no;
-		act_yes = null; act_no = null;
+		act_yes = null;
+		act_no = null;
 		go_popupYesNo.SetActive(false);
 		if (act_ != null) { act_(); }
 	}
@@ -218,14 +220,16 @@ public class Jui : MonoBehaviour {
 	void OnClick_popupSlideYes () {
 		sliderVal = slider_popupSlide.value;
 		var act_ = act_slideYes;
-		act_slideYes = null; act_slideNo = null;
+		act_slideYes = null;
+		act_slideNo = null;
 		go_popupSlide.SetActive(false);
 		if (act_ != null) { act_(); }
 	}
 
 	void OnClick_popupSlideNo () {
 		var act_ = act_slideNo;
-		act_slideYes = null; act_slideNo = null;
+		act_slideYes = null;
+		act_slideNo = null;
 		go_popupSlide.SetActive(false);
 		if (act_ != null) { act_(); }
 	}
@@ -257,14 +261,16 @@ public class Jui : MonoBehaviour {
 			return;
 		}
 		var act_ = act_inputOk;
-		act_inputOk = null; act_inputCancel = null;
+		act_inputOk = null;
+		act_inputCancel = null;
 		go_inputField.SetActive(false);
 		if (act_ != null) { act_(str_); }
 	}
 
 	void OnClick_inputCancel () {
 		var act_ = act_inputCancel;
-		act_inputOk = null; act_inputCancel = null;
+		act_inputOk = null;
+		act_inputCancel = null;
 		go_inputField.SetActive(false);
 		if (act_ != null) { act_(); }
 	}

@@ -34,7 +34,6 @@ public class LobbyManager : MonoBehaviour
 		uiPlayer.ToggleOn(UiPlayer.Type.Ride, null, null);
 	}
 	public void	OnClick_nextRide(){
-		// The shown ride's own s.p is never set (not serialized), so the ride's fullName is read.
 		print("next/"+pawn_ridesShop.s.rideSs.Count + "/" + selectedRide.fullName.en);
 		// Rides are matched by English full name, so two rides sharing that name would be
 		// confused.
@@ -90,8 +89,10 @@ public class LobbyManager : MonoBehaviour
 	List<Ride>	rides	= new List<Ride>();
 
 	void	Start(){
-		// RideS.p is never serialized: each ride's prefab is loaded by its path.
-		foreach(var _s in pawn_ridesShop.s.rideSs) if(_s.p == null) _s.p = Resources.Load<Ride>(_s.path);
+		// RideS.p is not serialized: each ride's prefab is loaded by its path.
+		foreach(var _s in pawn_ridesShop.s.rideSs){
+			if(_s.p == null) _s.p = Resources.Load<Ride>(_s.path);
+		}
 		ShowRides(pawn_ridesShop.s.rideSs);
 	}
 

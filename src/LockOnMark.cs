@@ -46,7 +46,7 @@ public class LockOnMark : MonoBehaviour {
 		aSource = GetComponent<AudioSource>();
 	}
 	void Start () {
-		// mended: the lines were never made, so Activate and Deactivate threw; both hang on the mark's root
+		// Both lines hang on the mark's root.
 		line_circle = new JLine_circle(0.1f, new Color(0,1,0,.3f), root_lockOnMark, 40, 1.5f);
 		line_lockOn = new JLine_triangle(0.15f, new Color(1,0,0,1), root_lockOnMark, 1f);
 	}
@@ -54,7 +54,7 @@ public class LockOnMark : MonoBehaviour {
 		
 		state = State.Activated;
 		trackingUiMark = _uiMark;
-		camTr = UiMarkManager.ins.cam.transform; // mended: camTr was never set; the mark is placed from the local camera
+		camTr = UiMarkManager.ins.cam.transform; // the mark is placed from the local camera
 		progress = 0;
 		t = 0;
 		line_circle.SetWidth(0.1f);

@@ -247,7 +247,7 @@ public class PawnHuman : Pawn {
             if(s.thingSs[a].p==null) {
                 s.thingSs[a].p = Resources.Load<SlotItem>(s.thingSs[a].path);
             }
-            s.thingSs[a].owner = this; // only equipped things got their owner, so trading, selling or dumping an unequipped one threw
+            s.thingSs[a].owner = this;
         }
         #endregion
 
@@ -297,7 +297,7 @@ public class PawnHuman : Pawn {
         hpRegen        = StatStatic.Get(s.statSs, StatType.HpRegen);
         stamina        = StatStatic.Get(s.statSs, StatType.Stamina);
         staminaRegen   = StatStatic.Get(s.statSs, StatType.StaminaRegen);
-        massCapa       = s.capacity; // never set, so every item with weight was refused (Pawn.AddSiS, CheckMass)
+        massCapa       = s.capacity;
         UpdateCurThingsMass(s.thingSs);
 
         for(int a=0; a<slots.Count; a++) {
@@ -683,9 +683,11 @@ public class PawnHuman : Pawn {
             }
 
             case Controllable.State.Swim: {
-                // mended: this turned the controls off for good, whoever swam (a bot too), so a swimmer could neither move nor
-                // leave the water; now the local swimmer's buttons hide while its input keeps running
-                if(isLocal) { UiControl.ins.Toggle(false); UiControl.ins.enabled = true; }
+                // The local swimmer's buttons hide while its input keeps running.
+                if(isLocal) {
+                    UiControl.ins.Toggle(false);
+                    UiControl.ins.enabled = true;
+                }
 
                 this.StopAllCoroutines();
 
@@ -905,7 +907,7 @@ public class PawnHuman : Pawn {
 
         switch(state){
             case State.Swim:{
-                if(!water) break; // mended: left the water, the swim (ended at the next FixedUpdate) read the water that was gone
+                if(!water) break; // out of the water: the swim ends at the next FixedUpdate
                 rg.rotation *= Quaternion.Euler(new Vector3(0, _look.x*_delT * 250, 0));
                 lookAngX    -= _look.y * _delT * 250;
 
@@ -1259,9 +1261,12 @@ public class PawnHuman : Pawn {
         bodyHuman.Shout(0.75f);
     }
 
-    // R and the reload button press and let go the gun's reload (button 0, option 1); Controllable.Reload was empty.
+    // R and the reload button press and let go the gun's reload (button 0, option 1).
     public override void Reload(){
-        if(btnThings[0] is WeaponBase w && w.ammo) { ToggleBtnSlotItem(0, true, null, 1); ToggleBtnSlotItem(0, false, null, 1); }
+        if(btnThings[0] is WeaponBase w && w.ammo) {
+            ToggleBtnSlotItem(0, true, null, 1);
+            ToggleBtnSlotItem(0, false, null, 1);
+        }
     }
 
     public override void Hold(Interactable _itr, Interaction.Hold _holdItr){

@@ -288,7 +288,10 @@ public class PawnHumanAi : Ai {
 	}
 
 	public override void OnAttacked(Actor _from) {
-		if (human.hp.c > 0) { target = _from; targetCtrl = _from as Controllable; }
+		if (human.hp.c > 0) {
+			target = _from;
+			targetCtrl = _from as Controllable;
+		}
 		else StopAllCoroutines();
 	}
 

@@ -156,7 +156,6 @@ public class PawnSelector : MonoBehaviour {
 		root.SetActive(false);
 	}
 	public void OnClick_createPawn () {
-		// The prompt read "aaa" and the name was dropped: the previewed pawn is now added under that name and saved.
 		Jui.ins.ShowInputField(JLang.Get("Name your character", "캐릭터 이름을 입력하세요."), InputField.ContentType.Name, 3, 10, (na)=>{
 			var pawnS_ = refPawns[idx_ctrlToBeCreated].s.Duplicate();
 			pawnS_.name = na;

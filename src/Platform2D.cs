@@ -31,7 +31,7 @@ public class Platform2D : MonoBehaviour
         if (slUser) {
             if (isInverse) {
                 // Shared Photon time keeps every client on the same spline point; inverted, t runs from 1
-                // back to 0 (mended: it was negated, and the C# % of a negative value stays negative).
+                // back to 0.
                 t = 1f - GameManager.ins.photonT * intervalR % 1;
             } else {
                 t = GameManager.ins.photonT * intervalR % 1;

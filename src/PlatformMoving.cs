@@ -25,8 +25,7 @@ public class PlatformMoving : MonoBehaviour {
     void Update() {
         if (!PhotonNetwork.inRoom) { return; }
         if (angSpeed > 0) {
-            // The rotation derives from photon time at angSpeed deg/s, so clients agree (mended: a
-            // fixed 5 deg/s, with angSpeed only an on/off switch).
+            // The rotation derives from photon time at angSpeed deg/s, so clients agree.
             angY = GameManager.ins.photonT * angSpeed;
             rg.MoveRotation(Quaternion.Euler(new Vector3(-90, 0, angY)));
             // The transform is set as well, so it matches the rigidbody within the same frame.

@@ -10,7 +10,7 @@ using UnityEngine;
 public class QuestManager : MonoBehaviour {
 	public static QuestManager ins;
 
-	[System.NonSerialized]	public QuestS	questS;		// not serialized: as a serializable field it was never null (an empty QuestS), so a saved quest never resumed
+	[System.NonSerialized]	public QuestS	questS;		// null until a quest starts or a saved one resumes
 	[HideInInspector]	public Interactable	questCaster;
 	[HideInInspector]	public Interaction	questInteraction;
 
@@ -180,7 +180,9 @@ public class QuestManager : MonoBehaviour {
 			var siSs_ = questPawn.GetSiSs();
 			var matches_ = siSs_.FindAll(x => IsSameThing(x.path, data_.thing) && x.l >= data_.minLv);
 			int have_ = 0;
-			for (int i = 0; i < matches_.Count; i++) { have_ += matches_[i].GetQuantity(); }
+			for (int i = 0; i < matches_.Count; i++) {
+				have_ += matches_[i].GetQuantity();
+			}
 			if (have_ < data_.targetCnt) {
 				Jui.ins.ShowToast(Jui.Type.Error, JLang.Get(
 					"Not enough items. (" + have_ + "/" + data_.targetCnt + ")",
@@ -418,8 +420,11 @@ public class QuestManager : MonoBehaviour {
 		} else {
 			questS.isCompleted = true;
 			questS.clearCnt++;
-			// mended: the stage clear time never reached GameManager.records (Rpc_registRecord was never sent)
-			if (quest_.isStageQuest) { GameManager.ins.pView.RPC("Rpc_registRecord", PhotonNetwork.masterClient, Newtonsoft.Json.JsonConvert.SerializeObject(new GameManager.Record { ownerPId = questPawn.pView.viewID, record = GameManager.ins.photonT })); }
+			// A stage quest's clear time goes to GameManager.records.
+			if (quest_.isStageQuest) {
+				GameManager.ins.pView.RPC("Rpc_registRecord", PhotonNetwork.masterClient, Newtonsoft.Json.JsonConvert.SerializeObject(
+					new GameManager.Record { ownerPId = questPawn.pView.viewID, record = GameManager.ins.photonT }));
+			}
 			UiQuest.ins.ShowQuestPopup(UiQuest.QuestPopupMode.Complete, questInteraction as Interaction.Quest, questPawn, quest_);
 		}
 	}

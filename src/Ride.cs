@@ -42,7 +42,7 @@ public class Ride : Controllable {
         rider.tr.localPosition = Vector3.zero;
         rider.tr.localRotation = Quaternion.identity;
         rider.gameObject.SetActive(false);
-        // mended: the body a pawn detaches from itself stayed behind, seen and hit
+        // The body, which a pawn detaches from itself, hides with it.
         rider.body.gameObject.SetActive(false);
 
         // Only the local rider's client takes physics control by making the body non-kinematic.
@@ -50,8 +50,7 @@ public class Ride : Controllable {
             enabled = true;
             print("fix");
             rg.isKinematic = false;
-            // mended: the controls never passed to the ride; now its weapons get ready for this client and it takes the
-            // controls with its own camera and shows its hud
+            // Its weapons get ready for this client and it takes the controls with its own camera and hud.
             isLocal = true;
             InitThings();
             UiControl.ins.Init(this, null, GetComponentInChildren<Cam>(true));
@@ -75,7 +74,7 @@ public class Ride : Controllable {
             control.curCam.camRoot.gameObject.SetActive(false);
             rg.isKinematic = true;
             print("fix");
-            // mended: the controls never came back to the rider (its own camera is its first-person one)
+            // The controls go back to the rider, with its own (first-person) camera.
             isLocal = false;
             if (hud) hud.gameObject.SetActive(false);
             UiControl.ins.Init(rider, rider.GetComponentInChildren<Cam>(true));
@@ -104,7 +103,7 @@ public class Ride : Controllable {
         }
     }
 
-    // mended: the ride's weapons were never initialised (UpdateThings had no caller): each takes its saved entry, on its button
+    // Each of the ride's weapons takes its saved entry, on its button.
     protected void InitThings() {
         UpdateThings();
         for (int i_ = 0; i_ < slotItems.Count; i_++) {
@@ -113,7 +112,7 @@ public class Ride : Controllable {
         }
     }
 
-    // mended: GameManager sends this to a ride it spawns for the local player (race), which had no such RPC
+    // GameManager sends this to a ride it spawns for the local player (race).
     [PunRPC] void Rpc_syncFaction(int _faction) {
         faction = (Faction)_faction;
     }

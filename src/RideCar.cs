@@ -32,10 +32,9 @@ public class RideCar : Ride {
 		hp = StatStatic.Get(s.stats, StatType.Hp);
 
 		if (isLocal) {
-			// mended: Init(this) gave no camera, so UiControl's curCam.Init failed; the weapons were never made ready
 			InitThings();
 			UiControl.ins.Init(this, null, GetComponentInChildren<Cam>(true));
-			UiControl.ins.OnAfterCtrlSSetted(); // mended: a ride made as the local ctrl (race) left the hp bar without its hp
+			UiControl.ins.OnAfterCtrlSSetted(); // the hp bar takes the ride's hp
 
 		}
 		else {
@@ -54,7 +53,7 @@ public class RideCar : Ride {
 	void FixedUpdate() {
 		relVel = tr.InverseTransformVector(rg.velocity);
 
-		// Holding throttle adds moveInput.y each physics step, up to maxSpeed either way (mended: maxSpeed was never read);
+		// Holding throttle adds moveInput.y each physics step, up to maxSpeed either way;
 		// releasing keeps the current speed.
 		speed = Mathf.Clamp(speed + moveInput.y, -maxSpeed, maxSpeed);
 		vel = rg.rotation * new Vector3(0, 0, speed);
@@ -94,7 +93,7 @@ public class RideCar : Ride {
 		body.tr.rotation = lerpedBodyRot;
 	}
 	public override SlotItem ToggleBtnSlotItem(int index, bool isOn, Actor _targetActor = null, int optIdx = 0) {
-		// mended: returned null, so the ride's weapons never fired; the button's weapon is used on the target
+		// The button's weapon is used on the target.
 		return btnThings[index] ? btnThings[index].Use(this, isOn, _targetActor, optIdx) : null;
 	}
 	public override void ToggleAccel(bool isOn) {

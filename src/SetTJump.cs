@@ -11,7 +11,7 @@ public class SetTJump : StateMachineBehaviour {
     [SerializeField] bool movedByRMotionOut;
 
     /// <summary>
-    /// Root motion is set to movedByRMotionIn at entry (mended: always on) until tJump seconds have passed.
+    /// Root motion is set to movedByRMotionIn at entry until tJump seconds have passed.
     /// </summary>
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {

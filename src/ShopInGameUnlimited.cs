@@ -33,7 +33,6 @@ public class ShopInGameUnlimited : Actor, ITransactable
         ins = this;
     }
 
-    // mended: Init (the stock, and the button that opens the shop) had no caller
     void Start()
     {
         Init();

@@ -58,7 +58,7 @@ public class Shot : MonoBehaviour {
 	/// </summary>
 	bool IsShooters(Transform _hitTr) {
 		if (_hitTr.IsChildOf(d.from.tr)) return true;
-		// mended: the shooter's hit boxes ride on its body, which a pawn detaches from its root, so its own shots hit it
+		// The shooter's hit boxes ride on its body, which a pawn detaches from its root.
 		if (d.from.body && _hitTr.IsChildOf(d.from.body.tr)) return true;
 		Controllable owner_ = _hitTr.GetComponentInParent<Controllable>();
 		return owner_ != null && d.from.tr.IsChildOf(owner_.tr);

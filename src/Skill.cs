@@ -77,7 +77,7 @@ public class Skill : SlotItem
         coolTime = StatStatic.Get(s.statSs, StatType.CoolTime);
         // The current cooldown length is reset from r.i on every InitInstance, so earlier changes
         // to m are lost.
-        // mended: r is not saved, so a saved skill's (its stats never made) was null; the skill's own StatR gives the length
+        // A saved skill's stat has no r (not saved); the skill's own StatR gives the length then.
         coolTime.m = (coolTime.r ?? statRs.Get(StatType.CoolTime)).i;
         return this;
     }

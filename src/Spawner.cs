@@ -28,7 +28,7 @@ public class Spawner : MonoBehaviour
 
     void Awake() {
         pView = GetComponent<PhotonView>();
-        Init(s); // mended: Init was never called, so nothing was ever spawned
+        Init(s);
     }
 
     public void Init(S _s) {
@@ -64,7 +64,7 @@ public class Spawner : MonoBehaviour
                             if (!Physics.CheckSphere(r.position, 3f, (1 << 8) | (1 << 21))) {
                                 Actor ins_ = (Actor)info.actor.Instantiate(r.position, r.rotation * info.actor.transform.rotation, info.minLv, info.maxLv, info.minCon, info.maxCon);
                                 // The spawn infos are sent to the other clients so a new master
-                                // can continue from the same state. (mended: the whole spawner was sent, read back as S)
+                                // can continue from the same state.
                                 pView.RPC("Rpc_syncSpawnInfos", PhotonTargets.Others, JsonUtility.ToJson(s));
                                 info.actors.Add(ins_);
                                 break;

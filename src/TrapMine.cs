@@ -19,8 +19,8 @@ public class TrapMine : MonoBehaviour
         if(col.gameObject.layer == 8)
         {
             var _tr = PoolManager.ins.GetObjectFromPool(explosion.transform, tr.position, tr.rotation);
-            // mended: without an offense point the blast always counted as guarded (PawnHuman.Rpc_onHit guards when the
-            // defense point, 0 when not defending, is at least it); 500 as TrapCollision gives
+            // The blast's offense point is TrapCollision's 500: PawnHuman.Rpc_onHit guards when the defense
+            // point (0 when not defending) is at least it.
             _tr.SendMessage("Init", new DmgInfo { dmg = dmg, offensePoint = 500f });
         }
     }

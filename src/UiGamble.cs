@@ -355,7 +355,6 @@ public class UiGamble : MonoBehaviour
             }
             slotItemS.l = 1;
             slotItemS.skinS.gr = grade;
-            // Mended: the item kept the prefab's own skin name, so a prize in another skin was saved in the default look.
             slotItemS.skinS.na = skin.name;
             slotItemS.q = slotItemS.p.packUnit;
             SlotItemStatic.AddSlotItemS(pawnS.thingSs, slotItemS, slotItemS.p.packUnit);

@@ -415,7 +415,7 @@ public class UiInventoryManager : MonoBehaviour {
 	public void OnClick_sell() {
 		// Remove current item.
 		Pawn pawn = (Pawn)ctrl;
-		// Mended: the sale took the item without paying; it now pays the shown price, for an item still owned.
+		// Pays the shown price, for an item still owned.
 		if( !pawn.s.thingSs.Contains( curSiS ) ) { return; }
 		User.ins.AddGold( uiAdM.sellPrice );
 		if( curSiS.q > 1 ) {

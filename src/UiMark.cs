@@ -85,8 +85,10 @@ public class UiMark : MonoBehaviour {
 		}
 		enabled = true;
 	}
-	// mended: a destroyed mark stayed in the lock-on's list
-	protected virtual void OnDestroy() { LockOnMark.uiMark_enemies.Remove( this ); }
+	// A destroyed mark leaves the lock-on's list.
+	protected virtual void OnDestroy() {
+		LockOnMark.uiMark_enemies.Remove( this );
+	}
 	public virtual void OnHit() {
 		// Restarting the coroutine resets the 1.5s hold on repeated hits.
 		StopCoroutine( "IEnum_onHit" );

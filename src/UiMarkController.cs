@@ -69,7 +69,7 @@ public class UiMarkController : MonoBehaviour {
 				bool isOutOfLOS_ = ( type == UiMark.Type.Ally ) ? true : false;
 				uiMark = UiMarkManager.ins.AddUiMark( this, type, isOutOfLOS_ );
 				ctrl.uiMark = uiMark;
-				// mended: enemy marks never reached the lock-on's list in flight mode
+				// In flight mode enemy marks join the lock-on's list.
 				if( type == UiMark.Type.Enemy && uiMark && UiMarkManager.ins.mode == UiMark.Mode.Flight ) { LockOnMark.uiMark_enemies.Add( uiMark ); }
 			}
 		// Set objective mark

@@ -322,7 +322,7 @@ public class UiPlayer : SerializedMonoBehaviour
                 ToggleSubPopup(false, false, false, false, false, true, true);
                 // Casts that throw unless the player is a Pawn and a Controllable.
                 SetSubPopup_journal((Pawn)player);
-                SetSubPopup_stat(((Pawn)player).s.statSs); // the stat list was shown but never filled (no caller)
+                SetSubPopup_stat(((Pawn)player).s.statSs);
                 UiSlotItemDetail.ins.UpdateUi((Controllable)(Pawn)player);
                 break;
             case Type.Learn:
@@ -836,18 +836,23 @@ public class UiPlayer : SerializedMonoBehaviour
         }
     }
 
-    // Mended: a trade with the shop was made before its buy or sell was confirmed, so No (or too little gold) still moved the
-    // item. With the shop it is only weighed here, as a move of the dragged item; Yes makes it.
+    // A trade with the shop is only weighed here, as a move of the dragged item; its Yes makes it.
     TransactionInfo TransactOrWeigh(UiSlot _from, UiSlot _to, SlotItemS _siS, int _quantity)
     {
-        if (!(_from.owner is ShopInGameUnlimited) && !(_to.owner is ShopInGameUnlimited)) return _from.owner.Transact(_to.owner, _siS, _quantity);
+        if (!(_from.owner is ShopInGameUnlimited) && !(_to.owner is ShopInGameUnlimited))
+        {
+            return _from.owner.Transact(_to.owner, _siS, _quantity);
+        }
         return new TransactionInfo { from = _from.owner, to = _to.owner, siSToBeMoved = _siS, isExceedMassCapa = !_to.owner.CheckMass(_siS.GetMass() * _quantity) };
     }
 
     private void TransactSlide(TransactionInfo tInfo, UiSlot _receiverUs, UiSlotItem _droppedUsi, SlotItemS droppedSiS, bool _makeRemaindUsi)
     {
-        // mended: a whole stack traded away stayed equipped in its slot (only a single thing left its slot, in TransactNoSlide)
-        if (tInfo.isTransactAll && tInfo.from is Controllable && ((Controllable)tInfo.from).TryRemoveSiFromSlotByUiPlayer(droppedSiS)) droppedSiS.slot = _receiverUs.uiSlotIdx;
+        // A whole stack traded away leaves its equip slot, as a single thing does in TransactNoSlide.
+        if (tInfo.isTransactAll && tInfo.from is Controllable && ((Controllable)tInfo.from).TryRemoveSiFromSlotByUiPlayer(droppedSiS))
+        {
+            droppedSiS.slot = _receiverUs.uiSlotIdx;
+        }
         // Compare siS
         if (tInfo.siSToBeStacked == null)
         {

@@ -179,7 +179,7 @@ public class UiQuest : MonoBehaviour {
 			Interactable actor = _data.stage.interactables.Find(x => x.name == _data.actorName);
 			QuestManager.ins.StartCheckQuestTalkTo(_step, actor, _pawn);
 			
-			StartCoroutine(IEnum_showStepIntro(_pawn,quest.steps[_stepIdx].title.ToStr(), JLang.Get("Talk to " + _data.actorName + ".", _data.actorName + "와 대화하세요."))); // was Korean only
+			StartCoroutine(IEnum_showStepIntro(_pawn,quest.steps[_stepIdx].title.ToStr(), JLang.Get("Talk to " + _data.actorName + ".", _data.actorName + "와 대화하세요.")));
 		}
 		else if (step is QuestStep.Gather)
 		{
@@ -217,11 +217,11 @@ public class UiQuest : MonoBehaviour {
 			}
 
 			Interactable target = _step.datas[0].stage.interactables.Find(x => x.name == _step.datas[0].to);
-			// the stored quest: _quest is null when the caller relied on the fallback
+			// The stored quest: _quest is null when the caller relied on the fallback.
 			QuestManager.ins.StartCheckQuestSendTo(quest, _step, target, _pawn);
 
 			
-			StartCoroutine(IEnum_showStepIntro(_pawn, quest.steps[_stepIdx].title.ToStr(), JLang.Get("Bring it to " + _step.datas[0].to + ".", _step.datas[0].to + "에게 전달해라."))); // was Korean only
+			StartCoroutine(IEnum_showStepIntro(_pawn, quest.steps[_stepIdx].title.ToStr(), JLang.Get("Bring it to " + _step.datas[0].to + ".", _step.datas[0].to + "에게 전달해라.")));
 		}
 
 	}
@@ -376,7 +376,7 @@ public class UiQuest : MonoBehaviour {
 			
 			// 내(questReceiver) status에 보상을 적용한다
 			
-			// gold and exp are the profile's (csd), as round rewards give them; added to the pawn alone, they were overwritten from csd at the next spawn
+			// Gold and exp go to the profile (csd), as round rewards do; the pawn shows the profile's gold.
 			User.ins.AddGold(reward.gold);
 			User.ins.AddExpAndIsLvUp(reward.exp);
 			questReceiver.Setgold(User.ins.csd.gold);
@@ -459,7 +459,7 @@ public class UiQuest : MonoBehaviour {
 					QuestManager.ins.questCaster.interactions.Remove(QuestManager.ins.questInteraction);
 					var _talk = new Interaction.Talk();
 					_talk.dials = quest.info.dials_onIng;
-					_talk.overridedTitle = new JLang.Data("Quest in progress", "퀘스트 진행중"); // the English title was Korean
+					_talk.overridedTitle = new JLang.Data("Quest in progress", "퀘스트 진행중");
 
 					QuestManager.ins.questCaster.interactions.Add(_talk);
 
@@ -508,7 +508,7 @@ public class UiQuest : MonoBehaviour {
 	#region 퀘스트 창 내보이기
 
     /// <summary>
-    /// The rows of the last call are cleared first (they were only added, so each call listed every quest again).
+    /// The rows of the last call are cleared first.
     /// </summary>
     public void SetUiQuestLis(Pawn pawn)
     {

@@ -82,8 +82,7 @@ public class UiShortCutManager : MonoBehaviour
 	{
 		for (int i = 0; i < shortCutBtns.Length; i++)
 		{
-			// Each button keeps the slot InitAllShortcuts gave it (indexing ctrl.slots directly put
-			// non-shortcut slots on the bar and ran past the end of a shorter slot list).
+			// Each button keeps the slot InitAllShortcuts gave it.
 			shortCutBtns[i].Init(shortCutBtns[i].slot);
 		}
 	}

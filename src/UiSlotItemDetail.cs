@@ -97,7 +97,7 @@ public class UiSlotItemDetail : MonoBehaviour {
         if (siS.statSs != null) {
             for (int i = 0; i < siS.statSs.Count; i++) {
                 StatS ss_ = siS.statSs[i];
-                stat_ += ss_.t + " : " + ss_.c.ToString("0.##") + GetAdditionalValString(ss_.c - ss_.i, 2) + "\n"; // the stats were looped over but never written
+                stat_ += ss_.t + " : " + ss_.c.ToString("0.##") + GetAdditionalValString(ss_.c - ss_.i, 2) + "\n";
             }
             r.txt_stat.text = stat_;
         }
@@ -257,20 +257,26 @@ public class UiSlotItemDetail : MonoBehaviour {
     public void OnClick_repair() {
         print(siS.p.name);
         float price_ = 100;
-        // Repair costs a flat 100 gold with no balance check, then resets Condition current to its max.
-        // mended: it took the gold of User.ins.pawn, never set; the gold is the user's, as the shop spends it, and the owner shows it
-        User.ins.csd.gold -= price_; ((Controllable)siS.owner).Setgold(User.ins.csd.gold);
+        // Repair costs the user a flat 100 gold with no balance check (the owner shows the gold left),
+        // then resets Condition current to its max.
+        User.ins.csd.gold -= price_;
+        ((Controllable)siS.owner).Setgold(User.ins.csd.gold);
         StatStatic.Get(siS.statSs, StatType.Condition).c = StatStatic.Get(siS.statSs, StatType.Condition).m;
         print("2");
         // Redraws the panel so the condition and buttons reflect the repair.
         UpdateUi(UiPlayer.Type.RepairAndUpgrade, usi);
-        usi.UpdateUI(); UiPlayer.ins.UpdateUI(); // the item's condition bar and the gold shown were left as they were
+        // The item's condition bar and the gold shown are redrawn too.
+        usi.UpdateUI();
+        UiPlayer.ins.UpdateUI();
     }
     
     public void OnClick_dump() {
         ((Controllable)usi.siS.owner).DumpSiS(usi.siS);
-        // mended: the dumped thing stayed in its slot and its view in the inventory ("UiPlayer must be updated")
-        ((Controllable)usi.siS.owner).TryRemoveSiFromSlotByUiPlayer(usi.siS); UiPlayer.ins.usis.Remove(usi); Destroy(usi.gameObject); UiPlayer.ins.UpdateUI();
+        // The dumped thing leaves its slot, and its view leaves the inventory.
+        ((Controllable)usi.siS.owner).TryRemoveSiFromSlotByUiPlayer(usi.siS);
+        UiPlayer.ins.usis.Remove(usi);
+        Destroy(usi.gameObject);
+        UiPlayer.ins.UpdateUI();
     }
 
     /// <summary>

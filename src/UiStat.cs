@@ -36,7 +36,7 @@ public class UiStat : MonoBehaviour {
             Text txt_ = root_.Find("txt_stat").GetComponent<Text>();
             Text txt_statLv_ = root_.Find("txt_lv").GetComponent<Text>();
             StatType type_ = stats[i].t;
-            txt_.text = type_ + " : " + stats[i].c.ToString("0.##"); // the row's text was looked up but never written
+            txt_.text = type_ + " : " + stats[i].c.ToString("0.##");
             switch (type_) {
                 // Strength rows show "-" and have no level-up button.
                 case StatType.Strength:

@@ -179,7 +179,7 @@ public class UiTdmResult : MonoBehaviour {
     public void OnClick_getReward() {
         Hide();
         User.ins.csd.kills += kills;
-        User.ins.csd.deaths += deaths; // added the deaths to the kills
+        User.ins.csd.deaths += deaths;
         User.ins.AddGold(rewardGold);
         bool isLv_ = User.ins.AddExpAndIsLvUp(rewardExp);
         bool isRank_ = User.ins.CheckAndIsRankUp();

@@ -172,7 +172,7 @@ public class User : MonoBehaviour
         // gives 1.
         float kdr_ = Mathf.Min(1f, csd.kills / (float)Mathf.Max(1, csd.deaths));
         int oldRank = csd.rank;
-        // The highest rank whose level and KDR minimums are met (ranks ascend); FindIndex with minLv >= lv gave the wrong rank or -1.
+        // The highest rank whose level and KDR minimums are met (ranks ascend).
         int nextRank = GameInfo.ins.rankInfo.infos.FindLastIndex(x => x.minLv <= csd.lv && x.minKDR <= kdr_);
         csd.rank = nextRank;
         return oldRank < nextRank;

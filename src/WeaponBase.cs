@@ -82,7 +82,7 @@ public class WeaponBase : Thing
     /// </summary>
     public void InitAmmoS(bool _isRefill)
     {
-        // The owner is a Pawn or (mended: the cast threw for a vehicle weapon) a Ride; its saved things hold the ammo.
+        // The owner is a Pawn or a Ride; its saved things hold the ammo.
         var thingSs_ = s.owner is Ride ? ((Ride)s.owner).s.thingSs : ((Pawn)s.owner).s.thingSs;
         if (ammo != null)
         {
@@ -92,7 +92,9 @@ public class WeaponBase : Thing
             if (ammoS == null)
             {
                 ammoS = ammo.s.Duplicate();
-                ammoS.p = ammo; ammoS.owner = s.owner; // the new stack had no prefab or owner, so the inventory could not show or trade it
+                // The new stack gets its prefab and owner, so the inventory can show and trade it.
+                ammoS.p = ammo;
+                ammoS.owner = s.owner;
                 thingSs_.Add(ammoS);
                 split = true;
             }

@@ -247,7 +247,7 @@ public class WeaponHuman : WeaponBase
 
         if (tpsWeapon)
         {
-            // includeInactive: the item is inactive here (Slot.MoveTo), so the plain search found no collider.
+            // includeInactive: the item is inactive here (Slot.MoveTo).
             tpsWeapon.GetComponentInChildren<Collider>(true).enabled = false;
             tpsWeapon.gameObject.SetActive(false);
         }
@@ -334,7 +334,7 @@ public class WeaponHuman : WeaponBase
                 if (_ss != null)
                 {
                     _ss.ins = null;
-                    _ss.p = Resources.Load<SlotItem>(_ss.path); // a saved skill had no prefab to make its slot item from
+                    _ss.p = Resources.Load<SlotItem>(_ss.path); // the saved skill's prefab, to make its slot item from
                     activeSkillSlots[i].SetSlotItemInThisSlot(human, _ss, null);
                 }
                 else
@@ -496,8 +496,7 @@ public class WeaponHuman : WeaponBase
                 {
                     _ctrl.pView.RPC("Rpc_syncWeight1",PhotonTargets.All,1f);
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "punch001_defense", 0.02f,1);
-                    // The property, so the shield collider shows in defence (the backing field
-                    // skipped the setter, and the shield never showed).
+                    // The property, so the shield collider shows in defence.
                     isOnDefense = true;
                 }
                 break;
@@ -845,7 +844,7 @@ public class WeaponHuman : WeaponBase
                 case Type.Grenade:
                 if (!canFire) return this;
                 if (isOnReload) return this;
-                StartCoroutine(IEnum_throw()); // by name it found no IEnum_throw without arguments, so nothing was thrown
+                StartCoroutine(IEnum_throw());
                 break;
                 case Type.FpsFist:
                     StopCoroutine(co_autoMelee);
@@ -960,7 +959,7 @@ public class WeaponHuman : WeaponBase
     IEnumerator IEnum_meleeAttack(float _rayRadius,float _rayDist, float _delayBefore = 0.2f, float _rayDuration = 0.3f, float _delayAfter = 0.2f)
     {
         human.aSource.PlayOneShot(ac_fire);
-        // Each swing rolls its critical as a shot does (critcalRateVal was never set, so no blow was critical).
+        // Each swing rolls its critical as a shot does.
         critcalRateVal = UnityEngine.Random.Range(0f, 1f) < crtChance.c ? crtRate.c : 1;
         yield return new WaitForSeconds(_delayBefore);
         if (UnityEngine.Random.Range(0f, 1f) < 0.4f)
@@ -1163,7 +1162,7 @@ public class WeaponHuman : WeaponBase
         {
             canFire = false;
             isOnReload = true;
-            // Stops the fire loop Use started (from an IEnumerator, so stopping it by name missed it).
+            // Stops the fire loop Use started from an IEnumerator.
             if (cor_automaticFire != null) StopCoroutine(cor_automaticFire);
 
             if (human.isLocal)
@@ -1242,12 +1241,11 @@ public class WeaponHuman : WeaponBase
                         yield return new WaitForSeconds(0.1f);
                     }
                     // The rounds the magazine can take, capped by what the stack holds: stack 30,
-                    // capacity 12, magazine 4 gives 8; stack 5, magazine 10 of 30 gives 5 (min(stack,
-                    // capacity) - magazine gave -5, moving rounds back to the stack).
+                    // capacity 12, magazine 4 gives 8; stack 5, magazine 10 of 30 gives 5.
                     float reloadingAmmoCnt = Mathf.Min(ammoS.q, magCapa.c - ammoInMag.v);
                     ammoInMag.v += reloadingAmmoCnt;
                     ammoS.q -= (int)reloadingAmmoCnt;
-                    fpsAnim.speed = 1; // back from the reload speed, which was left on for every later motion
+                    fpsAnim.speed = 1; // back from the reload speed
                     isOnReload = false;
                     canFire = true;
                 }

@@ -42,8 +42,8 @@ public class WeaponVehicle : WeaponBase {
 		base.InitInstance(_owner, _s);
 		// Only the local controller tracks ammo and heat; remote copies just play the visuals.
 		isLocalCtrl = _owner.isLocal;
-		// mended: each boarding inits the weapon again; the last one's loops stop instead of running twice (a lock they would
-		// have lifted is lifted here, and the checks below start anew)
+		// Each boarding inits the weapon again: the last boarding's loops stop, the lock they would
+		// have lifted is lifted, and the checks below start anew.
 		StopAllCoroutines();
 		canShot = true;
 
@@ -134,7 +134,7 @@ public class WeaponVehicle : WeaponBase {
             // barrel's projectile.
             Quaternion r = Quaternion.Euler(UnityEngine.Random.insideUnitSphere * accuracyFactor.c);
             shot = PoolManager.ins.GetShot(p_shot, fireRoots[i].position, fireRoots[i].rotation * r);
-            // mended: the shot was never sent off; it flies for the ride's rider (whose team it spares), or for a pawn owner
+            // The shot flies for the ride's rider (whose team it spares), or for a pawn owner.
             shot.Init(new DmgInfo { dmg = power.c, p = p_shot, from = s.owner is Ride ? ((Ride)s.owner).rider : (Controllable)s.owner, offensePoint = offensePoint, speed = shotSpeed.c });
             if (p_muzzlePtc) muzzlePtcs[i].Play();
             aSource_shot.PlayOneShot(ac_fire);

@@ -13,7 +13,7 @@ public class ZoneBuff : MonoBehaviour
 
 	void Awake()
 	{
-		// mended: the buff was never assigned; it is the game's buff of this zone's type
+		// The game's buff of this zone's type.
 		buff = GameInfo.ins.buffs.Find(x => x.type == buffType);
 	}
 
@@ -26,8 +26,8 @@ public class ZoneBuff : MonoBehaviour
         if (buffOnTargets.ContainsKey(other))
             return;
 
-        // mended: the clone was never applied; it goes on the Controllable whose own collider entered (none when it lacks
-        // the stat the buff changes)
+        // The clone goes on the Controllable whose own collider entered (none when it lacks the stat
+        // the buff changes).
         Controllable ctrl_ = other.GetComponent<Controllable>();
         Buff _buff = ctrl_ ? ((Buff)buff.Clone()).Apply(null, ctrl_, lv) : null;
         if (_buff == null) return;

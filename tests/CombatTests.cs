@@ -52,15 +52,15 @@ namespace Tests
 
 		static float Flat(Vector3 a, Vector3 b) => Vector3.Distance(new Vector3(a.x, 0f, a.z), new Vector3(b.x, 0f, b.z));
 
-		// J19: a headshot shows its hit mark; the bot's kill is counted, the dead player watches the killer, then respawns;
-		// the player's kill is counted and shown in a popup, the mini score and the player list
+		// J19: a headshot doubles a hit, never also critical, and shows its hit mark; the bot's kill is counted, the dead player
+		// watches the killer, then respawns; the player's kill is counted and shown in a popup, the mini score and the player list
 		[Fact]
 		public void ShotsHurtAndKillTheDeadWatchTheKillerAndRespawnAndTheScoresShow()
 		{
 			using (var play = Enter(new Play()))
 			{
 				PawnHuman p = Local, bot = StillBot(play);
-				var (lost, mark) = Hit(play, bot, () => Shoot(p, Box(bot, "hitBox_head"), 10f));
+				var (lost, mark) = Hit(play, bot, () => Shoot(p, Box(bot, "hitBox_head"), 10f, 1.5f));
 				Assert.InRange(lost, 17.9f, 22.1f);
 				Assert.Equal("spr_hitMark_headShot", mark);
 				Assert.Equal("Lv.1 AI", play.Text("CrossHair/txt_hittedName"));
@@ -123,19 +123,16 @@ namespace Tests
 			}
 		}
 
-		// J19 rules: the head box doubles a hit (a headshot, never also critical), the chest box keeps it (critical at the rate of a
-		// critical shot), the legs take 0.7; a knife held in defence shows its shield, on which a hit is blocked and the attacker's
-		// blow bounces off, and guards a hit from behind whose offence point is not above its defence point
+		// J19 rules: the chest box keeps a hit (critical at the rate of a critical shot), the legs take 0.7; a knife held in defence
+		// shows its shield, on which a hit is blocked and the attacker's blow bounces off, and guards a hit from behind whose offence
+		// point is not above its defence point
 		[Fact]
-		public void HitBoxesScaleTheHitCriticalsSkipHeadshotsAndDefenceBlocks()
+		public void HitBoxesScaleTheHitAndDefenceBlocks()
 		{
 			using (var play = Enter(new Play()))
 			{
 				PawnHuman p = Local, bot = StillBot(play);
-				var (lost, mark) = Hit(play, bot, () => Shoot(p, Box(bot, "hitBox_head"), 10f, 1.5f));
-				Assert.InRange(lost, 17.9f, 22.1f);
-				Assert.Equal("spr_hitMark_headShot", mark);
-				(lost, mark) = Hit(play, bot, () => Shoot(p, Box(bot, "hitBox_chest"), 10f, 1.5f));
+				var (lost, mark) = Hit(play, bot, () => Shoot(p, Box(bot, "hitBox_chest"), 10f, 1.5f));
 				Assert.InRange(lost, 13.4f, 16.6f);
 				Assert.Equal("spr_hitMark_critical", mark);
 				(lost, mark) = Hit(play, bot, () => Shoot(p, Box(bot, "hitBox_legs"), 10f));

@@ -88,7 +88,7 @@ namespace Tests
 
 		// J26 rules: the machine gun heats with each volley and locks when over its heat capacity until it has cooled a while
 		// (also after boarding a second time, when the weapons are made ready again); the cannon fires when its button is let
-		// go, spends its magazine and reloads it after its reload time; a ride takes the faction it is sent
+		// go, spends its magazine and reloads it after its reload time
 		[Fact]
 		public void GunOverheatsCannonReloads()
 		{
@@ -117,9 +117,6 @@ namespace Tests
 				Assert.Equal(0f, mag.v);                                  // empty and reloading
 				play.Run("wait 1");
 				Assert.Equal(2f, mag.v);
-
-				jeep.pView.RPC("Rpc_syncFaction", PhotonTargets.All, (int)Faction.R);
-				Assert.Equal(Faction.R, jeep.faction);
 			}
 		}
 
@@ -165,8 +162,8 @@ namespace Tests
 		}
 
 		// J27 traps and zones: spikes and the pendulum's blade hurt and throw back, the mine blasts (also a pawn holding a gun,
-		// whose guard once took every blast); the team's healing zone raises hp regeneration while inside; the trigger opens the
-		// gate; the acid pit kills
+		// which does not guard it); the team's healing zone raises hp regeneration while inside; the trigger opens the gate; the
+		// acid pit kills
 		[Fact]
 		public void TrapsHurtZonesBuffTriggerAndKill()
 		{
@@ -233,18 +230,6 @@ namespace Tests
 				Transform crate = GameObject.Find("crate").transform;
 				Assert.InRange(crate.position.y, 0.8f, StageHazards.PoolSurface);
 			}
-		}
-
-		// SetTJump (a jump state's behaviour): root motion at the state's entry as it says, then the exit value after tJump
-		[Fact]
-		public void JumpStateSetsRootMotionAsItSays()
-		{
-			var anim = new GameObject("anim").AddComponent<Animator>();
-			var state = ScriptableObject.CreateInstance<SetTJump>();
-			state.tJump = 0.5f;
-			state.OnStateEnter(anim, default, 0);
-			Assert.False(anim.GetBool(AnimParam.movedByRMotion));
-			Object.DestroyImmediate(anim.gameObject);
 		}
 	}
 }

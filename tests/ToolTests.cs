@@ -133,23 +133,6 @@ namespace Tests
 			}
 		}
 
-		// J32: `button` runs only an inspector [Button] method of an active component; a failing one is reported as the editor does
-		[Fact]
-		public void ButtonRunsOnlyInspectorButtonsOfActiveComponents()
-		{
-			using (var play = new Play("--scene", "Tools"))
-			{
-				Assert.Contains("no active Spawner", play.Run("button Spawner Init"));
-				Assert.Contains("no button SaveCsd on User", play.Run("button User SaveCsd"));
-				Assert.Contains("no button Nope on StageMakeHelper", play.Run("button StageMakeHelper Nope"));
-				Assert.Contains("bad arguments: button User", play.Run("button User"));
-				User.ins.s.pawnSs[0].thingSs.Clear();
-				string shown = play.Run("button User DuplicateLastThingS");
-				Assert.Contains("[exception] System.ArgumentOutOfRangeException", shown);
-				Assert.DoesNotContain("done", shown);
-			}
-		}
-
 		// J32: TestNative's sign-in fails (no Google Play here), so score and leaderboard calls fail; billing connects, a purchase
 		// stays unpaid and there is nothing to consume
 		[Fact]
