@@ -44,5 +44,27 @@ namespace Tests
 				Assert.True(Mag(bot) < mag, "the bot shoots at the enemy it found");
 			}
 		}
+
+		[Fact]
+		public void BotShotFromBeyondItsSightTurnsOnTheAttacker()
+		{
+			using (var play = new Play())
+			{
+				PawnHuman bot = EnemyBotAlone(play);
+				bot.tr.position = new Vector3(60f, 0f, 60f);
+				Local.tr.position = new Vector3(60f, 0f, 15f);
+				play.Run("wait 2");
+				float mag = Mag(bot);
+				play.Run("wait 2");
+				Assert.Equal(mag, Mag(bot));                              // beyond its sight it does not shoot
+
+				ActorHitBox chest = bot.GetComponentsInChildren<ActorHitBox>(true).Concat(bot.body.GetComponentsInChildren<ActorHitBox>()).First(b => b.name == "hitBox_chest");
+				Vector3 dir = (chest.transform.position - Local.tr.position).normalized;
+				Shot shot = PoolManager.ins.GetShot(Resources.Load<Ammo>("ammo_556").p_shot, chest.transform.position - dir, Quaternion.LookRotation(dir));
+				shot.Init(new DmgInfo { dmg = 5f, from = Local, speed = 400f, crtRate = 1f, offensePoint = 10f });
+				play.Run("wait 4");
+				Assert.True(Mag(bot) < mag, "the bot fires back at its attacker");
+			}
+		}
 	}
 }
