@@ -51,7 +51,7 @@ namespace Host
 			stage.allowedLv = new MinMax { min = info.minLv, max = info.maxLv };
 			stage.allowedFactions = new List<Faction> { Faction.A, Faction.R };
 			stage.maxPlayerCnt = info.maxPlayers;
-			stage.isSpawnBots = info.mode == Stage.Mode.TeamDeathMatch;
+			stage.isSpawnBots = info.mode == Stage.Mode.TeamDeathMatch || info.mode == Stage.Mode.DeathMatch;
 			go.AddComponent<QuestManager>();
 			return stage;
 		}
@@ -60,6 +60,7 @@ namespace Host
 		static readonly Dictionary<Stage.Mode, (GameManager.State state, float duration)[]> timelines = new Dictionary<Stage.Mode, (GameManager.State, float)[]>
 		{
 			{ Stage.Mode.TeamDeathMatch, new[] { (GameManager.State.Playing, 300f), (GameManager.State.Finish, 20f) } },
+			{ Stage.Mode.DeathMatch, new[] { (GameManager.State.Playing, 300f), (GameManager.State.Finish, 20f) } },
 			{ Stage.Mode.BattleRoyal, new[] { (GameManager.State.Waiting, 30f), (GameManager.State.Ready, 30f), (GameManager.State.Playing, 300f), (GameManager.State.Finish, 20f) } },
 			{ Stage.Mode.Wave, new[] { (GameManager.State.Waiting, 15f), (GameManager.State.Playing, 600f), (GameManager.State.Finish, 20f) } },
 			{ Stage.Mode.Race, new[] { (GameManager.State.Waiting, 10f), (GameManager.State.Playing, 300f) } },

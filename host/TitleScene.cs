@@ -87,7 +87,7 @@ namespace Host
 			modes.gameObject.SetActive(false);
 			Set(modes, "titleM", tm);
 			Set(modes, "p_li", ModeLi());
-			Set(modes, "modes", Stages.all.Where(s => s.mode != Stage.Mode.DeathMatch).Select(s => new UiGameModeSelect.Mode
+			Set(modes, "modes", Stages.all.Select(s => new UiGameModeSelect.Mode
 			{
 				mode = s.mode, isOnUse = true, isRandomStage = s.mode == Stage.Mode.TeamDeathMatch, stagePath = s.name,
 				name = new JLang.Data(s.modeEn, s.modeKo), description = new JLang.Data(s.en, s.ko), requiredThingTypes = new List<Thing.Type>(),

@@ -338,6 +338,7 @@ public class GameManager : SerializedMonoBehaviour {
             }
 
             switch (Stage.ins.mode) {
+                case Stage.Mode.DeathMatch:
                 case Stage.Mode.TeamDeathMatch:
                     #region TeamDeathMatch
                     if (_ctrl == localCtrl) {
@@ -669,6 +670,7 @@ public class GameManager : SerializedMonoBehaviour {
                     0, new object[] { erstr_ });
                 break;
 
+            case Stage.Mode.DeathMatch:
             case Stage.Mode.TeamDeathMatch:
             case Stage.Mode.Wave:
             case Stage.Mode.Tutorial: // mended: the tutorial had no case and spawned nothing (null ctrlObj_)
@@ -1237,6 +1239,7 @@ public class GameManager : SerializedMonoBehaviour {
                 });
                 break;
 
+            case Stage.Mode.DeathMatch:
             case Stage.Mode.TeamDeathMatch:
                 if (Stage.ins.isSpawnBots) { StartCoroutine("IEnum_tdmAi"); }
 

@@ -89,6 +89,37 @@ namespace Tests
 			}
 		}
 
+		// death match: the player spawns at one of the stage's spawn points and a bot joins; the bot's kill is counted and the player
+		// respawns, the player's kill is counted; the round ends with its result
+		[Fact]
+		public void DeathMatchSpawnsFightsABotRespawnsAndEndsTheRound()
+		{
+			using (var play = Enter(new Play(), "Death match"))
+			{
+				PawnHuman p = Local;
+				Assert.Equal(("1_dm", GameManager.State.Playing), (play.Scene, GameManager.ins.state));
+				Transform[] roots = SceneBase.ins.spawnRoots.Values.SelectMany(r => r).ToArray();
+				Run(play, () => GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView));
+				Controllable bot = GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
+				bot.ai.enabled = false;
+				Hit(p, bot, 1000f);
+				play.Run("wait 0.1");
+				Assert.Equal((Controllable.State.Dead, 1, 1), (p.state, p.deaths, bot.kills));
+				play.Run("wait 10.5");
+				Assert.Equal(p.hp.m, p.hp.c);
+				Assert.Contains(roots, r => Vector3.Distance(r.position, p.tr.position) < 1.5f);
+				Hit(bot, p, 1000f);
+				play.Run("wait 0.1");
+				Assert.Equal(1, p.kills);
+
+				GameManager.ins.photonT = 299f;
+				play.Run("wait 2");
+				Assert.Equal(GameManager.State.Finish, GameManager.ins.state);
+				Assert.NotNull(play.Text("txt_titleBar"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// wave: the ghouls of wave 1 spawn at the creatures' root once the wave starts, chase the player and spit at it; killed,
 		// they go back to the pool and come again in wave 2; clearing the last wave shows the result
 		[Fact]
