@@ -8,8 +8,8 @@ namespace Host
 {
 	// J12, the lobby ride showroom: LobbyManager lives in the title scene (nothing in the scripts loads a lobby
 	// stage: SceneControl.lobbyStagePath and Stage.Mode.Lobby are never read). The ride shop's pawn lists the
-	// rides by path; the camera orbits the shown ride. The portals open the title's stage list, so they are
-	// built only where the title has one (TitleManagerSimple's UiStageSelect, whose choice enters the stage).
+	// rides by path; the camera orbits the shown ride. The portals open the title's stage list (one stage is
+	// entered at once), so they are built only where the title has one (TitleManagerSimple's UiStageSelect, whose choice enters the stage).
 	static class TitleLobby
 	{
 		public static void Build(TitleUi ui)

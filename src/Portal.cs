@@ -10,13 +10,10 @@ public class Portal : Interactable {
 
     public override void OnInteract(Controllable _ctrl) {
 
-        // A single stage has nothing to choose from, so the selection UI is shown only for
-        // multiple stages.
+        // A single stage has nothing to choose from: it is entered as choosing it in the
+        // selection UI would, and the selection UI is shown only for multiple stages.
         if (stages.Count == 1) {
-            if (PhotonNetwork.inRoom) {
-            } else {
-                print("게임룸 안이 아님...");
-            }
+            UiStageSelect.ins.e_onStageSelected.Invoke(stages[0]);
         } else {
             UiStageSelect.ins.ToggleOn(this);
         }

@@ -64,15 +64,29 @@ namespace Tests
 
 		static float Turn(float from, float to) => ((to - from) % 360f + 540f) % 360f - 180f;
 
-		[Fact]
-		public void SinglePortalOfOneStageOpensNoListAndTheMultiPortalListsItsStagesAndEntersTheChosenOne()
+		static Play Named(Play play)
 		{
-			using (var play = new Play("--title", "simple"))
-			{
-				play.Run("wait 3", "type if_input Rookie", "click btn_inputOk", "click btn_popupYes", "click btn_popupOk", "wait 2", "log on");
-				Assert.Contains("게임룸 안이 아님...", play.Run("click btn_single"));
-				Assert.False(UiStageSelect.ins.isOn);
+			play.Run("wait 3", "type if_input Rookie", "click btn_inputOk", "click btn_popupYes", "click btn_popupOk", "wait 2");
+			return play;
+		}
 
+		[Fact]
+		public void SinglePortalOfOneStageOpensNoListAndEntersThatStage()
+		{
+			using (var play = Named(new Play("--title", "simple")))
+			{
+				play.Run("click btn_single");
+				Assert.False(UiStageSelect.ins.isOn);
+				play.Run("wait 9");
+				Assert.Equal("4_tuto", play.Scene);
+			}
+		}
+
+		[Fact]
+		public void MultiPortalListsItsStagesAndEntersTheChosenOne()
+		{
+			using (var play = Named(new Play("--title", "simple")))
+			{
 				play.Run("click btn_multi");
 				Assert.True(UiStageSelect.ins.isOn);
 				Assert.Equal("Factory", play.Text("li_stage(Clone)/txt_title"));
