@@ -103,6 +103,13 @@ namespace Host
 		// the inventory screen (as every part of a scene, it wakes when the scene is built)
 		static void Inventory(Stages.Info info, Transform canvas)
 		{
+			Tabs(info, canvas, Screen(canvas).r);
+		}
+
+		// the screen itself: the equip rows, the carried things, the other side, the detail with its actions, the stat list (also the
+		// title's, where the lobby shows its ride)
+		internal static UiPlayer Screen(Transform canvas)
+		{
 			Transform t = Ui("UiPlayer", canvas);
 			var player = t.gameObject.AddComponent<UiPlayer>();
 			player.r = new UiPlayer.R { p_itemSlot = ItemView(), p_slotLi = SlotRow() };
@@ -139,8 +146,12 @@ namespace Host
 			Ui("btn_statUp", li.transform, typeof(Button));
 			stat.p_uiStatLi = li;
 			Filler.Fill(stat);
+			return player;
+		}
 
-			// open and close, and the tabs the open screen shows (the character's journal lists quests where the quest UI is)
+		// open and close, and the tabs the open screen shows (the character's journal lists quests where the quest UI is)
+		static void Tabs(Stages.Info info, Transform canvas, UiPlayer.R r)
+		{
 			var tabs = Ui("UiPlayerInfoManager", canvas).gameObject.AddComponent<UiPlayerInfoManager>();
 			tabs.tab = Ui("tab", tabs.transform, typeof(ToggleGroup)).gameObject;
 			var group = tabs.tab.GetComponent<ToggleGroup>();

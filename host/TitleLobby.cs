@@ -28,6 +28,14 @@ namespace Host
 			floor.center = new Vector3(0f, -0.5f, 0f);
 			Wire(go.transform, "btn_prevRide", lobby, "OnClick_prevRide");
 			Wire(go.transform, "btn_nextRide", lobby, "OnClick_nextRide");
+			// the screen the shown ride's detail opens in, closed until then
+			lobby.uiPlayer = StageTrade.Screen(ui.canvas);
+			lobby.uiPlayer.r.root.SetActive(false);
+			lobby.uiPlayer.r.closeBtn.SetActive(false);
+			StandIn.Wire(lobby.uiPlayer.r.closeBtn.AddComponent<Button>().onClick, lobby.uiPlayer, "ToggleOff", false);
+			Wire(go.transform, "btn_showRideDetail", lobby, "OnClick_showRideDetail");
+			Wire(go.transform, "btn_thingsShop", lobby, "OnClick_thingsShop");
+			Wire(go.transform, "btn_upgradeRide", lobby, "OnClick_upgrade");
 			if (ui.canvas.GetComponentInChildren<UiStageSelect>())
 			{
 				lobby.portal_single = Portal("portal_single", Stages.all.Where(s => s.mode == Stage.Mode.Tutorial));

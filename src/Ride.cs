@@ -118,6 +118,10 @@ public class Ride : Controllable {
         faction = (Faction)_faction;
     }
 
+    public override List<SlotItemS> GetSiSs() { return s.thingSs; }
+
+    public override string GetName() { return fullName.ToStr(); }
+
     void ClearThings() {
         s.thingSs.Clear();
     }

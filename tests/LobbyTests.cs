@@ -55,6 +55,19 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void RideDetailShowsTheShownRideAndCloses()
+		{
+			using (var play = new Play())
+			{
+				play.Run("wait 3", "click btn_nextRide");
+				Assert.Contains("root/txt_playersName (text): Buggy", play.Run("click btn_showRideDetail"));
+				Assert.Equal((UiPlayer.Type.Ride, false), (UiPlayer.ins.type, UiPlayer.ins.canDragUSI));
+				Assert.Contains("txt_playersName (text): (gone)", play.Run("click closeBtn"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// the yaw of the camera around the ride, 0 straight behind it
 		static float Yaw(Transform cam, Transform ride)
 		{
