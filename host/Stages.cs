@@ -231,6 +231,8 @@ namespace Host
 			Filler.Fill(list);
 			Filler.Nest(list, "popupRt", "resultRt", "txt_roomName", "txt_info", "txt_roomInfo");
 			Filler.Nest(list, "resultRt", "txt_localRank", "txt_rewardGold", "txt_rewardExp");
+			StandIn.Wire(Btn("btn_quit", popup).onClick, list, "OnClick_quit");
+			StandIn.Wire(Btn("btn_globalRanking", popup).onClick, list, "OnClick_globalRanking");
 
 			var marks = Ui("UiMarkManager", canvas).gameObject.AddComponent<UiMarkManager>();
 			marks.mode = UiMark.Mode.Fps;

@@ -57,6 +57,21 @@ namespace Tests
 			}
 		}
 
+		// J14: the player list's ranking button asks for the leaderboard; its quit asks, leaves the room and the title comes back
+		[Fact]
+		public void PlayerListQuitAsksLeavesTheRoomAndTheTitleComesBack()
+		{
+			using (var play = Enter(new Play()))
+			{
+				play.Run("key Escape");
+				Assert.Contains("txt_toast (text): Google play service not connected.", play.Run("click btn_globalRanking"));
+				Assert.Contains("txt_popupYesNo (text): Do you want to quit?", play.Run("click btn_quit"));
+				play.Run("click btn_popupYes", "wait 6");
+				Assert.Equal(("0_title", false), (play.Scene, PhotonNetwork.inRoom));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// J15: the local pawn is made from the saved profile and stands at a spawn root of its faction, on the ground, with its gear
 		[Fact]
 		public void LocalPawnSpawnsFromTheSavedProfileAtItsFactionsRoot()
