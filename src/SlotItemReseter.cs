@@ -22,6 +22,8 @@ public class SlotItemReseter : MonoBehaviour
 				PoolManager.ins.ReturnObjToPool(si.tr);
 			}
 		}
+		// The local pawn's data is the profile's own: the pawn takes a copy, so the loadout is never saved over the profile's items.
+		((Pawn)_ctrl).s = ((Pawn)_ctrl).s.Duplicate();
 		List<SlotItemS> siSs = _ctrl.GetSiSs();
 		siSs.Clear();
 		for (int i = 0; i < infos.Count; i++) {

@@ -393,8 +393,10 @@ public class UiQuest : MonoBehaviour {
 				}
 			}
 			
-			// Progress moves to the stage after the current one and never goes down.
+			// Progress moves to the stage after the current one and never goes down; the profile takes it too (a pawn
+			// with a reset loadout holds a copy of the profile's data).
 			questReceiver.s.stageIdx = Mathf.Max(questReceiver.s.stageIdx, Stage.ins.idx+1);		
+			User.ins.s.pawnSs[0].stageIdx = questReceiver.s.stageIdx;
 			
 			// Stage quests are not saved or synced here.
 			if(!quest.isStageQuest){

@@ -224,6 +224,23 @@ namespace Tests
 			}
 		}
 
+		// tutorial: the training loadout is the run's own: after the run the profile keeps its saved gear, with the tutorial's progress
+		[Fact]
+		public void TutorialKeepsTheSavedGearAndSavesItsProgress()
+		{
+			using (var play = Enter(new Play(), "Tutorial"))
+			{
+				play.Run("click btn_questRecieveOk", "wait 3");
+				foreach (string t in new[] { "target0", "target1", "target2" }) Hit(play.Find<Destroyable>(t), Local, 200f);
+				play.Run("wait 0.1", "key Escape", "click btn_quit", "click btn_popupYes", "wait 6");
+				Assert.Equal("0_title", play.Scene);
+				PawnS saved = Newtonsoft.Json.JsonConvert.DeserializeObject<User.S>(PlayerPrefs.GetString("userS")).pawnSs[0];
+				Assert.Equal(1002, saved.stageIdx);
+				Assert.Subset(saved.thingSs.Select(s => s.path).ToHashSet(), new[] { "rifle_m4", "grenade_frag", "armor_vest" }.ToHashSet());
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// destructibles: a training target shows its next look at each third of its hp lost, chips flying, and is gone at zero;
 		// destroying all three clears the stage quest, and the clear board shows the player's time
 		[Fact]
