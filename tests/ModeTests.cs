@@ -89,6 +89,37 @@ namespace Tests
 			}
 		}
 
+		// death match: the player spawns at one of the stage's spawn points and a bot joins; the bot's kill is counted and the player
+		// respawns, the player's kill is counted; the round ends with its result
+		[Fact]
+		public void DeathMatchSpawnsFightsABotRespawnsAndEndsTheRound()
+		{
+			using (var play = Enter(new Play(), "Death match"))
+			{
+				PawnHuman p = Local;
+				Assert.Equal(("1_dm", GameManager.State.Playing), (play.Scene, GameManager.ins.state));
+				Transform[] roots = SceneBase.ins.spawnRoots.Values.SelectMany(r => r).ToArray();
+				Run(play, () => GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView));
+				Controllable bot = GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
+				bot.ai.enabled = false;
+				Hit(p, bot, 1000f);
+				play.Run("wait 0.1");
+				Assert.Equal((Controllable.State.Dead, 1, 1), (p.state, p.deaths, bot.kills));
+				play.Run("wait 10.5");
+				Assert.Equal(p.hp.m, p.hp.c);
+				Assert.Contains(roots, r => Vector3.Distance(r.position, p.tr.position) < 1.5f);
+				Hit(bot, p, 1000f);
+				play.Run("wait 0.1");
+				Assert.Equal(1, p.kills);
+
+				GameManager.ins.photonT = 299f;
+				play.Run("wait 2");
+				Assert.Equal(GameManager.State.Finish, GameManager.ins.state);
+				Assert.NotNull(play.Text("txt_titleBar"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// wave: the ghouls of wave 1 spawn at the creatures' root once the wave starts, chase the player and spit at it; killed,
 		// they go back to the pool and come again in wave 2; clearing the last wave shows the result
 		[Fact]
@@ -189,6 +220,23 @@ namespace Tests
 				Assert.Equal(("P9 pistol", "Combat knife"), (play.Text("btn_shortCut1/txt_name"), play.Text("btn_shortCut2/txt_name")));
 				Assert.Null(play.Text("btn_shortCut0/txt_name"));
 				Assert.Equal("Target practice", play.Text("txt_questTitle"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// tutorial: the training loadout is the run's own: after the run the profile keeps its saved gear, with the tutorial's progress
+		[Fact]
+		public void TutorialKeepsTheSavedGearAndSavesItsProgress()
+		{
+			using (var play = Enter(new Play(), "Tutorial"))
+			{
+				play.Run("click btn_questRecieveOk", "wait 3");
+				foreach (string t in new[] { "target0", "target1", "target2" }) Hit(play.Find<Destroyable>(t), Local, 200f);
+				play.Run("wait 0.1", "key Escape", "click btn_quit", "click btn_popupYes", "wait 6");
+				Assert.Equal("0_title", play.Scene);
+				PawnS saved = Newtonsoft.Json.JsonConvert.DeserializeObject<User.S>(PlayerPrefs.GetString("userS")).pawnSs[0];
+				Assert.Equal(1002, saved.stageIdx);
+				Assert.Subset(saved.thingSs.Select(s => s.path).ToHashSet(), new[] { "rifle_m4", "grenade_frag", "armor_vest" }.ToHashSet());
 				Assert.Empty(StandIn.errors);
 			}
 		}
