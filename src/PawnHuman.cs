@@ -1059,6 +1059,7 @@ public class PawnHuman : Pawn {
                 fpsMeshRootAngXTarget = 70;
                 fpsCamRoot.position = fpsCamRoot_head.position;
                 fpsCamRoot.rotation = fpsCamRoot_head.rotation;
+                if(!water) break; // out of the water, the swim ends at the next FixedUpdate
 
                 Vector3 camPos = control.curCam.camTr.position;
                 if(camPos.y >= water.surfacePosY) {

@@ -871,8 +871,9 @@ public class UiPlayer : SerializedMonoBehaviour
         }
         else
         {
+            // A stack the shop got by a sale has no view (a sold view is forgotten).
             UiSlotItem usi = usis.Find(x => x.siS == tInfo.siSToBeStacked);
-            usi.UpdateUI();
+            if (usi) usi.UpdateUI();
             if (tInfo.isTransactAll || !_makeRemaindUsi) Destroy(_droppedUsi.gameObject); 
         }
 
@@ -918,9 +919,16 @@ public class UiPlayer : SerializedMonoBehaviour
         #region 무게 계산.
         // Weight moves by the moved part's mass, in the same step as the owner change, so both
         // totals stay in balance.
-        tInfo.from.AddMass(-tInfo.siSToBeMoved.GetMass());
-        tInfo.to.AddMass(tInfo.siSToBeMoved.GetMass());
+        tInfo.from.AddMass(-droppedSiS.GetMass() * droppedSiS.GetQuantity());
+        tInfo.to.AddMass(droppedSiS.GetMass() * droppedSiS.GetQuantity());
         #endregion
+
+        // A stacking thing joins the stack already there, and its view, as in a slide.
+        if (tInfo.siSToBeStacked != null)
+        {
+            TransactSlide(tInfo, _us, droppedUsi, droppedSiS, false);
+            return;
+        }
 
         // pickupSiS와 pickupSi의 주인 연결 갱신
         droppedSiS.owner = (Actor)tInfo.to;

@@ -212,8 +212,8 @@ namespace Tests
 			}
 		}
 
-		// J27 water: the pawn wading in splashes; jumping there it swims, and keeps its controls to swim out; the crate dropped
-		// in floats under the surface
+		// J27 water: the pawn wading in splashes; jumping there it swims, and keeps its controls to swim out of the far side; the
+		// crate dropped in floats under the surface
 		[Fact]
 		public void WaterSplashesSwimsAndFloats()
 		{
@@ -232,6 +232,9 @@ namespace Tests
 
 				Transform crate = GameObject.Find("crate").transform;
 				Assert.InRange(crate.position.y, 0.8f, StageHazards.PoolSurface);
+				play.Run("key W 10");
+				Assert.Equal(Controllable.State.Idle, Local.state);
+				Assert.Empty(StandIn.errors);
 			}
 		}
 

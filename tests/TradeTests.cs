@@ -137,6 +137,26 @@ namespace Tests
 			}
 		}
 
+		// J22: a can joins the stack of cans already there, weighed by the cans moved: sold to the store after one sold before,
+		// bought while one is carried
+		[Fact]
+		public void StoreStacksCansSoldAndBoughtAndWeighsThem()
+		{
+			using (var play = Enter())
+			{
+				play.Run("click Shop");
+				for (int i = 0; i < 2; i++)
+					play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupYes", "drag slot_inventory/Canned food slot_others", "click btn_popupYes");
+				Assert.Equal((80f, "12.82"), (User.ins.csd.gold, play.Text("txt_playerInvenWeight").Substring(0, 5)));
+				Assert.DoesNotContain("food_can", Things());
+
+				play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupYes", "drag slot_others/Canned food slot_inventory", "click btn_popupYes");
+				Assert.Contains("food_canx2@1000", Things());
+				Assert.Equal((40f, "13.42"), (User.ins.csd.gold, play.Text("txt_playerInvenWeight").Substring(0, 5)));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// J22: a worn helmet is repaired at the bench for 100 gold, then dumped out of the inventory onto the ground before the pawn;
 		// the ammo station fills the rifle's magazine and reserve
 		[Fact]
