@@ -69,7 +69,8 @@ namespace Host
 			return reseter;
 		}
 
-		// a wooden loot box: networked, its contents given as instantiation data; opened through its interactable
+		// a wooden loot box: networked, its contents given as instantiation data; opened through its interactable (as high as the
+		// eyes, which look for it) into a trade as the locker is
 		static void LootBox()
 		{
 			var go = new GameObject("box_wood", typeof(PhotonView), typeof(BoxCollider));
@@ -79,10 +80,12 @@ namespace Host
 			box.fullName = new JLang.Data("Wooden box", "나무 상자");
 			box.thingSs = new List<SlotItemS>();
 			box.thingInfos = new List<ThingInfo>();
-			var itr = Child(go.transform, "itr", new Vector3(0f, 0.5f, 0f)).gameObject.AddComponent<Interactable>();
-			itr.interactions = new List<Interaction>();
+			var itr = Child(go.transform, "itr", new Vector3(0f, 0.8f, 0f)).gameObject.AddComponent<Interactable>();
+			itr.interactions = new List<Interaction> { new Interaction.Action { requiredTime = 0.5f, overridedTitle = new JLang.Data("Open", "열기") } };
 			itr.gameObject.layer = 20;
-			itr.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			var reach = itr.gameObject.AddComponent<BoxCollider>();
+			reach.size = new Vector3(1f, 1.6f, 1f);
+			reach.isTrigger = true;
 			StandIn.RegisterResource(Box, box);
 		}
 

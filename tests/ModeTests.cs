@@ -89,6 +89,28 @@ namespace Tests
 			}
 		}
 
+		// battle royale: once the fight is ready, a loot box faced opens as a trade with what the round put in it, and its loot is taken
+		[Fact]
+		public void BattleRoyaleLootBoxOpensWithItsLoot()
+		{
+			using (var play = Enter(new Play(), "Battle royale"))
+			{
+				GameManager.ins.photonT = 28f;
+				Run(play, () => GameManager.ins.state == GameManager.State.Ready, 4f);
+				Container box = Object.FindObjectsOfType<Container>().First(b => b.thingSs.Any(s => s.path == "ammo_556"));
+				Local.tr.position = Local.rg.position = box.transform.position - new Vector3(0f, 0f, 1.5f);
+				Local.tr.rotation = Local.rg.rotation = Quaternion.identity;
+				string shown = play.Run("wait 0.7", "click btn_interact", "wait 1");
+				Assert.Contains("txt_othersName (text): Wooden box", shown);
+				Assert.Contains("slot_others/usi(Clone)/txt_name", shown);
+				int left = box.thingSs.Count;
+				play.Run("drag slot_others/5.56mm rounds slot_inventory", "click btn_popupSlideYes");
+				Assert.Contains(Local.s.thingSs, s => s.path == "ammo_556" && s.q == 30);
+				Assert.Equal(left - 1, box.thingSs.Count);
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// wave: the ghouls of wave 1 spawn at the creatures' root once the wave starts, chase the player and spit at it; killed,
 		// they go back to the pool and come again in wave 2; clearing the last wave shows the result
 		[Fact]
