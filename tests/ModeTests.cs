@@ -28,14 +28,15 @@ namespace Tests
 		// a hit as a weapon of `from` gives it
 		static void Hit(IDestroyable target, Controllable from, float dmg) => target.OnHit(new DmgInfo { from = from, dmg = dmg, offensePoint = 10f });
 
-		// battle royale: the waiting, ready and playing states with their messages; the loot boxes filled each round; everyone on
-		// their own (H) once playing; the safe zone on the compass, shrinking and hurting whoever is outside; with one survivor left
-		// the round ends, ranks the players, gives the reward and starts again
+		// battle royale, without the bots: the waiting, ready and playing states with their messages; the loot boxes filled each
+		// round; everyone on their own (H) once playing; the safe zone on the compass, shrinking and hurting whoever is outside; with
+		// one survivor left the round ends, ranks the players, gives the reward and starts again
 		[Fact]
 		public void BattleRoyaleRunsItsStatesFillsTheBoxesShrinksTheZoneAndStartsAgain()
 		{
 			using (var play = Enter(new Play(), "Battle royale"))
 			{
+				GameManager.ins.StopCoroutine("IEnum_spawnBattleRoyalAi");
 				Assert.Equal((GameManager.State.Waiting, "Waiting other players"), (GameManager.ins.state, play.Text("txt_mainMsg")));
 				Assert.Matches(@"^\d+ second left\.$", play.Text("txt_subMsg"));
 				Container[] boxes = Object.FindObjectsOfType<Container>();
@@ -85,6 +86,26 @@ namespace Tests
 				Assert.Equal(GameManager.State.Waiting, GameManager.ins.state);
 				Assert.Equal(4, Object.FindObjectsOfType<Container>().Length);
 				Assert.Equal(("knife_combat", 100f, "A"), (string.Join(",", Local.s.thingSs.Select(s => s.path)), Local.hp.c, Local.tag));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// battle royale: bots fill the free places in the last seconds of waiting, each named in the chat as it connects; once
+		// playing they are on their own (H), counted among the survivors, and fight
+		[Fact]
+		public void BattleRoyaleBotsJoinWhileWaitingAndFight()
+		{
+			using (var play = Enter(new Play(), "Battle royale"))
+			{
+				GameManager.ins.photonT = 25f;
+				Assert.Contains(" connected.", Run(play, () => GameManager.ins.state == GameManager.State.Ready, 6f));
+				Controllable[] bots = GameManager.ins.GetAliveCtrls().Where(c => c != Local).ToArray();
+				Assert.True(bots.Length > 1);
+				GameManager.ins.photonT = 59f;
+				string shown = play.Run("wait 3");
+				Assert.Contains("txt_mainMsg (text): Survivor : " + (bots.Length + 1), shown);
+				Assert.All(bots, b => Assert.Equal(Faction.H, b.faction));
+				Run(play, () => GameManager.ins.GetAliveCtrls().Count < bots.Length + 1, 60f);
 				Assert.Empty(StandIn.errors);
 			}
 		}
