@@ -2,14 +2,16 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Upgrade popup of the gear screen: two copies of an item merge into one copy a level higher,
-/// which stacks with copies already at that level; the result is saved.
+/// Upgrade popup of the gear screen: two copies of an item merge, at the item's success chance for
+/// its level, into one copy a level higher, which stacks with copies already at that level; the
+/// result is saved.
 /// </summary>
 public class UiUpgrade : MonoBehaviour {
 	[SerializeField]	Text				txt_name;
 	[SerializeField]	Text				txt_lvBefore;
 	[SerializeField]	Text				txt_lvAfter;
 	[SerializeField]	Text				txt_quantity;
+	[SerializeField]	Text				txt_chance;
 	[SerializeField]	Button				btn_confirmUpgrade;
 	[SerializeField]	Button				btn_cancelUpgrade;
 	[SerializeField]	UiInventoryManager	uiInven;
@@ -33,6 +35,8 @@ public class UiUpgrade : MonoBehaviour {
 		txt_quantity.text = JLang.Get(
 			"Merge 2 of " + siS.q + " into 1 of Lv." + (siS.l + 1),
 			siS.q + "개 중 2개를 Lv." + (siS.l + 1) + " 1개로 합칩니다.");
+		int chance_ = Mathf.RoundToInt(siS.p.GetChanceToUpgradeSuccess(siS.l) * 100f);
+		txt_chance.text = JLang.Get("Success chance " + chance_ + "%", "성공 확률 " + chance_ + "%");
 		btn_confirmUpgrade.interactable = siS.p.canUpgrade && siS.q > 1;
 	}
 
@@ -47,7 +51,19 @@ public class UiUpgrade : MonoBehaviour {
 		}
 		var thingSs_ = User.ins.s.pawnSs[0].thingSs;
 		int lvTo_ = siS.l + 1;
+		float chance_ = siS.p.GetChanceToUpgradeSuccess(siS.l);
 		siS.q -= 2;
+
+		// A failed roll spends the two copies and gives no level.
+		if (Random.Range(0f, 1f) >= chance_) {
+			if (siS.q <= 0) { thingSs_.Remove(siS); }
+			User.ins.SaveAllAndSync();
+			Hide();
+			Jui.ins.ShowToast(Jui.Type.Error, JLang.Get("Upgrade failed.", "업그레이드에 실패했습니다."), 1.5f);
+			uiInven.UpdateExpandedList();
+			uiInven.OnItemChanged();
+			return;
+		}
 
 		SlotItemS upS_ = thingSs_.Find(x => x != siS && x.path == siS.path && x.l == lvTo_
 			&& x.skinS.na == siS.skinS.na && x.skinS.gr == siS.skinS.gr);

@@ -39,7 +39,10 @@ namespace Tests
 				Assert.Equal("AutomaticRifle type Attack interval 10% down", play.Text("uiAdM/txt_optBySelf"));
 				Assert.Equal("100", play.Text("uiAdM/txt_sellPrice"));
 
-				play.Run("click btn_upgrade", "click btn_confirmUpgrade");
+				play.Run("click btn_upgrade");
+				Assert.Equal("Success chance 90%", play.Text("txt_chance"));
+				Random.InitState(2);    // a roll under the chance
+				play.Run("click btn_confirmUpgrade");
 				Assert.Equal("Rare 2", play.Text("uiContent/1/txt_grade"));
 				Assert.Equal("X1", play.Text("uiContent/1/txt_quantity"));
 				play.Run("click btn_equip", "wait 1.5");
@@ -55,6 +58,20 @@ namespace Tests
 				Assert.Single(rifles);
 				Assert.Equal(("rifle_m4_desert", 2, 1, 0), (rifles[0].skinS.na, rifles[0].l, rifles[0].q, rifles[0].slot));
 				Assert.Equal(150f, SavedGold());
+			}
+		}
+
+		// J7: a roll over the upgrade's success chance spends the two copies and gives no level
+		[Fact]
+		public void FailedUpgradeSpendsBothCopiesAndGivesNoLevel()
+		{
+			using (var play = new Play())
+			{
+				play.Run("wait 3", "click sc_WeaponA", "wait 1.5", "click uiContent/1", "click btn_upgrade");
+				Random.InitState(0);    // a roll over the chance
+				Assert.Contains("txt_toast (text): Upgrade failed.", play.Run("click btn_confirmUpgrade"));
+				Assert.Null(play.Text("uiContent/1/txt_name"));
+				Assert.Equal(new[] { ("rifle_m4", 1, 1) }, Saved().thingSs.Where(t => t.path == "rifle_m4").Select(t => (t.skinS.na, t.l, t.q)));
 			}
 		}
 
