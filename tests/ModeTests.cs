@@ -28,14 +28,15 @@ namespace Tests
 		// a hit as a weapon of `from` gives it
 		static void Hit(IDestroyable target, Controllable from, float dmg) => target.OnHit(new DmgInfo { from = from, dmg = dmg, offensePoint = 10f });
 
-		// battle royale: the waiting, ready and playing states with their messages; the loot boxes filled each round; everyone on
-		// their own (H) once playing; the safe zone on the compass, shrinking and hurting whoever is outside; with one survivor left
-		// the round ends, ranks the players, gives the reward and starts again
+		// battle royale, without the bots: the waiting, ready and playing states with their messages; the loot boxes filled each
+		// round; everyone on their own (H) once playing; the safe zone on the compass, shrinking and hurting whoever is outside; with
+		// one survivor left the round ends, ranks the players, gives the reward and starts again
 		[Fact]
 		public void BattleRoyaleRunsItsStatesFillsTheBoxesShrinksTheZoneAndStartsAgain()
 		{
 			using (var play = Enter(new Play(), "Battle royale"))
 			{
+				GameManager.ins.StopCoroutine("IEnum_spawnBattleRoyalAi");
 				Assert.Equal((GameManager.State.Waiting, "Waiting other players"), (GameManager.ins.state, play.Text("txt_mainMsg")));
 				Assert.Matches(@"^\d+ second left\.$", play.Text("txt_subMsg"));
 				Container[] boxes = Object.FindObjectsOfType<Container>();
@@ -116,6 +117,48 @@ namespace Tests
 				play.Run("wait 2");
 				Assert.Equal(GameManager.State.Finish, GameManager.ins.state);
 				Assert.NotNull(play.Text("txt_titleBar"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// battle royale: bots fill the free places in the last seconds of waiting, each named in the chat as it connects; once
+		// playing they are on their own (H), counted among the survivors, and fight
+		[Fact]
+		public void BattleRoyaleBotsJoinWhileWaitingAndFight()
+		{
+			using (var play = Enter(new Play(), "Battle royale"))
+			{
+				GameManager.ins.photonT = 25f;
+				Assert.Contains(" connected.", Run(play, () => GameManager.ins.state == GameManager.State.Ready, 6f));
+				Controllable[] bots = GameManager.ins.GetAliveCtrls().Where(c => c != Local).ToArray();
+				Assert.True(bots.Length > 1);
+				GameManager.ins.photonT = 59f;
+				string shown = play.Run("wait 3");
+				Assert.Contains("txt_mainMsg (text): Survivor : " + (bots.Length + 1), shown);
+				Assert.All(bots, b => Assert.Equal(Faction.H, b.faction));
+				Run(play, () => GameManager.ins.GetAliveCtrls().Count < bots.Length + 1, 60f);
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// battle royale: once the fight is ready, a loot box faced opens as a trade with what the round put in it, and its loot is taken
+		[Fact]
+		public void BattleRoyaleLootBoxOpensWithItsLoot()
+		{
+			using (var play = Enter(new Play(), "Battle royale"))
+			{
+				GameManager.ins.photonT = 28f;
+				Run(play, () => GameManager.ins.state == GameManager.State.Ready, 4f);
+				Container box = Object.FindObjectsOfType<Container>().First(b => b.thingSs.Any(s => s.path == "ammo_556"));
+				Local.tr.position = Local.rg.position = box.transform.position - new Vector3(0f, 0f, 1.5f);
+				Local.tr.rotation = Local.rg.rotation = Quaternion.identity;
+				string shown = play.Run("wait 0.7", "click btn_interact", "wait 1");
+				Assert.Contains("txt_othersName (text): Wooden box", shown);
+				Assert.Contains("slot_others/usi(Clone)/txt_name", shown);
+				int left = box.thingSs.Count;
+				play.Run("drag slot_others/5.56mm rounds slot_inventory", "click btn_popupSlideYes");
+				Assert.Contains(Local.s.thingSs, s => s.path == "ammo_556" && s.q == 30);
+				Assert.Equal(left - 1, box.thingSs.Count);
 				Assert.Empty(StandIn.errors);
 			}
 		}
