@@ -51,7 +51,7 @@ namespace Host
 			stage.allowedLv = new MinMax { min = info.minLv, max = info.maxLv };
 			stage.allowedFactions = new List<Faction> { Faction.A, Faction.R };
 			stage.maxPlayerCnt = info.maxPlayers;
-			stage.isSpawnBots = info.mode == Stage.Mode.TeamDeathMatch || info.mode == Stage.Mode.DeathMatch || info.mode == Stage.Mode.BattleRoyal;
+			stage.isSpawnBots = new[] { Stage.Mode.TeamDeathMatch, Stage.Mode.DeathMatch, Stage.Mode.BattleRoyal, Stage.Mode.Wave }.Contains(info.mode);
 			go.AddComponent<QuestManager>();
 			return stage;
 		}

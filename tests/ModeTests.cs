@@ -170,6 +170,7 @@ namespace Tests
 		{
 			using (var play = Enter(new Play(), "Creature waves"))
 			{
+				GameManager.ins.StopCoroutine("Ienum_waveAiPlayers");
 				Assert.Equal((GameManager.State.Waiting, "Wave 1", "2"), (GameManager.ins.state, play.Text("txt_waveInfo"), play.Text("txt_time")));
 				Assert.StartsWith("Round preparing - Waiting players", play.Text("txt_msg"));
 				Assert.Contains("txt_msg (text): Wave 1 start", Run(play, () => GameManager.ins.state == GameManager.State.Playing, 16f));
@@ -211,12 +212,29 @@ namespace Tests
 		{
 			using (var play = Enter(new Play(), "Creature waves"))
 			{
+				GameManager.ins.StopCoroutine("Ienum_waveAiPlayers");
 				Run(play, () => GameManager.ins.state == GameManager.State.Playing, 16f);
 				Hit(Local, null, 1000f);
 				Assert.Contains("txt_msg (text): All players Die (10)", play.Run("wait 0.5"));
 				Assert.Equal(GameManager.Result.LoseSurvive, GameManager.ins.result);
 				play.Run("wait 10");
 				Assert.Equal((GameManager.State.Finish, "Failed"), (GameManager.ins.state, play.Text("txt_titleBar")));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// creature waves: bots join the players' side in the last seconds of the wait, named in the chat, and clear the waves
+		[Fact]
+		public void WaveBotsJoinThePlayersAndClearTheWaves()
+		{
+			using (var play = Enter(new Play(), "Creature waves"))
+			{
+				System.Func<PawnHuman[]> bots = () => GameManager.ins.GetCtrls().OfType<PawnHuman>().Where(c => c != Local).ToArray();
+				Assert.Contains("AI generated.", Run(play, () => bots().Length > 0, 20f));
+				Assert.All(bots(), b => Assert.Equal(Faction.A, b.faction));
+				Run(play, () => GameManager.ins.state == GameManager.State.Finish, 700f);
+				Assert.Equal((0, GameManager.Result.WinSurvive), (Local.kills, GameManager.ins.result));
+				Assert.True(bots().Sum(b => b.kills) > 0);
 				Assert.Empty(StandIn.errors);
 			}
 		}
@@ -229,6 +247,7 @@ namespace Tests
 			using (var play = new Play())
 			{
 				string shown = Enter(play, "Relic defence").output.ToString();
+				GameManager.ins.StopCoroutine("Ienum_waveAiPlayers");
 				Assert.Contains("txt_toast (text): Protect the relics. (2/2)", shown);
 				Relic[] relics = Stage.ins.relics["A"].ToArray();
 				Assert.Equal(new[] { 200f, 200f }, relics.Select(r => r.hp.c));
