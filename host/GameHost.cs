@@ -262,6 +262,12 @@ namespace Host
 		void PrintScreen()
 		{
 			output.WriteLine("[scene] " + StandIn.ActiveSceneName);
+			// where the local player stands and which way it faces, as the view shows it (heading 0 is north, +z; 90 is east, +x)
+			if (GameManager.ins && GameManager.ins.localCtrl)
+			{
+				Transform t = GameManager.ins.localCtrl.transform;
+				output.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [player] position ({0:0.0}, {1:0.0}, {2:0.0}) heading {3:0}", t.position.x, t.position.y, t.position.z, t.eulerAngles.y));
+			}
 			foreach (var kv in Visible().OrderBy(k => k.Key)) output.WriteLine("  " + kv.Key + ": " + kv.Value);
 			foreach (Selectable s in UnityEngine.Object.FindObjectsOfType<Selectable>().Where(x => x.IsInteractable()))
 				output.WriteLine("  [" + s.GetType().Name.ToLowerInvariant() + "] " + Path(s.transform) + Value(s));

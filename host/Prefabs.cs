@@ -348,6 +348,12 @@ namespace Host
 			pawn.isExposed = true;
 			pawn.body = body;
 			pawn.anim = bodyGo.GetComponent<Animator>();
+			// the dash clip's root motion, forward; the state's behaviour holds movedByRMotion on while it plays, so the body takes it
+			StandIn.SetRootMotion(pawn.anim, "Dash", new Vector3(0f, 0f, 5f));
+			var dash = ScriptableObject.CreateInstance<SetTJump>();
+			dash.tJump = 1f;
+			Set(dash, "movedByRMotionIn", true);
+			StandIn.AddStateBehaviour(pawn.anim, "Dash", dash);
 			pawn.aSource = go.GetComponent<AudioSource>();
 			pawn.aSource_weapon = weaponSource;
 			pawn.shieldBoxCol = shield;

@@ -8,7 +8,7 @@ using static Host.Kit;
 
 namespace Host
 {
-	// The team death match stage's yard south of the spawns (away from the bots' roaming lines), J26 and J27: an armed jeep the
+	// The village stage's yard south of the spawns, J26 and J27: an armed jeep the
 	// pawn boards through its door (a heat-limited machine gun and a cannon with a magazine, the ride's hud with its fire and get
 	// out buttons); a turntable, a lift on a 2D spline, a jump pad throwing a pawn that lands on it towards a cushion, and a dash pad; spikes, a pendulum
 	// and a mine; each team's healing zone, a gate its trigger opens, a pool with a floating crate and an acid pit (the dead zone).
@@ -16,7 +16,7 @@ namespace Host
 	// or stops a shot; the pool is on the Water layer.
 	public static class StageHazards
 	{
-		public const string Stage = "tdm_factory";
+		public const string Stage = StageWorld.StageName;
 		public const BuffType HealBuff = (BuffType)100;
 		public static readonly Vector3 jeepAt = new Vector3(-20f, 0f, -15f), turntableAt = new Vector3(-4f, 0.05f, -25f), liftAt = new Vector3(4f, 0.1f, -25f),
 			jumpPadAt = new Vector3(10f, 0f, -25f), cushionAt = new Vector3(10f, 0f, -40.5f), dashPadAt = new Vector3(16f, 0f, -25f),

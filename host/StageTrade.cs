@@ -10,12 +10,12 @@ namespace Host
 {
 	// J22 inventory and trade, J23 item use, buffs, skills and stats, J30 the spectator's ad buff. In every stage scene: the
 	// inventory screen (UiPlayer: the equip rows, the carried things, the other side of a trade, the detail with its actions, the
-	// stat list; its open and close buttons and tabs, UiPlayerInfoManager) and the buff icons. In the team death match stage: a
-	// trading post north of the middle (a locker to loot, a repair bench, an ammo station), the general store opened from the HUD,
-	// the spectator's buy-a-buff buttons, and the buffs the game casts. The items these need, and the starting skill.
+	// stat list; its open and close buttons and tabs, UiPlayerInfoManager) and the buff icons. In the team death match stages: the
+	// general store opened from the HUD, the spectator's buy-a-buff buttons, and the buffs the game casts; in the village stage also a
+	// trading post north of the middle (a locker to loot, a repair bench, an ammo station). The items these need, and the starting skill.
 	public static class StageTrade
 	{
-		public const string StageName = "tdm_factory", Skill = "skill_battlecry";
+		public const string StageName = StageWorld.StageName, Skill = "skill_battlecry";
 		// the trading post: the middle of each thing (a box as tall as a pawn's eyes, on the ground), its front to the south
 		public static readonly Vector3 locker = new Vector3(-3f, 0.8f, 24f), bench = new Vector3(0f, 0.8f, 24f), ammoStation = new Vector3(3f, 0.8f, 24f);
 		// food heals over time; the buff bought while spectating marks the killer after the respawn
@@ -84,8 +84,8 @@ namespace Host
 		{
 			Inventory(info, canvas);
 			BuffIcons(canvas);
-			if (info.name != StageName) return;
-			Post();
+			if (info.mode != Stage.Mode.TeamDeathMatch) return;
+			if (info.name == StageName) Post();
 			Store(canvas);
 			Spectator(canvas);
 			List<Buff> buffs = GameInfo.ins.buffs;

@@ -9,13 +9,13 @@ using static Host.Kit;
 
 namespace Host
 {
-	// What a player meets besides the fight (J24 interactions, J25 quests, J29 chat): a village in the team death match stage
-	// ("Stages/tdm_factory", north-east of the spawn line, out of the teams' line of fire) with an interactable of each kind (boarding
+	// What a player meets besides the fight (J24 interactions, J25 quests, J29 chat): a village in the village stage ("Stages/village",
+	// team death match rules without bots; north-east of the spawn line) with an interactable of each kind (boarding
 	// is the jeep's door in StageHazards), the elder who gives a quest and chats, the smith, herbs, a scarecrow, a locked shed and
 	// its key, a ladder onto a roof and a portal; the quest UI, the stage list, the interact button and the chat's input field.
 	public static class StageWorld
 	{
-		public const string StageName = "tdm_factory";
+		public const string StageName = "village";
 		// the village: where its things stand (y is the foot, or the middle of a thing at eye height)
 		public static readonly Vector3 elder = new Vector3(20f, 0f, 25f), smith = new Vector3(26f, 0f, 25f), portal = new Vector3(8f, 0f, 25f), well = new Vector3(10f, 0f, 32f),
 			herb0 = new Vector3(13f, 1.35f, 35f), herb1 = new Vector3(14f, 1.35f, 35f), key = new Vector3(15.5f, 1.35f, 35f), crate = new Vector3(17f, 1.4f, 35f),
@@ -47,6 +47,7 @@ namespace Host
 
 		static void Village(Stage stage)
 		{
+			stage.isSpawnBots = false; // a stage of its own: no bots come to shoot the walker
 			Transform root = new GameObject("village").transform;
 			root.SetParent(stage.transform, false);
 
@@ -289,6 +290,10 @@ namespace Host
 			StandIn.Wire(input.onEndEdit, chat, "OnEndEdit");
 
 			if (info.name != StageName) return;
+			// every spawn root faces north, towards the trading post and the village (the yard lies behind)
+			foreach (Transform root in UnityEngine.Object.FindObjectOfType<SceneBase>().spawnRoots.Values.SelectMany(r => r)) root.rotation = Quaternion.identity;
+			// its round lasts an hour, time to walk to everything
+			Get<Dictionary<Stage.Mode, List<GameManager.StateInfo>>>(UnityEngine.Object.FindObjectOfType<GameManager>(), "stateInfos")[info.mode][0].duration = 3600f;
 			var marks = canvas.GetComponentInChildren<UiMarkManager>();
 			marks.uiMarkPrefabs[UiMark.Type.Quest] = Mark("uiMark_quest");
 			marks.uiMarkPrefabs[UiMark.Type.QuestStarted] = Mark("uiMark_questStarted");

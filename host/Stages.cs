@@ -26,6 +26,7 @@ namespace Host
 			new Info { name = "wave_camp", scene = "3_wave", mode = Stage.Mode.Wave, modeEn = "Creature waves", modeKo = "웨이브", en = "Camp", ko = "캠프", idx = 2, minLv = 10, maxLv = 50, maxPlayers = 4 },
 			new Info { name = "relic_ruins", scene = "3_relic", mode = Stage.Mode.Wave, modeEn = "Relic defence", modeKo = "유물 방어", en = "Ruins", ko = "유적", idx = 3, minLv = 10, maxLv = 50, maxPlayers = 4 },
 			new Info { name = "race_track", scene = "5_race", mode = Stage.Mode.Race, modeEn = "Race", modeKo = "레이스", en = "Track", ko = "트랙", idx = 1000, minLv = 1, maxLv = 99, maxPlayers = 6 },
+			new Info { name = "village", scene = "1_village", mode = Stage.Mode.TeamDeathMatch, modeEn = "Village", modeKo = "마을", en = "Trading post, village and yard", ko = "교역소, 마을, 야적장", idx = 0, minLv = 1, maxLv = 99, maxPlayers = 10 },
 			new Info { name = "tuto_base", scene = "4_tuto", mode = Stage.Mode.Tutorial, modeEn = "Tutorial", modeKo = "튜토리얼", en = "Training base", ko = "훈련소", idx = 1001, minLv = 1, maxLv = 99, maxPlayers = 1 },
 		};
 

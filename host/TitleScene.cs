@@ -89,7 +89,7 @@ namespace Host
 			Set(modes, "p_li", ModeLi());
 			Set(modes, "modes", Stages.all.Where(s => s.mode != Stage.Mode.DeathMatch).Select(s => new UiGameModeSelect.Mode
 			{
-				mode = s.mode, isOnUse = true, isRandomStage = s.mode == Stage.Mode.TeamDeathMatch, stagePath = s.name,
+				mode = s.mode, isOnUse = true, stagePath = s.name,
 				name = new JLang.Data(s.modeEn, s.modeKo), description = new JLang.Data(s.en, s.ko), requiredThingTypes = new List<Thing.Type>(),
 			}).ToList());
 			Filler.Fill(modes);

@@ -865,6 +865,7 @@ public class PawnHuman : Pawn {
                 movingPlatform = platformTr.GetComponent<PlatformMoving>();
                 if(movingPlatform!=null) {
                     startRot = movingPlatform.angY;
+                    rg.velocity = Vector3.zero;
                 }
                 lastPlatformTr = platformTr;
             }
@@ -964,6 +965,7 @@ public class PawnHuman : Pawn {
                 }
 
                 if(movingPlatform) {
+                    rg.useGravity = true;
                     float spdFactorL = 4 * moveSpeedFactor * moveSpeedFactor_byEquiped * _delT;
                     Vector3 move = rg.rotation*new Vector3(moveX * spdFactorL, 0, moveY * spdFactorL);
                     if(!Physics.Raycast(rg.position+Vector3.up*0.3f, move, 0.3f, 1)) {

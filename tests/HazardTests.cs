@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Tests
 {
-	// J26 and J27 in the team death match stage's yard (host/StageHazards.cs). The pawn is set down beside each thing, as
-	// if it had walked there; the J27 rounds run without bots, who would come and shoot.
+	// J26 and J27 in the village stage's yard (host/StageHazards.cs). The pawn is set down beside each thing, as if it had
+	// walked there; bots are let in for the jeep's gun to shoot at.
 	public class HazardTests
 	{
 		static PawnHuman Local => (PawnHuman)GameManager.ins.localCtrl;
@@ -15,8 +15,8 @@ namespace Tests
 		static Play Enter(bool bots = true)
 		{
 			var play = new Play();
-			play.Run("wait 3", "click btn_quickPlay", "click Team death match", "wait 12");
-			if (!bots) GameManager.ins.StopCoroutine("IEnum_tdmAi");
+			Resources.Load<Stage>("Stages/" + StageHazards.Stage).isSpawnBots = bots;
+			play.Run("wait 3", "click btn_quickPlay", "click Village", "wait 12");
 			return play;
 		}
 
@@ -123,7 +123,7 @@ namespace Tests
 			}
 		}
 
-		// J27 platforms: the turntable turns the pawn on it at its own speed; the 2D lift carries it up from the ground and drops
+		// J27 platforms: the turntable turns the pawn on it at its own speed, keeps it there and has it land back from a jump; the 2D lift carries it up from the ground and drops
 		// back (its spline run backwards); the jump pad throws a pawn landing on it up and on; the cushion throws a falling pawn
 		// back up; the dash pad puts it into the dash
 		[Fact]
@@ -136,6 +136,9 @@ namespace Tests
 				float yaw = Local.tr.eulerAngles.y;
 				play.Run("wait 1");
 				Assert.Equal(30f, Mathf.Abs(((Local.tr.eulerAngles.y - yaw) % 360f + 540f) % 360f - 180f), 0);
+				Assert.True(Vector3.Distance(Local.tr.position, StageHazards.turntableAt) < 2f);
+				play.Run("key Space", "wait 2");
+				Assert.InRange(Local.tr.position.y, 0f, 0.5f);
 
 				Transform lift = GameObject.Find("lift2D").transform;
 				play.Run("wait " + (8f - GameManager.ins.photonT % 8f + 0.2f));

@@ -76,7 +76,7 @@ namespace Tests
 				play.Run("click btn_multi");
 				Assert.True(UiStageSelect.ins.isOn);
 				Assert.Equal("Factory", play.Text("li_stage(Clone)/txt_title"));
-				Assert.Equal(6, Object.FindObjectsOfType<UiPortalLi>().Length);
+				Assert.Equal(7, Object.FindObjectsOfType<UiPortalLi>().Length);
 				play.Run("click Factory arena", "wait 9");
 				Assert.Equal("1_dm", play.Scene);
 			}

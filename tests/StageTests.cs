@@ -118,7 +118,8 @@ namespace Tests
 			}
 		}
 
-		// J16: keys move the pawn on the ground, the mouse turns and tilts the view, the camera follows; space jumps; crouch and dash
+		// J16: keys move the pawn on the ground, the mouse turns and tilts the view, the camera follows; space jumps; crouch; the dash
+		// moves it on, as the screen's position line shows
 		[Fact]
 		public void KeysAndMouseMoveLookJumpCrouchAndDash()
 		{
@@ -150,8 +151,13 @@ namespace Tests
 				play.Run("click tg_crouch");
 				Assert.Equal((Controllable.State.Idle, 1.8f), (p.state, p.GetComponent<CapsuleCollider>().height));
 
+				from = p.tr.position;
 				play.Run("click btn_dash");
 				Assert.True(p.anim.GetCurrentAnimatorStateInfo(0).IsName("Dash"));
+				play.Run("wait 1");
+				Assert.InRange(Vector3.Dot(p.tr.position - from, p.tr.forward), 3f, 5f);
+				Assert.Contains(string.Format(System.Globalization.CultureInfo.InvariantCulture, "[player] position ({0:0.0}, {1:0.0}, {2:0.0}) heading {3:0}",
+					p.tr.position.x, p.tr.position.y, p.tr.position.z, p.tr.eulerAngles.y), play.Run("screen"));
 				Assert.Empty(StandIn.errors);
 			}
 		}

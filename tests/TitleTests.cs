@@ -100,7 +100,7 @@ namespace Tests
 				play.Run(nickname);
 				play.Run("wait 3");
 				var rows = Object.FindObjectsOfType<UiPortalLi>();
-				Assert.Equal(7, rows.Length);
+				Assert.Equal(8, rows.Length);
 				UiPortalLi island = rows.Single(r => r.txt_title.text == "Island");
 				Assert.Equal("Lv.5 ~ Lv.40", island.txt_lv.text);
 				Assert.True(island.img_lock.gameObject.activeSelf);

@@ -7,19 +7,19 @@ using Xunit;
 
 namespace Tests
 {
-	// J22 inventory and trade, J23 item use, buffs, skills and stats, J30 the spectator's ad buff: the team death match stage, its
-	// trading post (locker, repair bench, ammo station), the general store and the inventory screen.
+	// J22 inventory and trade, J23 item use, buffs, skills and stats, J30 the spectator's ad buff: the village stage, its trading
+	// post (locker, repair bench, ammo station), the general store and the inventory screen; the team death match stage's bots.
 	public class TradeTests
 	{
 		static PawnHuman Local => (PawnHuman)GameManager.ins.localCtrl;
 
-		// title, quick play, team death match; `dress` changes the saved pawn first, as an earlier game would have
-		static Play Enter(Action<PawnS> dress = null)
+		// title, quick play, the village (or another mode); `dress` changes the saved pawn first, as an earlier game would have
+		static Play Enter(Action<PawnS> dress = null, string mode = "Village")
 		{
 			var play = new Play();
 			play.Run("wait 3");
 			dress?.Invoke(User.ins.s.pawnSs[0]);
-			play.Run("click btn_quickPlay", "click Team death match", "wait 12");
+			play.Run("click btn_quickPlay", "click " + mode, "wait 12");
 			return play;
 		}
 
@@ -263,7 +263,7 @@ namespace Tests
 		[Fact]
 		public void SpectatorsAdBuffFailsWithoutAnAdAndAFinishedAdMarksTheKillerForAMinute()
 		{
-			using (var play = Enter())
+			using (var play = Enter(mode: "Team death match"))
 			{
 				while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
 				var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);

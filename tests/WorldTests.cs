@@ -6,8 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-	// J24 interactions, J25 quests, J29 chat: the village of the team death match stage (host/StageWorld.cs), bots kept out
-	// unless a test needs one. The pawn is put before each thing (as if it had walked there), then acts through the host.
+	// J24 interactions, J25 quests, J29 chat: the village stage (host/StageWorld.cs), bots let in only where a test needs one. The pawn is put before each thing (as if it had walked there), then acts through the host.
 	public class WorldTests
 	{
 		static PawnHuman Local => (PawnHuman)GameManager.ins.localCtrl;
@@ -15,7 +14,7 @@ namespace Tests
 		static Play Enter(Play play, bool bots = false)
 		{
 			Resources.Load<Stage>("Stages/" + StageWorld.StageName).isSpawnBots = bots;
-			play.Run("wait 3", "click btn_quickPlay", "click Team death match", "wait 12");
+			play.Run("wait 3", "click btn_quickPlay", "click Village", "wait 12");
 			return play;
 		}
 
@@ -28,6 +27,25 @@ namespace Tests
 		}
 
 		static bool Has(string path) => Local.s.thingSs.Any(t => t.path == path);
+
+		// a key held for the time a walk of that many metres takes (3.25 m a second), the opposite key for a negative distance
+		static string Walk(string key, string back, float metres) => "key " + (metres < 0f ? back : key) + " " + (Mathf.Abs(metres) / 3.25f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+		// the title's Village row enters the village stage, where no bot comes and the pawn spawns facing north: strafing to the elder's
+		// line and walking north brings it before him, as the screen's position line tells a player where to go
+		[Fact]
+		public void TitleEntersTheVillageWhereTypedMovesReachTheElderWithoutBots()
+		{
+			using (var play = Enter(new Play()))
+			{
+				Assert.Equal("1_village", play.Scene);
+				Assert.Contains(") heading 0", play.Run("screen"));
+				Vector3 at = Local.tr.position;
+				play.Run(Walk("D", "A", StageWorld.elder.x - at.x), Walk("W", "S", StageWorld.elder.z - 1.2f - at.z), "wait 0.5");
+				Assert.Single(GameManager.ins.GetCtrls());
+				Assert.Contains("btn_option2/txt_option (text): Quest (Herbs for the elder)", play.Run("click btn_interact"));
+			}
+		}
 
 		// J24: the interact button shows while the view meets the shed's door; the locked door refuses (its dialog) until the key,
 		// taken from the shelf after its progress bar, opens it and is used up
@@ -163,9 +181,9 @@ namespace Tests
 			{
 				Before(play, StageWorld.portal);
 				string shown = play.Run("click btn_interact");
-				Assert.Contains("li_stage(Clone)/txt_title (text): Factory arena", shown);
-				Assert.Contains("li_stage(Clone)/txt_title #2 (text): Island", shown);
-				Assert.DoesNotContain("txt_title #2 (text): Factory", shown);
+				Assert.Contains("li_stage(Clone)/txt_title (text): Factory", shown);
+				Assert.Contains("li_stage(Clone)/txt_title #3 (text): Island", shown);
+				Assert.DoesNotContain("Trading post, village and yard", shown);
 				UiPortalLi island = Object.FindObjectsOfType<UiPortalLi>().First(l => l.stage.name == "br_island");
 				Assert.True(island.img_lock.gameObject.activeSelf);
 				Assert.False(UiControl.ins.isUpdateLocalInput);

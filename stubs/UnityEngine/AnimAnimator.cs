@@ -1,4 +1,5 @@
-// Stand-in for Unity's Animator: keeps parameters and the current state per layer (no clips; root motion only where the host gives a state one).
+// Stand-in for Unity's Animator: keeps parameters and the current state per layer (no clips; root motion only where the host gives a state one,
+// state machine behaviours only where the host puts them on a state).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -26,6 +27,24 @@ namespace UnityEngine
         // tree on it), over the last step of time; a looping state plays until another is entered.
         Dictionary<int, (Vector3 velocity, int scaledBy, bool loop)> motions = new Dictionary<int, (Vector3, int, bool)>();
         internal void SetMotion(string state, Vector3 velocity, string scaledBy, bool loop) => motions[StringToHash(state)] = (velocity, scaledBy == null ? 0 : StringToHash(scaledBy), loop);
+        // State machine behaviours: those the controller asset puts on a state (StandIn.AddStateBehaviour); as in Unity each animator
+        // runs its own copies, told when the state is entered, at each step it plays and when it is left.
+        Dictionary<int, List<StateMachineBehaviour>> behaviours = new Dictionary<int, List<StateMachineBehaviour>>();
+        [System.NonSerialized] Dictionary<int, List<StateMachineBehaviour>> ownBehaviours;
+        internal void AddBehaviour(string state, StateMachineBehaviour b)
+        {
+            int hash = StringToHash(state);
+            if (!behaviours.ContainsKey(hash)) behaviours[hash] = new List<StateMachineBehaviour>();
+            behaviours[hash].Add(b);
+        }
+
+        List<StateMachineBehaviour> Behaviours(int hash)
+        {
+            if (!behaviours.TryGetValue(hash, out var templates)) return new List<StateMachineBehaviour>();
+            if (ownBehaviours == null) ownBehaviours = new Dictionary<int, List<StateMachineBehaviour>>();
+            if (!ownBehaviours.TryGetValue(hash, out var own)) ownBehaviours[hash] = own = templates.ConvertAll(b => (StateMachineBehaviour)b.ShallowCopy());
+            return own;
+        }
 
         public Vector3 deltaPosition
         {
@@ -99,9 +118,12 @@ namespace UnityEngine
             int hash = StringToHash(stateName);
             bool same = l.hash == hash && l.name.Length > 0;
             if (same && float.IsNegativeInfinity(normalizedTime)) return;
+            int index = layer < 0 ? 0 : layer;
+            if (l.name.Length > 0) foreach (var b in Behaviours(l.hash)) b.OnStateExit(this, new AnimatorStateInfo(l.name), index);
             l.hash = hash;
             l.name = stateName ?? "";
             l.time = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime * StateLength;
+            foreach (var b in Behaviours(hash)) b.OnStateEnter(this, new AnimatorStateInfo(l.name), index);
         }
 
         // Playback time follows Time.time while the animator is enabled and its object active.
@@ -114,12 +136,18 @@ namespace UnityEngine
 
         void Advance(float dt)
         {
-            foreach (var l in layers.Values)
+            foreach (var kv in layers)
             {
+                Layer l = kv.Value;
                 if (l.name.Length == 0) continue;
                 l.time += dt * speed_;
+                foreach (var b in Behaviours(l.hash)) b.OnStateUpdate(this, new AnimatorStateInfo(l.name), kv.Key);
                 if (l.time >= StateLength && motions.TryGetValue(l.hash, out var m) && m.loop) l.time %= StateLength;
-                else if (l.time >= StateLength) { l.hash = 0; l.name = ""; l.time = 0; }
+                else if (l.time >= StateLength)
+                {
+                    foreach (var b in Behaviours(l.hash)) b.OnStateExit(this, new AnimatorStateInfo(l.name), kv.Key);
+                    l.hash = 0; l.name = ""; l.time = 0;
+                }
             }
         }
     }
@@ -128,6 +156,8 @@ namespace UnityEngine
     {
         // what a state's clips would give: its root motion (Animator.deltaPosition), optionally scaled by a float parameter, looping or not
         public static void SetRootMotion(Animator animator, string state, Vector3 velocity, string scaledBy = null, bool loop = false) => animator.SetMotion(state, velocity, scaledBy, loop);
+        // a state machine behaviour the controller asset puts on a state
+        public static void AddStateBehaviour(Animator animator, string state, StateMachineBehaviour behaviour) => animator.AddBehaviour(state, behaviour);
     }
 
     public struct AnimatorStateInfo
