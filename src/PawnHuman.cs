@@ -1058,6 +1058,7 @@ public class PawnHuman : Pawn {
     void UpdateFpsBody(float _delT, Vector2 _look) {
         switch(state){
             case State.Swim: {
+                if(!water) break;
                 fpsMeshRootAngXTarget = 70;
                 fpsCamRoot.position = fpsCamRoot_head.position;
                 fpsCamRoot.rotation = fpsCamRoot_head.rotation;

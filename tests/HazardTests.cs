@@ -232,9 +232,12 @@ namespace Tests
 				float z = Local.tr.position.z;
 				play.Run("key W 2");
 				Assert.True(Local.tr.position.z < z - 0.5f);
+				play.Run("key D 10");
+				Assert.Equal(Controllable.State.Idle, Local.state);
 
 				Transform crate = GameObject.Find("crate").transform;
 				Assert.InRange(crate.position.y, 0.8f, StageHazards.PoolSurface);
+				Assert.Empty(StandIn.errors);
 			}
 		}
 
