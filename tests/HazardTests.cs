@@ -123,9 +123,9 @@ namespace Tests
 			}
 		}
 
-		// J27 platforms: the turntable turns the pawn on it at its own speed, keeps it there and has it land back from a jump; the 2D lift carries it up from the ground and drops
-		// back (its spline run backwards); the jump pad throws a pawn landing on it up and on; the cushion throws a falling pawn
-		// back up; the dash pad puts it into the dash
+		// J27 platforms: the turntable turns the pawn on it at its own speed, keeps it there and has it land back from a jump; the
+		// 2D lift carries it up from the ground and drops back (its spline run backwards); the jump pad throws a pawn landing on it
+		// up and on; the cushion throws a falling pawn back up; the dash pad puts it into the dash
 		[Fact]
 		public void PlatformsMoveAndThrowThePawn()
 		{
@@ -215,8 +215,8 @@ namespace Tests
 			}
 		}
 
-		// J27 water: the pawn wading in splashes; jumping there it swims, and keeps its controls to swim out; the crate dropped
-		// in floats under the surface
+		// J27 water: the pawn wading in splashes; jumping there it swims, and keeps its controls to swim out over the side; the
+		// crate dropped in floats under the surface
 		[Fact]
 		public void WaterSplashesSwimsAndFloats()
 		{

@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Tests
 {
-	// J24 interactions, J25 quests, J29 chat: the village stage (host/StageWorld.cs), bots let in only where a test needs one. The pawn is put before each thing (as if it had walked there), then acts through the host.
+	// J24 interactions, J25 quests, J29 chat: the village stage (host/StageWorld.cs), bots let in only where a test needs one.
+	// The pawn is put before each thing (as if it had walked there), then acts through the host.
 	public class WorldTests
 	{
 		static PawnHuman Local => (PawnHuman)GameManager.ins.localCtrl;
