@@ -351,16 +351,7 @@ namespace Host
 		static void StageSelect(Transform canvas)
 		{
 			var select = Ui("UiStageSelect", canvas).gameObject.AddComponent<UiStageSelect>();
-			UiPortalLi li = null;
-			StandIn.BuildPrefabs(() =>
-			{
-				li = new GameObject("li_stage", typeof(RectTransform), typeof(Button)).AddComponent<UiPortalLi>();
-				li.emptyFactionIcons = Enumerable.Range(0, 3).Select(i => Ui("img_faction" + i, li.transform, typeof(Image)).GetComponent<Image>()).ToArray();
-				li.emptyThingTypeIcons = Enumerable.Range(0, Enum.GetValues(typeof(Thing.Type)).Length).Select(i => Ui("img_thingType" + i, li.transform, typeof(Image)).GetComponent<Image>()).ToArray();
-				Filler.Fill(li);
-				StandIn.Wire(li.GetComponent<Button>().onClick, li, "OnClick_enterDestination");
-			});
-			Set(select, "p_uiPortalLi", li);
+			Set(select, "p_uiPortalLi", TitleScene.PortalLi());
 			Filler.Fill(select, true);
 			StandIn.Wire(Ui("btn_close", ((GameObject)Get(select, "popupRoot")).transform, typeof(Button)).GetComponent<Button>().onClick, select, "OnClick_close");
 		}

@@ -135,7 +135,7 @@ namespace Host
 		}
 
 		// a row of the stage list, entering its stage when clicked
-		static UiPortalLi PortalLi()
+		internal static UiPortalLi PortalLi()
 		{
 			UiPortalLi li = null;
 			StandIn.BuildPrefabs(() =>
