@@ -38,6 +38,7 @@ namespace Host
 
 			Ammo a556 = Item<Ammo>("ammo_556", "5.56mm rounds", "5.56mm 탄", Thing.Type.Ammo, Slot.Type.Ammo, 30, 1f, R(StatType.Mass, 0.01f));
 			Ammo a9 = Item<Ammo>("ammo_9mm", "9mm rounds", "9mm 탄", Thing.Type.Ammo, Slot.Type.Ammo, 12, 1f, R(StatType.Mass, 0.01f));
+			a556.canStack = a9.canStack = true;
 			Gun(Item<WeaponHuman>("rifle_m4", "M4 rifle", "M4 소총", Thing.Type.AutomaticRifle, Slot.Type.WeaponA, 1, 300f,
 				R(StatType.Power, 24f, 1.2f), R(StatType.AtkInterval, 0.1f), R(StatType.MagCapa, 30f), R(StatType.ReloadTime, 2.2f), R(StatType.AtkRange, 150f),
 				R(StatType.AccuracyFactor, 1f), R(StatType.ShotSpeed, 400f), R(StatType.KnockBack, 1f), R(StatType.CrtChance, 0.05f), R(StatType.CrtRate, 1.5f),
@@ -149,6 +150,8 @@ namespace Host
 			Mesh(go.transform, name, go.AddComponent<TestSkinTexMerge>());
 			T item = go.AddComponent<T>();
 			Actor(item, name, en, ko, price);
+			// every thing wears: its condition, whole unless it says otherwise
+			if (!stats.Any(r => r.t == StatType.Condition)) stats = stats.Append(R(StatType.Condition, 100f)).ToArray();
 			item.type = type;
 			item.slotType = slot;
 			item.packUnit = packUnit;

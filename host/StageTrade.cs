@@ -139,6 +139,8 @@ namespace Host
 				StandIn.Wire(b.onClick, detail, method);
 			StandIn.Wire(d.btn_use.onClick, player, "Use");
 			d.txt_repairPrice.text = "100G";
+			// the action buttons start hidden: a selected thing shows its own (ToggleBtns)
+			foreach (Button b in new[] { d.btn_buy, d.btn_sell, d.btn_use, d.btn_dump, d.btn_repair, d.btn_upgrade, d.btn_checkIn, d.btn_checkOut }) b.gameObject.SetActive(false);
 
 			var stat = Ui("UiStat", r.root_stat.transform).gameObject.AddComponent<UiStat>();
 			GameObject li = null;

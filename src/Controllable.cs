@@ -267,8 +267,8 @@ public class Controllable : Actor, IDestroyable, ITransactable
     public virtual void SyncRecord() { }
 
     /// <summary>
-    /// Recomputes from scratch, so the total always matches the given list; items without a Mass
-    /// stat add nothing.
+    /// Recomputes from scratch, so the total always matches the given list; a stack weighs its
+    /// unit mass times its quantity, and items without a Mass stat add nothing.
     /// </summary>
     protected virtual void UpdateCurThingsMass(List<SlotItemS> _siSs)
     {
@@ -278,7 +278,7 @@ public class Controllable : Actor, IDestroyable, ITransactable
             StatS weight = StatStatic.Get(_siSs[i].statSs, StatType.Mass);
             if(weight != null)
             {
-                curThingsMass += weight.c;
+                curThingsMass += weight.c * _siSs[i].GetQuantity();
             }
         }
     }

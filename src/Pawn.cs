@@ -160,13 +160,13 @@ public class Pawn : Controllable
     public override bool AddSiS(SlotItemS _siS)
     {
         StatS weight = StatStatic.Get(_siS.statSs, StatType.Mass);
-        if (weight.c + curThingsMass > massCapa)
+        if (weight.c * _siS.GetQuantity() + curThingsMass > massCapa)
         {
             print("too heavy"); return false;
         }
         else
         {
-            curThingsMass += weight.c;
+            curThingsMass += weight.c * _siS.GetQuantity();
             s.thingSs.AddSlotItemS(_siS, _siS.GetQuantity());
             print("" + weight.c + "/" + curThingsMass);
             return true;
@@ -177,7 +177,7 @@ public class Pawn : Controllable
     {
         StatS weight = StatStatic.Get(_siS.statSs, StatType.Mass);
         // Subtracts mass even if the item was not in the list.
-        curThingsMass -= weight.c;
+        curThingsMass -= weight.c * _siS.GetQuantity();
         s.thingSs.Remove(_siS);
     }
 

@@ -33,12 +33,15 @@ public static class Transaction
         }
 
         // Total mass is per-item mass times quantity, e.g. 2.5 × 4 = 10. The receiver must accept
-        // it before the sender's load is reduced by it.
+        // it before the sender's load is reduced by it. A container counts its load in CheckMass,
+        // a character in AddMass, so each side changes once by what moved.
         float _mass = _siSOfFrom.statSs.Get(StatType.Mass).c * _qunatity;
         if (_to.CheckMass(_mass))
         {
             _ti.isExceedMassCapa = false;
             _from.CheckMass(-_mass);
+            _to.AddMass(_mass);
+            _from.AddMass(-_mass);
         }
         else
         {

@@ -905,6 +905,8 @@ public class UiPlayer : SerializedMonoBehaviour
                 Slot slot = ctrl.slots.Find(x => x.type == droppedSiS.p.slotType && x.si == null);
                 if (slot != null)
                 {
+                    // After a split the part that arrived is equipped, not the part left behind.
+                    droppedSiS = tInfo.siSToBeMoved ?? droppedSiS;
                     idx = ctrl.slots.IndexOf(slot);
                     droppedSiS.slot = idx;
                     ctrl.slots[droppedSiS.slot].SetSlotItemInThisSlot(ctrl, droppedSiS, null);
@@ -921,13 +923,6 @@ public class UiPlayer : SerializedMonoBehaviour
     /// </summary>
     private void TransactNoSlide(TransactionInfo tInfo, UiSlot _us, UiSlotItem droppedUsi, SlotItemS droppedSiS, Actor ownerBeforTransact)
     {
-        #region 무게 계산.
-        // Weight moves by the moved part's mass, in the same step as the owner change, so both
-        // totals stay in balance.
-        tInfo.from.AddMass(-droppedSiS.GetMass() * droppedSiS.GetQuantity());
-        tInfo.to.AddMass(droppedSiS.GetMass() * droppedSiS.GetQuantity());
-        #endregion
-
         // A stacking thing joins the stack already there, and its view, as in a slide.
         if (tInfo.siSToBeStacked != null)
         {

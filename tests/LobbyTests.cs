@@ -63,6 +63,7 @@ namespace Tests
 				play.Run("wait 3", "click btn_nextRide");
 				Assert.Contains("root/txt_playersName (text): Buggy", play.Run("click btn_showRideDetail"));
 				Assert.Equal((UiPlayer.Type.Ride, false), (UiPlayer.ins.type, UiPlayer.ins.canDragUSI));
+				Assert.DoesNotContain("UiSlotItemDetail/btn_", play.Run("screen"));
 				Assert.Contains("txt_playersName (text): (gone)", play.Run("click closeBtn"));
 				Assert.Empty(StandIn.errors);
 			}

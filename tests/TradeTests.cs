@@ -36,6 +36,10 @@ namespace Tests
 
 		static SlotItemS Thing(string path) => Resources.Load<Thing>(path).s.Duplicate();
 
+		// the weight shown is what the pawn carries: each thing's unit mass times its quantity
+		static void WeighsWhatItCarries(Play play) =>
+			Assert.Equal(Local.s.thingSs.Sum(t => t.GetMass() * t.q), float.Parse(play.Text("txt_playerInvenWeight").Split(' ')[0]), 3);
+
 		// J22: the inventory opens on its tabs (the things, the skills, the character with its stats and journal) and closes; the
 		// pawn's input waits while it is open
 		[Fact]
@@ -45,7 +49,7 @@ namespace Tests
 			{
 				string shown = play.Run("click Inventory");
 				Assert.Contains("txt_playerGold (text): 100G", shown);
-				Assert.Contains("txt_playerInvenWeight (text): 12.82", shown);
+				Assert.Contains("txt_playerInvenWeight (text): 18.78", shown);
 				Assert.Contains("li_slot(Clone)/txt_tpye #4 (text): Frag grenade equiped", shown);
 				Assert.Contains("slot_inventory/usi(Clone)/txt_name #3 (text): 9mm rounds", shown);
 				Assert.Contains("UiSlotItemDetail/txt_stat (text): Power : 24 | AtkInterval : 0.1 |", shown);
@@ -69,7 +73,8 @@ namespace Tests
 		}
 
 		// J22: the locker's things and the pawn's move both ways by drag and drop: part of a stack (the slider) and then the rest,
-		// which leaves its slot; food taken fills the empty slot of its kind; what is too heavy is refused; the locker keeps what it got
+		// which leaves its slot; food taken fills the empty slot of its kind; each move changes the weight by what moved; what is
+		// too heavy is refused; the locker keeps what it got
 		[Fact]
 		public void LockerTradesBothWaysSplitsStacksRefusesTooHeavyAndEquipsWhatArrives()
 		{
@@ -83,25 +88,29 @@ namespace Tests
 				Assert.Contains("txt_popupSlideVal (text): 3", shown);
 				play.Run("slide slider_popupSlide 1", "click btn_popupSlideYes", "wait 0.2");
 				Assert.Equal("2", play.Text("btn_shortCut3/txt_ammo"));
+				WeighsWhatItCarries(play);
 				play.Run("drag slot_inventory/Frag grenade slot_others", "click btn_popupSlideYes");
 				Assert.DoesNotContain("grenade_frag", Things());
 				Assert.Null(Local.slots[3].si);
 				Assert.Null(play.Text("btn_shortCut3/txt_name"));
 
-				play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupSlideYes", "wait 0.2");
-				Assert.Equal(("Canned food", "3"), (play.Text("btn_shortCut3/txt_name"), play.Text("btn_shortCut3/txt_ammo")));
+				play.Run("drag slot_others/Canned food slot_inventory", "slide slider_popupSlide 2", "click btn_popupSlideYes", "wait 0.2");
+				Assert.Equal(("Canned food", "2"), (play.Text("btn_shortCut3/txt_name"), play.Text("btn_shortCut3/txt_ammo")));
 				Assert.Equal("food_can", Local.slots[3].si.s.path);
+				WeighsWhatItCarries(play);
 
 				Assert.Contains("txt_toast (text): Weight exceeded.", play.Run("drag slot_others/Generator slot_inventory"));
 				Assert.DoesNotContain("generator", Things());
-				Assert.Contains("txt_playerInvenWeight (text): 14.02 / 50KG", play.Run("drag slot_others/Old helmet slot_inventory"));
+				play.Run("drag slot_others/Old helmet slot_inventory");
+				WeighsWhatItCarries(play);
 				Assert.Contains("helmet_oldx1@1000", Things());
 
-				// closed and opened again, the locker has the grenades and the generator
+				// closed and opened again, the locker has the can left, the grenades and the generator
 				play.Run("click Close");
 				shown = Use(play, StageTrade.locker);
-				Assert.Contains("slot_others/usi(Clone)/txt_name (text): Generator", shown);
-				Assert.Contains("slot_others/usi(Clone)/txt_quantity #2 (text): X3", shown);
+				Assert.Contains("slot_others/usi(Clone)/txt_quantity (text): X1", shown);
+				Assert.Contains("slot_others/usi(Clone)/txt_name #2 (text): Generator", shown);
+				Assert.Contains("slot_others/usi(Clone)/txt_quantity #3 (text): X3", shown);
 				Assert.Empty(StandIn.errors);
 			}
 		}
@@ -138,41 +147,53 @@ namespace Tests
 		}
 
 		// J22: a can joins the stack of cans already there, weighed by the cans moved: sold to the store after one sold before,
-		// bought while one is carried
+		// bought while one is carried, one of two sold with the slider; ten rounds bought join the rifle's reserve
 		[Fact]
-		public void StoreStacksCansSoldAndBoughtAndWeighsThem()
+		public void StoreStacksCansAndRoundsSoldAndBoughtAndWeighsThem()
 		{
 			using (var play = Enter())
 			{
 				play.Run("click Shop");
 				for (int i = 0; i < 2; i++)
 					play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupYes", "drag slot_inventory/Canned food slot_others", "click btn_popupYes");
-				Assert.Equal((80f, "12.82"), (User.ins.csd.gold, play.Text("txt_playerInvenWeight").Substring(0, 5)));
+				Assert.Equal((80f, "18.78"), (User.ins.csd.gold, play.Text("txt_playerInvenWeight").Substring(0, 5)));
 				Assert.DoesNotContain("food_can", Things());
 
 				play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupYes", "drag slot_others/Canned food slot_inventory", "click btn_popupYes");
 				Assert.Contains("food_canx2@1000", Things());
-				Assert.Equal((40f, "13.42"), (User.ins.csd.gold, play.Text("txt_playerInvenWeight").Substring(0, 5)));
+				Assert.Equal((40f, "19.38"), (User.ins.csd.gold, play.Text("txt_playerInvenWeight").Substring(0, 5)));
+				play.Run("drag slot_inventory/Canned food slot_others", "slide slider_popupSlide 1", "click btn_popupSlideYes", "click btn_popupYes");
+				Assert.Contains("food_canx1@1000", Things());
+				WeighsWhatItCarries(play);
+
+				play.Run("drag slot_others/5.56mm rounds slot_inventory", "slide slider_popupSlide 10", "click btn_popupSlideYes", "click btn_popupYes", "wait 0.2");
+				Assert.Equal(("ammo_556x130@1000", "30/130"), (Things().Split(',').Single(t => t.StartsWith("ammo_556")), play.Text("btn_shortCut0/txt_ammo")));
+				WeighsWhatItCarries(play);
 				Assert.Empty(StandIn.errors);
 			}
 		}
 
-		// J22: a worn helmet is repaired at the bench for 100 gold, then dumped out of the inventory onto the ground before the pawn;
-		// the ammo station fills the rifle's magazine and reserve
+		// J22: a worn rifle is repaired at the bench for 100 gold; a helmet is dumped out of the inventory onto the ground before the
+		// pawn; the ammo station fills the rifle's magazine and reserve
 		[Fact]
 		public void BenchRepairsForGoldDumpedThingsLieInTheWorldAndTheAmmoStationRefills()
 		{
-			using (var play = Enter(s => s.thingSs.Add(Thing("helmet_old"))))
+			Action<PawnS> dress = s =>
+			{
+				s.thingSs.Add(Thing("helmet_old"));
+				foreach (SlotItemS rifle in s.thingSs.Where(t => t.path == "rifle_m4")) rifle.statSs.Get(StatType.Condition).c = 40f;
+			};
+			using (var play = Enter(dress))
 			{
 				Use(play, StageTrade.bench);
-				Assert.Contains("Condition : 35 ( - 65 )", play.Run("click Old helmet"));
+				Assert.Contains("Condition : 40 ( - 60 )", play.Run("click slot_inventory/M4 rifle"));
 				string shown = play.Run("click btn_repair");
 				Assert.Contains("txt_playerGold (text): 0G", shown);
 				Assert.Contains("Condition : 100 |", shown);
 				Assert.Equal(0f, User.ins.csd.gold);
 
 				play.Run("click Close", "click Inventory", "click Old helmet");
-				Assert.Contains("txt_playerInvenWeight (text): 12.82", play.Run("click btn_dump", "wait 1"));
+				Assert.Contains("txt_playerInvenWeight (text): 18.78", play.Run("click btn_dump", "wait 1"));
 				Assert.DoesNotContain("helmet_old", Things());
 				Thing dumped = UnityEngine.Object.FindObjectsOfType<Thing>().Single(t => t.name == "helmet_old(Clone)");
 				Assert.InRange(Vector3.Distance(dumped.transform.position, Local.tr.position + Local.tr.forward * 1.5f), 0f, 1f);
