@@ -149,6 +149,13 @@ public class QuestManager : MonoBehaviour {
 
 	public void StartCheckQuestGather (QuestStep.Gather _step, Pawn _pawn) {
 		if (!BeginStep(_pawn)) { return; }
+		// What the pawn already carries of each thing counts from the step's start.
+		for (int i = 0; i < _step.datas.Count; i++) {
+			var data_ = _step.datas[i];
+			int have_ = 0;
+			foreach (var siS_ in questPawn.GetSiSs().FindAll(x => IsSameThing(x.path, data_.thing) && x.l >= data_.minLv)) { have_ += siS_.GetQuantity(); }
+			questS.cnts[CntKey(i)] = Mathf.Max(GetCnt(i), have_);
+		}
 		if (IsCntsDone(_step.datas.Count, i => _step.datas[i].targetCnt)) {
 			cor_check = StartCoroutine(IEnum_completeNextFrame());
 		}

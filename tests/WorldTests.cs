@@ -251,6 +251,31 @@ namespace Tests
 			}
 		}
 
+		// J25: herbs taken before the quest count when its gather step begins (the banner reads 2/2) and the quest goes on to its end
+		[Fact]
+		public void HerbsTakenBeforeTheQuestCountAtItsGatherStep()
+		{
+			using (var play = Enter(new Play()))
+			{
+				foreach (Vector3 herb in new[] { StageWorld.herb0, StageWorld.herb1 })
+				{
+					Before(play, herb);
+					play.Run("click btn_interact", "wait 0.7");
+				}
+				Before(play, StageWorld.elder);
+				play.Run("click btn_interact", "click Quest (Herbs for the elder)", "click btn_dialogNext", "click btn_dialogNext", "click btn_questRecieve", "wait 3.5", "click btn_dialogNext");
+				Local.tr.position = Local.rg.position = StageWorld.well + -Vector3.forward * 2f;
+				play.Run("wait 1");
+				Before(play, StageWorld.smith);
+				Assert.Contains("txt_stepDescription (text): Healing herb 2/2", play.Run("click btn_interact", "click Talk (quest)", "click btn_dialogNext"));
+				Assert.Contains("txt_stepDescription (text): Scarecrow 0/1", play.Run("wait 0.5"));
+				Local.tr.position = Local.rg.position = StageWorld.scarecrow + -Vector3.forward * 3f;
+				play.Run("wait 0.5", "click tg_attack", "wait 1.5", "click tg_attack");
+				Before(play, StageWorld.elder);
+				Assert.Contains("txt_questTitle (text): Quest complete", play.Run("click btn_interact", "click Deliver (Herbs for the elder)"));
+			}
+		}
+
 		// J25 rules: a declined quest is not taken; a quest saved at its delivery step resumes there on the next entry (its banner);
 		// delivering too few herbs is refused with a toast; the character screen's journal lists each quest once, however often opened
 		[Fact]
