@@ -1468,6 +1468,7 @@ public class GameManager : SerializedMonoBehaviour {
 
                         switch (result) {
                             case Result.WinSurvive:
+                            case Result.WinRelic:
                                 uiGameMain.Show_result(UiTdmResult.Type.Sucess);
 
                                 for (int i = 0; i < exposedCtrls.Count; i++) {

@@ -270,6 +270,19 @@ namespace Tests
 			}
 		}
 
+		// relic defence: the waves cleared with the relics standing win the round, which shows Success
+		[Fact]
+		public void RelicDefenceIsWonWhenTheWavesAreClearedWithTheRelicsStanding()
+		{
+			using (var play = Enter(new Play(), "Relic defence"))
+			{
+				GameManager.ins.StopCoroutine("Ienum_waveAiPlayers");
+				Run(play, () => { foreach (PawnCreature c in Creatures()) Hit(c, Local, 1000f); return GameManager.ins.state == GameManager.State.Finish; }, 60f);
+				Assert.Equal((GameManager.Result.WinRelic, "Success"), (GameManager.ins.result, play.Text("txt_titleBar")));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// tutorial: offline, the player gets the training loadout instead of the profile's gear, and the stage quest is offered
 		[Fact]
 		public void TutorialPlaysOfflineWithTheTrainingLoadout()
