@@ -12,12 +12,12 @@ namespace Host
 	// What a player meets besides the fight (J24 interactions, J25 quests, J29 chat): a village in the village stage ("Stages/village",
 	// team death match rules without bots; north-east of the spawn line) with an interactable of each kind (boarding
 	// is the jeep's door in StageHazards), the elder who gives a quest and chats, the smith, herbs, a scarecrow, a locked shed and
-	// its key, a ladder onto a roof and a portal; the quest UI, the stage list, the interact button and the chat's input field.
+	// its key and a ladder onto a roof; the quest UI, the interact button and the chat's input field.
 	public static class StageWorld
 	{
 		public const string StageName = "village";
 		// the village: where its things stand (y is the foot, or the middle of a thing at eye height)
-		public static readonly Vector3 elder = new Vector3(20f, 0f, 25f), smith = new Vector3(26f, 0f, 25f), portal = new Vector3(8f, 0f, 25f), well = new Vector3(10f, 0f, 32f),
+		public static readonly Vector3 elder = new Vector3(20f, 0f, 25f), smith = new Vector3(26f, 0f, 25f), well = new Vector3(10f, 0f, 32f),
 			herb0 = new Vector3(13f, 1.35f, 35f), herb1 = new Vector3(14f, 1.35f, 35f), key = new Vector3(15.5f, 1.35f, 35f), crate = new Vector3(17f, 1.4f, 35f),
 			notice = new Vector3(18.5f, 1.4f, 35f), valve = new Vector3(20f, 1.4f, 35f), lampSwitch = new Vector3(21.5f, 1.4f, 35f), flickerSwitch = new Vector3(22.5f, 1.4f, 35f),
 			lever = new Vector3(24f, 1.4f, 35f), ammoBox = new Vector3(25.5f, 1.4f, 35f), ladder = new Vector3(30.5f, 0f, 33.5f), scarecrow = new Vector3(28f, 0f, 41f),
@@ -100,10 +100,6 @@ namespace Host
 			Instantiate(Resources.Load<Destroyable>("scarecrow"), root, scarecrow, 180f);
 			Door(root);
 			Ladder(root);
-
-			var portalGo = Block(root, "portal_gate", portal + new Vector3(0f, 1.5f, 0f), new Vector3(2f, 3f, 0.3f)).gameObject;
-			portalGo.AddComponent<Portal>().stages = Stages.all.Where(s => s.name != StageName && s.mode != Stage.Mode.Tutorial).Select(s => Resources.Load<Stage>("Stages/" + s.name)).ToList();
-			portalGo.layer = InteractLayer;
 
 			Quest(root, elderNpc, wellTr);
 		}
@@ -271,7 +267,7 @@ namespace Host
 
 		static List<JLang.LongData> Lines(params (string en, string ko)[] lines) => lines.Select(l => new JLang.LongData(l.en, l.ko)).ToList();
 
-		// ---- the stage scene: the quest UI, the marks a quest and an objective show, the interact button, the stage list, the chat's input
+		// ---- the stage scene: the quest UI, the marks a quest and an objective show, the interact button, the chat's input
 		internal static void Build(Stages.Info info, Transform canvas)
 		{
 			var control = canvas.GetComponentInChildren<UiControl>();
@@ -299,7 +295,6 @@ namespace Host
 			marks.uiMarkPrefabs[UiMark.Type.QuestStarted] = Mark("uiMark_questStarted");
 			marks.uiMarkPrefabs[UiMark.Type.Objective] = Mark("uiMark_objective");
 			UiQuest(canvas);
-			StageSelect(canvas);
 		}
 
 		// the quest popup (receive and complete, with its rewards), the step banner and the journal rows
@@ -345,15 +340,6 @@ namespace Host
 			Ui("img_icon", t, typeof(Image));
 			foreach (string m in more.Append("txt_quantity")) Text(m, t);
 			return t;
-		}
-
-		// the stage list a portal opens: one row per stage, entering it when clicked
-		static void StageSelect(Transform canvas)
-		{
-			var select = Ui("UiStageSelect", canvas).gameObject.AddComponent<UiStageSelect>();
-			Set(select, "p_uiPortalLi", TitleScene.PortalLi());
-			Filler.Fill(select, true);
-			StandIn.Wire(Ui("btn_close", ((GameObject)Get(select, "popupRoot")).transform, typeof(Button)).GetComponent<Button>().onClick, select, "OnClick_close");
 		}
 
 		// a mark over a quest giver or an objective: its name and icon, shown always

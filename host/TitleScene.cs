@@ -135,7 +135,7 @@ namespace Host
 		}
 
 		// a row of the stage list, entering its stage when clicked
-		internal static UiPortalLi PortalLi()
+		static UiPortalLi PortalLi()
 		{
 			UiPortalLi li = null;
 			StandIn.BuildPrefabs(() =>

@@ -173,27 +173,6 @@ namespace Tests
 			}
 		}
 
-		// J24: the portal opens the stage list (the other stages, those above the profile's progress locked) and stops the local input
-		// until it is closed. Entering a stage from a stage has no listener in the game (UiStageSelect.e_onStageSelected).
-		[Fact]
-		public void PortalOpensTheStageList()
-		{
-			using (var play = Enter(new Play()))
-			{
-				Before(play, StageWorld.portal);
-				string shown = play.Run("click btn_interact");
-				Assert.Contains("li_stage(Clone)/txt_title (text): Factory", shown);
-				Assert.Contains("li_stage(Clone)/txt_title #3 (text): Island", shown);
-				Assert.DoesNotContain("Trading post, village and yard", shown);
-				UiPortalLi island = Object.FindObjectsOfType<UiPortalLi>().First(l => l.stage.name == "br_island");
-				Assert.True(island.img_lock.gameObject.activeSelf);
-				Assert.False(UiControl.ins.isUpdateLocalInput);
-				play.Run("click btn_close");
-				Assert.Null(play.Text("txt_title"));
-				Assert.True(UiControl.ins.isUpdateLocalInput);
-			}
-		}
-
 		// J25: the elder offers the quest after his lines; accepting saves it and shows the step banner; the well is reached, the smith
 		// talked to, two herbs taken, the scarecrow shot down, the herbs brought to the elder; the completion popup gives gold, exp and
 		// the ammo, and the profile is saved with the quest completed
