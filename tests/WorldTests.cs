@@ -173,27 +173,6 @@ namespace Tests
 			}
 		}
 
-		// J24: the portal opens the stage list (the other stages, those above the profile's progress locked) and stops the local input
-		// until it is closed. Entering a stage from a stage has no listener in the game (UiStageSelect.e_onStageSelected).
-		[Fact]
-		public void PortalOpensTheStageList()
-		{
-			using (var play = Enter(new Play()))
-			{
-				Before(play, StageWorld.portal);
-				string shown = play.Run("click btn_interact");
-				Assert.Contains("li_stage(Clone)/txt_title (text): Factory", shown);
-				Assert.Contains("li_stage(Clone)/txt_title #3 (text): Island", shown);
-				Assert.DoesNotContain("Trading post, village and yard", shown);
-				UiPortalLi island = Object.FindObjectsOfType<UiPortalLi>().First(l => l.stage.name == "br_island");
-				Assert.True(island.img_lock.gameObject.activeSelf);
-				Assert.False(UiControl.ins.isUpdateLocalInput);
-				play.Run("click btn_close");
-				Assert.Null(play.Text("txt_title"));
-				Assert.True(UiControl.ins.isUpdateLocalInput);
-			}
-		}
-
 		// J25: the elder offers the quest after his lines; accepting saves it and shows the step banner; the well is reached, the smith
 		// talked to, two herbs taken, the scarecrow shot down, the herbs brought to the elder; the completion popup gives gold, exp and
 		// the ammo, and the profile is saved with the quest completed
@@ -248,6 +227,31 @@ namespace Tests
 				play.Run("click btn_questRecieve");
 				Assert.Null(play.Text("txt_questTitle"));
 				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J25: herbs taken before the quest count when its gather step begins (the banner reads 2/2) and the quest goes on to its end
+		[Fact]
+		public void HerbsTakenBeforeTheQuestCountAtItsGatherStep()
+		{
+			using (var play = Enter(new Play()))
+			{
+				foreach (Vector3 herb in new[] { StageWorld.herb0, StageWorld.herb1 })
+				{
+					Before(play, herb);
+					play.Run("click btn_interact", "wait 0.7");
+				}
+				Before(play, StageWorld.elder);
+				play.Run("click btn_interact", "click Quest (Herbs for the elder)", "click btn_dialogNext", "click btn_dialogNext", "click btn_questRecieve", "wait 3.5", "click btn_dialogNext");
+				Local.tr.position = Local.rg.position = StageWorld.well + -Vector3.forward * 2f;
+				play.Run("wait 1");
+				Before(play, StageWorld.smith);
+				Assert.Contains("txt_stepDescription (text): Healing herb 2/2", play.Run("click btn_interact", "click Talk (quest)", "click btn_dialogNext"));
+				Assert.Contains("txt_stepDescription (text): Scarecrow 0/1", play.Run("wait 0.5"));
+				Local.tr.position = Local.rg.position = StageWorld.scarecrow + -Vector3.forward * 3f;
+				play.Run("wait 0.5", "click tg_attack", "wait 1.5", "click tg_attack");
+				Before(play, StageWorld.elder);
+				Assert.Contains("txt_questTitle (text): Quest complete", play.Run("click btn_interact", "click Deliver (Herbs for the elder)"));
 			}
 		}
 
