@@ -71,7 +71,8 @@ namespace Tests
 			}
 		}
 
-		// J17: the pawn carries what its profile's capacity holds: its gear counts, and an item too heavy for what is left is refused
+		// J17: the pawn carries what its profile's capacity holds: its gear counts (a stack by its quantity), and an item too heavy for
+		// what is left is refused
 		[Fact]
 		public void ThePawnTakesItemsUpToItsCapacity()
 		{
@@ -79,7 +80,7 @@ namespace Tests
 			{
 				PawnHuman p = Local;
 				Assert.Equal(50f, p.massCapa);
-				Assert.Equal(p.s.thingSs.Sum(t => StatStatic.Get(t.statSs, StatType.Mass).c), p.curThingsMass, 3);
+				Assert.Equal(p.s.thingSs.Sum(t => StatStatic.Get(t.statSs, StatType.Mass).c * t.q), p.curThingsMass, 3);
 				float carried = p.curThingsMass;
 				SlotItemS vest = Resources.Load<SlotItem>("armor_vest").s;
 				int taken = 0;
