@@ -151,9 +151,8 @@ public class QuestManager : MonoBehaviour {
 		if (!BeginStep(_pawn)) { return; }
 		// What the pawn already carries of each thing counts from the step's start.
 		for (int i = 0; i < _step.datas.Count; i++) {
-			var data_ = _step.datas[i];
 			int have_ = 0;
-			foreach (var siS_ in questPawn.GetSiSs().FindAll(x => IsSameThing(x.path, data_.thing) && x.l >= data_.minLv)) { have_ += siS_.GetQuantity(); }
+			foreach (var siS_ in FindCarried(_step.datas[i].thing, _step.datas[i].minLv)) { have_ += siS_.GetQuantity(); }
 			questS.cnts[CntKey(i)] = Mathf.Max(GetCnt(i), have_);
 		}
 		if (IsCntsDone(_step.datas.Count, i => _step.datas[i].targetCnt)) {
@@ -185,7 +184,7 @@ public class QuestManager : MonoBehaviour {
 		send_.overridedTitle = new JLang.Data("Deliver (" + quest_.info.title.en + ")", "전달하기 (" + quest_.info.title.ko + ")");
 		send_.actOnCoplete = () => {
 			var siSs_ = questPawn.GetSiSs();
-			var matches_ = siSs_.FindAll(x => IsSameThing(x.path, data_.thing) && x.l >= data_.minLv);
+			var matches_ = FindCarried(data_.thing, data_.minLv);
 			int have_ = 0;
 			for (int i = 0; i < matches_.Count; i++) {
 				have_ += matches_[i].GetQuantity();
@@ -361,6 +360,11 @@ public class QuestManager : MonoBehaviour {
 			if (GetCnt(i) < _targetOf(i)) { return false; }
 		}
 		return true;
+	}
+
+	// the quest pawn's entries of the thing, at least minLv
+	List<SlotItemS> FindCarried (Thing _thing, int _minLv) {
+		return questPawn.GetSiSs().FindAll(x => IsSameThing(x.path, _thing) && x.l >= _minLv);
 	}
 
 	static bool IsSameThing (string _path, Thing _thing) {
