@@ -92,14 +92,14 @@ public class TitleManagerSimple : MonoBehaviour
         SceneControl.ins.r.aSources_bgm[0].Play();
         SceneControl.ins.r.aSources_ambient[0].Stop();
         
-        // Start waits here while there is no network, so nickname prompt and connection only begin
-        // once reachability returns.
-        if (NetworkReachability.NotReachable == Application.internetReachability)
+        // Unless Awake chose offline mode, Start waits here while there is no network, so nickname
+        // prompt and connection only begin once reachability returns.
+        if (!PhotonNetwork.offlineMode && NetworkReachability.NotReachable == Application.internetReachability)
         {
             SceneControl.ins.ToggleLodingUiMini(true, JLang.Get("Network not connected. Please check network connection.",
                                                                                                                         "네트워크에 연결되어 있지않습니다. 연결상태를 확인해 주세요."));
         }
-        while (NetworkReachability.NotReachable == Application.internetReachability)
+        while (!PhotonNetwork.offlineMode && NetworkReachability.NotReachable == Application.internetReachability)
         {
             yield return null;
         }
@@ -114,6 +114,14 @@ public class TitleManagerSimple : MonoBehaviour
             UiUserProfile.ins.UpdateUi();
         }
 
+        // For SelectStage the stages are loaded one frame later, before ConnectToServer is called;
+        // OnJoinedLobby, which offline mode calls at once, passes this list to UiStageSelect.
+        if (type == Type.SelectStage)
+        {
+            yield return null;
+            stages = Resources.LoadAll<Stage>("Stages").ToList();
+        }
+
         // An empty, null or not yet initialised nickname means first run: prompt for one before
         // connecting; otherwise connect right away.
         if (User.ins.csd.nick == null || User.ins.csd.nick == string.Empty || User.ins.csd.nick == "notInit")
@@ -126,13 +134,6 @@ public class TitleManagerSimple : MonoBehaviour
             ConnectToServer();
         }
 
-        // Stages are loaded one frame later, after ConnectToServer was called; OnJoinedLobby
-        // passes this list to UiStageSelect for SelectStage.
-        if (type == Type.SelectStage)
-        {
-            yield return null;
-            stages = Resources.LoadAll<Stage>("Stages").ToList();
-        }
         enabled = true;
     }
     private void Update()

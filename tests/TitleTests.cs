@@ -92,6 +92,36 @@ namespace Tests
 			}
 		}
 
+		// the simple title offline goes on as it says: the nickname, then the modes
+		[Fact]
+		public void OfflineSimpleTitleAsksTheNicknameAndOffersTheModes()
+		{
+			using (var play = new Play("--title", "simple", "--offline"))
+			{
+				play.Run(nickname);
+				Assert.Equal("Offline mode", play.Text("txt_connectState"));
+				Assert.Equal("Select a game mode.", play.Text("txt_selectPopup"));
+			}
+		}
+
+		// a named player offline: the stage list opens at once with every stage
+		[Fact]
+		public void OfflineStageTitleListsTheStages()
+		{
+			string data = Path.Combine(Path.GetTempPath(), "game-test-" + System.Guid.NewGuid().ToString("N"));
+			using (var first = Play.Again(data, "--title", "simple"))
+				first.Run(nickname);
+			try
+			{
+				using (var second = Play.Again(data, "--title", "stages", "--offline"))
+				{
+					second.Run("wait 3");
+					Assert.Equal(8, Object.FindObjectsOfType<UiPortalLi>().Length);
+				}
+			}
+			finally { Directory.Delete(data, true); }
+		}
+
 		[Fact]
 		public void StageListShowsLevelsLocksAndRoomsAndEntersTheChosenStage()
 		{
