@@ -998,9 +998,11 @@ public class GameManager : SerializedMonoBehaviour {
                 { "rScore", 0 },
                 { "isTest", true }
             };
+            options_.CustomRoomPropertiesForLobby =
+                new string[] { "stage", "mode", "version", "isTest" };
 
             options_.MaxPlayers = (byte)Stage.ins.maxPlayerCnt;
-            options_.IsVisible = false;
+            options_.IsVisible = true;
             options_.IsOpen = true;
             
             PhotonNetwork.CreateRoom(
