@@ -7,7 +7,7 @@ public class AdRewardManager : MonoBehaviour
 {
     public static AdRewardManager ins;
     [SerializeField]
-    Dictionary<StatType, float> statBoostTargets;
+    Dictionary<StatType, float> statBoostTargets = new Dictionary<StatType, float>();
 
     //: 보상은 한번 하면 리셋됨.
     [SerializeField]

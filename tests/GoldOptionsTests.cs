@@ -41,6 +41,21 @@ namespace Tests
 			}
 		}
 
+		// the ad reward asks first, telling the buffs it gives; declined, it runs the cancel
+		[Fact]
+		public void AdRewardAsksWithItsBuffsAndNoCancels()
+		{
+			using (var play = new Play())
+			{
+				play.Run("wait 3");
+				bool cancelled = false;
+				new GameObject("AdRewardManager").AddComponent<AdRewardManager>().TryGetReward(() => { }, () => cancelled = true);
+				Assert.Contains("gold : 150%", play.Text("txt_popupYesNo"));
+				play.Run("click btn_popupNo");
+				Assert.True(cancelled);
+			}
+		}
+
 		[Fact]
 		public void OptionSlidersShowTheSavedSensitivitiesConfirmSavesAndCancelKeepsThem()
 		{
