@@ -410,6 +410,8 @@ public class App : MonoBehaviour
     }
     void OnScoreSubmited(GP_LeaderboardResult result)
     {
+        // Either way the loading UI that ShowLeaderBoards turned on is hidden.
+        SceneControl.ins.ToggleLodingUiMini(false, string.Empty);
         if (result.IsSucceeded)
         {
             Debug.Log("UnityJ : OnScoreSubmited - t");
