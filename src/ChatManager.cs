@@ -114,8 +114,10 @@ public class ChatManager : SerializedMonoBehaviour {
     public void OnEndEdit(string _msg) {
         isOnEdit = false;
 
-        // Typed chat is sent as chat type 3 to all players, using the local user's nick as the
-        // name.
-        GameManager.ins.pView.RPC("Rpc_addNetMsg", PhotonTargets.All, User.ins.csd.nick, _msg, 3);
+        // Typed chat, unless empty, is sent as chat type 3 to all players, using the local user's
+        // nick as the name.
+        if(_msg != string.Empty) {
+            GameManager.ins.pView.RPC("Rpc_addNetMsg", PhotonTargets.All, User.ins.csd.nick, _msg, 3);
+        }
     }
 }

@@ -63,10 +63,10 @@ public class Spawner : MonoBehaviour
                             // each blocked root costs a 1 s wait.
                             if (!Physics.CheckSphere(r.position, 3f, (1 << 8) | (1 << 21))) {
                                 Actor ins_ = (Actor)info.actor.Instantiate(r.position, r.rotation * info.actor.transform.rotation, info.minLv, info.maxLv, info.minCon, info.maxCon);
-                                // The spawn infos are sent to the other clients so a new master
-                                // can continue from the same state.
-                                pView.RPC("Rpc_syncSpawnInfos", PhotonTargets.Others, JsonUtility.ToJson(s));
                                 info.actors.Add(ins_);
+                                // The spawn infos, with the new actor, are sent to the other clients
+                                // so a new master can continue from the same state.
+                                pView.RPC("Rpc_syncSpawnInfos", PhotonTargets.Others, JsonUtility.ToJson(s));
                                 break;
                             } else {
                                 rands.Remove(rand);
