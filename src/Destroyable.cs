@@ -59,7 +59,8 @@ public class Destroyable : Actor, IDestroyable
             if (destroyedGoIdx < lastDestroyedGoIdx)
             {
                 Destroy(destroyedGos[lastDestroyedGoIdx]);
-                StartCoroutine("IEnum_burstDebris");                
+                // Runs on the pool, so the debris still goes back when this object is destroyed.
+                PoolManager.ins.StartCoroutine(IEnum_burstDebris());                
 
                 if(destroyedGoIdx >= 0)
                 {
@@ -101,11 +102,13 @@ public class Destroyable : Actor, IDestroyable
     #endregion
 
     /// <summary>
-    /// Launches three pooled debris pieces and returns them to the pool after 3 s. The pieces share
-    /// trs and rgs, so overlapping bursts overwrite each other's entries.
+    /// Launches three pooled debris pieces and returns them to the pool after 3 s. Each burst keeps
+    /// its own pieces, so overlapping bursts each return theirs.
     /// </summary>
     IEnumerator IEnum_burstDebris()
     {
+        var trs = new Transform[3];
+        var rgs = new Rigidbody[3];
         for (int i = 0; i < 3; i++)
         {
             trs[i] = PoolManager.ins.GetObjectFromPool(p_onHit.transform, tr.position + Vector3.up, Quaternion.identity);

@@ -316,8 +316,8 @@ namespace Tests
 			}
 		}
 
-		// destructibles: a training target shows its next look at each third of its hp lost, chips flying, and is gone at zero;
-		// destroying all three clears the stage quest, and the clear board shows the player's time
+		// destructibles: a training target shows its next look at each third of its hp lost, chips flying for three seconds, and is
+		// gone at zero; destroying all three clears the stage quest, and the clear board shows the player's time
 		[Fact]
 		public void TargetsShowTheirDamageStagesAndBreakAndTheStageClearBoardShowsTheRecord()
 		{
@@ -343,6 +343,8 @@ namespace Tests
 				play.Run("wait 0.1");
 				Assert.True(targets[0] == null);
 				Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "burst_wood(Clone)");
+				play.Run("wait 3");
+				Assert.Equal(0, Debris());   // every burst's chips, the last one's too, go back to the pool
 				Assert.Equal("Training target 1/3", QuestManager.ins.GetKillDescription(Local));
 
 				Hit(targets[1], Local, 90f);
