@@ -371,6 +371,8 @@ public class Controllable : Actor, IDestroyable, ITransactable
     public virtual void ThrowHoldingItr(Vector3 _force)
     {
         StopCoroutine(holdingCoroutine);
+        // The loop may have stopped while the mouse turned the object, with the camera look off.
+        control.curInput.isLookEnable = true;
 
         Rigidbody rg = holdingItr.GetComponent<Rigidbody>();
         // Restores normal physics so the thrown object falls and slows.

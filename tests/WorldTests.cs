@@ -80,9 +80,9 @@ namespace Tests
 		}
 
 		// J24: the elder's interactions open the select popup (greet is a dialog, talk a random line); the ammo box refills the guns
-		// (action); the crate is held before the camera (the hands let go of the gun) and thrown with the attack button; the switches
-		// turn the lamp and its flicker off, the lever takes the gate away and back; the notice board and the valve only run their
-		// progress; the jeep's door boards it
+		// (action); the crate is held before the camera (the hands let go of the gun), turned by the mouse and thrown with the attack
+		// button, and the mouse turns the view again; the switches turn the lamp and its flicker off, the lever takes the gate away
+		// and back; the notice board and the valve only run their progress; the jeep's door boards it
 		[Fact]
 		public void EachInteractionDoesWhatItsCodeSays()
 		{
@@ -110,9 +110,13 @@ namespace Tests
 				play.Run("click btn_interact", "wait 1.5");
 				Transform cam = UiControl.ins.curCam.camTr;
 				Assert.True(Vector3.Distance(crate.position, cam.position + cam.forward * 2f) < 0.5f);
-				play.Run("click tg_attack", "click tg_attack", "wait 0.3");
+				// thrown while the mouse turns it, and then a drag turns the view again
+				play.Run("mouse 640 360", "mouse 640 360 down", "wait 0.2", "click tg_attack", "click tg_attack", "mouse 640 360 up", "wait 0.3");
 				Assert.True(Vector3.Dot(crate.GetComponent<Rigidbody>().velocity, Vector3.forward) > 5f);
 				Assert.True(crate.position.z > StageWorld.crate.z + 3f);
+				Vector3 view = cam.forward;
+				play.Run("mouse 900 400", "mouse 900 400 down", "mouse 980 400", "mouse 980 400 up", "wait 0.5");
+				Assert.True(Vector3.Angle(view, cam.forward) > 5f);
 
 				GameObject light = GameObject.Find("lamp_light"), bars = GameObject.Find("gate_bars");
 				Before(play, StageWorld.flickerSwitch);
