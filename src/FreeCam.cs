@@ -38,7 +38,7 @@ public class FreeCam : MonoBehaviour {
 
     public void ToggleOn(Mode _mode, Controllable _targetCtrl) {
         // Calling again for the same target while shown is ignored.
-        if (isShown && _targetCtrl == prevTargetCtrl) return;
+        if (isShown && _targetCtrl == targetCtrl) return;
         // A death without a killer (a trap, a zone) leaves no one to watch.
         if (!_targetCtrl) return;
 

@@ -335,5 +335,25 @@ namespace Tests
 				Assert.Empty(StandIn.errors);
 			}
 		}
+
+		// J30: a buff bought with gold while watching the killer stays bought when the spectator camera is shown again for the same
+		// killer (as a wave shows an ally again), and marks the killer after the respawn
+		[Fact]
+		public void SpectatorsBoughtBuffStaysWhenTheSameTargetIsShownAgain()
+		{
+			using (var play = Enter(mode: "Team death match"))
+			{
+				while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
+				var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
+				bot.ai.enabled = false;
+				bot.ai.StopAllCoroutines();
+				Local.OnHit(new DmgInfo { dmg = 500f, from = bot, offensePoint = 10f });
+				play.Run("wait 6");
+				Assert.Contains("txt_toast (text): Buff will be applied at next respawn.", play.Run("click btn_buffByGold"));
+				FreeCam.ins.ToggleOn(FreeCam.Mode.KillerCam, bot);
+				Assert.Contains("uiMark_enemyTarget(Clone)/uiRootGo/txt_targetName (text): Lv.1 AI", play.Run("wait 5"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
 	}
 }
