@@ -24,8 +24,7 @@ public class ParallaxObj : MonoBehaviour
     }
 
     void Update() {
-        // Y moves at 0.7 of the X factor; the current z is added to initPos.z, so z drifts every
-        // frame unless it is zero.
-        tr.position = initPos + new Vector3(camTr.position.x * moveFactor, camTr.position.y * 0.7f * moveFactor, tr.position.z);
+        // Y moves at 0.7 of the X factor; z stays at initPos.z.
+        tr.position = initPos + new Vector3(camTr.position.x * moveFactor, camTr.position.y * 0.7f * moveFactor, 0f);
     }
 }

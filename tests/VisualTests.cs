@@ -56,7 +56,8 @@ namespace Tests
 		}
 
 		// J31: sprinting widens the view and walking narrows it again; a hit shakes the camera, which settles; the scene camera culls
-		// layers at its distances; the weather follows the camera; the lamp flickers, the neon sign pulses and the probe renders each second
+		// layers at its distances; the weather follows the camera, a parallax layer follows it at its own depth; the lamp flickers,
+		// the neon sign pulses and the probe renders each second
 		[Fact]
 		public void CameraAndSceneEffectsRunInTheStage()
 		{
@@ -79,6 +80,12 @@ namespace Tests
 
 				Transform weather = GameObject.Find("fx_weather").transform;
 				Assert.Contains(Object.FindObjectsOfType<Camera>(), c => c.transform.position == weather.position && Vector3.Angle(weather.forward, new Vector3(c.transform.forward.x, 0f, c.transform.forward.z)) < 0.1f);
+
+				var parallax = new GameObject("parallax");
+				parallax.transform.position = new Vector3(0f, 0f, 50f);
+				parallax.AddComponent<ParallaxObj>().ToggleOn(cam.transform);
+				play.Run("wait 0.5");
+				Assert.Equal(50f, parallax.transform.position.z);
 
 				var lamp = GameObject.Find("lamp").GetComponent<Light>();
 				Material neon = GameObject.Find("sign_neon").GetComponent<MeshRenderer>().sharedMaterial;
