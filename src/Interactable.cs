@@ -120,6 +120,8 @@ public class Interactable : SerializedMonoBehaviour
         titles.Clear();
         isEnableds.Clear();
         acts.Clear();
+        // The hold loop turns the object with the controller that interacts with it.
+        ctrl = _ctrl;
         UiControl.ins.r.btn_interact.SetActive(false);
 
         bool isInteractionSingle = interactions.Count == 1;
