@@ -288,6 +288,8 @@ public class Controllable : Actor, IDestroyable, ITransactable
     /// </summary>
     public virtual void Hold(Interactable _itr, Interaction.Hold _holdItr)
     {
+        // One thing is held at a time, so the loop ThrowHoldingItr stops is the only one.
+        if (holdingItr != null) return;
         print("hold...");
         holdingCoroutine = StartCoroutine(IEnum_hold(_itr, _holdItr));
     }

@@ -107,7 +107,7 @@ namespace Tests
 
 				Before(play, StageWorld.crate);
 				Transform crate = GameObject.Find("crate_wood").transform;
-				play.Run("click btn_interact", "wait 1.5");
+				play.Run("click btn_interact", "wait 1.5", "click btn_interact", "wait 1.5");   // the held crate, tapped again, stays held once
 				Transform cam = UiControl.ins.curCam.camTr;
 				Assert.True(Vector3.Distance(crate.position, cam.position + cam.forward * 2f) < 0.5f);
 				// thrown while the mouse turns it, and then a drag turns the view again
