@@ -288,6 +288,8 @@ public class Controllable : Actor, IDestroyable, ITransactable
     /// </summary>
     public virtual void Hold(Interactable _itr, Interaction.Hold _holdItr)
     {
+        // One thing is held at a time, so the loop ThrowHoldingItr stops is the only one.
+        if (holdingItr != null) return;
         print("hold...");
         holdingCoroutine = StartCoroutine(IEnum_hold(_itr, _holdItr));
     }
@@ -371,6 +373,8 @@ public class Controllable : Actor, IDestroyable, ITransactable
     public virtual void ThrowHoldingItr(Vector3 _force)
     {
         StopCoroutine(holdingCoroutine);
+        // The loop may have stopped while the mouse turned the object, with the camera look off.
+        control.curInput.isLookEnable = true;
 
         Rigidbody rg = holdingItr.GetComponent<Rigidbody>();
         // Restores normal physics so the thrown object falls and slows.
