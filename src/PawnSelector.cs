@@ -140,10 +140,10 @@ public class PawnSelector : MonoBehaviour {
 		string gap = "\n";
 		txt_pawnDescription.text += gap;
 		// At the first index only Next is shown, and at the last only Prev. With a single pawn,
-		// only Next shows, and pressing it would go out of range.
+		// neither shows.
 		if (idx_ctrlToBeCreated < 1) {
 			btn_pawnPrev.gameObject.SetActive(false);
-			btn_pawnNext.gameObject.SetActive(true);
+			btn_pawnNext.gameObject.SetActive(ins_pawns.Count > 1);
 		} else if (idx_ctrlToBeCreated > ins_pawns.Count-2) {
 			btn_pawnPrev.gameObject.SetActive(true);
 			btn_pawnNext.gameObject.SetActive(false);

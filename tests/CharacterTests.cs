@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,6 +55,20 @@ namespace Tests
 				Assert.Null(play.Text("txt_title"));
 				Assert.Equal(("Ranger", "scout"), (Saved.pawnSs[0].name, Saved.pawnSs[0].path));
 				Assert.Equal("Scout (Common) Lv.1", play.Text("txt_curSkin"));
+			}
+		}
+
+		// a game with one character to make previews it with neither Prev nor Next
+		[Fact]
+		public void SinglePreviewPawnShowsNoNextButton()
+		{
+			using (var play = new Play())
+			{
+				play.Run("wait 3", "click btn_character", "wait 1", "click btn_changeCharacter");
+				((List<Pawn>)typeof(PawnSelector).GetField("refPawns", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PawnSelector.ins)).RemoveAt(1);
+				play.Run("click btn_addNewCharacter", "wait 0.2");
+				Assert.Equal("Survivor", play.Text("txt_pawnName"));
+				Assert.Null(play.Find<Button>("btn_pawnNext"));
 			}
 		}
 
