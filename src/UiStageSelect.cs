@@ -70,6 +70,7 @@ public class UiStageSelect : MonoBehaviour {
         popupRoot.SetActive(true);
 
         // Unlike the stage-list overload, this overload starts no room polling.
+        p_uiPortalLi.gameObject.SetActive(true);
         JMethod.DestroyAndClear(i_uiPortalLis);
         for (int i = 0; i < _portal.stages.Count; i++) {
             UiPortalLi uiPortalLi = Instantiate(p_uiPortalLi);
@@ -78,6 +79,7 @@ public class UiStageSelect : MonoBehaviour {
             uiPortalLi.UpdateUi(_portal.stages[i], isMp_);
             i_uiPortalLis.Add(uiPortalLi);
         }
+        p_uiPortalLi.gameObject.SetActive(false);
     }
 
     public void ToggleOff() {

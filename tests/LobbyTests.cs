@@ -109,5 +109,17 @@ namespace Tests
 				Assert.Equal("1_dm", play.Scene);
 			}
 		}
+
+		// the title's stage list, shown first, leaves the template row hidden; the portal's rows still show
+		[Fact]
+		public void MultiPortalListsItsStagesAfterTheTitlesStageList()
+		{
+			using (var play = Named(new Play("--title", "stages")))
+			{
+				play.Run("click btn_multi");
+				Assert.Equal("Factory", play.Text("li_stage(Clone)/txt_title"));
+				Assert.Equal(7, Object.FindObjectsOfType<UiPortalLi>().Length);
+			}
+		}
 	}
 }
