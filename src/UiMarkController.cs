@@ -46,12 +46,13 @@ public class UiMarkController : MonoBehaviour {
 		displayedName = _name; 
 	}
 	/// <summary>
-	/// Returns null when there is no game manager or local controller. The local player gets no
+	/// Returns null when there is no game manager, local controller or local camera yet
+	/// (OnLocalCtrlSpawned sets the camera and marks every controller again). The local player gets no
 	/// marker; others are allies if they share its tag, else enemies.
 	/// </summary>
 	public UiMark SetMark( bool _isShowAlways = false ) {
 		if( !GameManager.ins ) { return null; }
-		if( !GameManager.ins.localCtrl ) { return null; }
+		if( !GameManager.ins.localCtrl || !UiMarkManager.ins.cam ) { return null; }
 		if( uiMark ) { Destroy( uiMark.gameObject ); }
 		// Set ally mark
 		if( actor is Controllable ) {
@@ -74,11 +75,12 @@ public class UiMarkController : MonoBehaviour {
 			}
 		// Set objective mark
 		} else {
-			UiMark uiMarkPrefab_ = UiMarkManager.ins.uiMarkPrefabs[ type ];
+			UiMark uiMarkPrefab_;
+			UiMarkManager.ins.uiMarkPrefabs.TryGetValue( type, out uiMarkPrefab_ );
 			bool isUsable_ = true;
 			// Tag-checked marker types are placed only on objects sharing the local tag or
-			// untagged.
-			if( uiMarkPrefab_.isCheckTag ) {
+			// untagged; a type without a prefab gets no marker from AddUiMark.
+			if( uiMarkPrefab_ && uiMarkPrefab_.isCheckTag ) {
 				isUsable_ = ( CompareTag( GameManager.ins.localCtrl.tag ) ||
 				             CompareTag( "Untagged" ) ) ? true : false;
 			}
