@@ -36,9 +36,9 @@ public class UiDisplayBoard : MonoBehaviour
         for (int i = 0; i < units.Count; i++)
         {
             var msg_ = JLang.ToStr(units[i].msg);
-            // Width is capped at minWidth despite the name; e.g. 20 chars at charSize 12 gives
-            // 240, limited to minWidth if smaller.
-            units[i].width = Mathf.Min(minWidth, msg_.Length * charSize);
+            // Width is at least minWidth; e.g. 20 chars at charSize 12 gives 240, raised to
+            // minWidth if smaller.
+            units[i].width = Mathf.Max(minWidth, msg_.Length * charSize);
             var ins_ = Instantiate(p_textRt);
             ins_.SetParent(rt);
             ins_.localPosition = new Vector3(rt.localPosition.x, rt.localPosition.y, 0.0f);

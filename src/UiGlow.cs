@@ -12,6 +12,8 @@ public class UiGlow : MonoBehaviour
 	
 	public void Show()
 	{
+		// Cancels a running Hide fade, so it neither dims nor deactivates the glow shown now.
+		LeanTween.cancel(gameObject);
 		tr.localScale = Vector3.one;
 		cr.SetAlpha(0f);
 		gameObject.SetActive(true);

@@ -7,7 +7,7 @@ public class Preference {
 	public enum Type { LookSense, LookZoomSense, MoveSense }
 }
 
-public class UiPreference : MonoBehaviour {
+public class UiPreference : SerializedMonoBehaviour {
 	public Dictionary<Preference.Type, Slider> slides;
 	bool isOn;
 	public GameObject rootGo;
