@@ -42,15 +42,15 @@ public class UiAboveGoldBurst : MonoBehaviour
 
         // Each call starts its own coroutine, so overlapping bursts draw from the same pool
         // concurrently.
-        StartCoroutine(this.IEnum_burst());
+        StartCoroutine(this.IEnum_burst(_quantity, _startLocPos, _endLocPos));
     }
-    private IEnumerator IEnum_burst()
+    private IEnumerator IEnum_burst(int _quantity, Vector3 _startLocPos, Vector3 _endLocPos)
     {
         // Releases one coin per frame, so a burst of 10 takes 10 frames to fully emit.
-        for (int i = 0; i < quantity; i++)
+        for (int i = 0; i < _quantity; i++)
         {
             var item_ = pool.Dequeue();
-            item_.Init(this.startLocPos, this.endLocPos);
+            item_.Init(_startLocPos, _endLocPos);
             yield return null;
         }
     }

@@ -128,7 +128,7 @@ public class UiActorDescriptionManager : MonoBehaviour {
             var si = data.statInfos[i];
 			// Stats whose value is zero are skipped.
 			if (si.statS.m != 0) {
-				if (i != 0) {
+				if (txt_stats.text != string.Empty) {
 					txt_stats.text += "\n";
 				}
 				txt_stats.text += JLang.ToStr(si.name)+" : "+

@@ -67,7 +67,7 @@ public class UiGamePopups : MonoBehaviour
     
     public void Show_lvUpPopup(int _lv, bool _isRankUp, RankInfo.Info _rankingInfo)
     {
-        SceneControl.ins.r.aSources_bgm[0].PlayOneShot(ac_killPopup, 3f);
+        SceneControl.ins.r.aSources_bgm[0].PlayOneShot(ac_lvUp, 3f);
         
         txt_lv.text = _lv.ToString();
         rt_lvUpPopup.gameObject.SetActive(true);
@@ -94,7 +94,7 @@ public class UiGamePopups : MonoBehaviour
 
     public void Show_rankUpPopup(RankInfo.Info _rankingInfo)
     {
-        SceneControl.ins.r.aSources_bgm[0].PlayOneShot(ac_killPopup, 3f);
+        SceneControl.ins.r.aSources_bgm[0].PlayOneShot(ac_rankUP, 3f);
         
         txt_rank.text = JLang.ToStr(_rankingInfo.name);
         rt_rankUpPopup.gameObject.SetActive(true);

@@ -89,7 +89,7 @@ public class UiRaceRankingMini : MonoBehaviour {
 
         // Each row that sets a new maximum x moves to the top, so the row furthest along ends up
         // first, while the order below it is not fully sorted.
-        float pos = 0;
+        float pos = float.MinValue;
         for (int i = 0; i < lis.Count; i++)
         {
             if (lis[i].ctrl.tr.position.x > pos) {
