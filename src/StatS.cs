@@ -147,15 +147,15 @@ public static class StatStatic
 
         //장착된 무구 옵션 적용
         Thing.Type statHolderThingType_ = Thing.Type.All;
+        if (_statHolder is Thing)
+        {
+            statHolderThingType_ = ((Thing)_statHolder).type;
+        }
         if (_skinS != null)
         {
             Skin skin_ = GameInfo.GetSkinPrefab(_skinS.na);
             // The first gr options apply, matching Skin.ApplyOptionsTo.
             List<Option> optsApplied = skin_.options.FindAll(x => skin_.options.IndexOf(x) < _skinS.gr);
-            if (_statHolder is Thing)
-            {
-                statHolderThingType_ = ((Thing)_statHolder).type;
-            }
 
             for (int i = 0; i < optsApplied.Count; i++)
             {
@@ -166,7 +166,9 @@ public static class StatStatic
                 }
                 else
                 {
-                    if (opt.thingType == statHolderThingType_)
+                    // Options of the holder's own type come from the global holder's list below (its
+                    // skin's and its equipped things' options); with no global holder they apply here.
+                    if (_globalOptsHolder && opt.thingType == statHolderThingType_)
                     {
                         continue;
                     }

@@ -380,12 +380,12 @@ public class UiGamble : MonoBehaviour
     public void OnClick_bronzeAds()
     {
         enabled = false;
-        // Each ad outcome turns clicks back on. On success the crate opens, even though the open
-        // flow turns clicks off again right away.
+        // Each ad outcome turns clicks back on; on success the crate opens, and its open flow turns
+        // them off again until the screen is shown anew.
         StartCoroutine(App.ins.IEnum_showUnityAdWhenReady(new System.Action(() =>
         {
-            StartCoroutine("IEnum_openCrate", tr_bronzeBox);
             enabled = true;
+            StartCoroutine("IEnum_openCrate", tr_bronzeBox);
         }), new System.Action(() =>
         {
             Jui.ins.ShowToast(Jui.Type.Error, JLang.Get("Ads skipped.", "광고가 스킵되었습니다."), 1.5f, true, true);

@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -123,6 +125,39 @@ namespace Tests
 				}
 				play.Run("click btn_ok", "wait 1");
 				Assert.Equal("M4 rifle", play.Text("sc_WeaponA/txt_name"));
+			}
+		}
+
+		// J8: a prize's option for every item of its type counts in the stats its crate shows
+		[Fact]
+		public void CratesPrizeShowsItsTypeOptionInItsStats()
+		{
+			using (var play = new Play())
+			{
+				play.Run("wait 3", "click btn_gamble", "wait 1");
+				Skin desert = Resources.Load<Skin>("Skin/rifle_m4_desert");
+				desert.options[0].isApplySelfOnly = false;
+				typeof(UiGamble).GetField("testItem", BindingFlags.Instance | BindingFlags.NonPublic)
+					.SetValue(play.Find<UiGamble>("UiGamble"), new UiGamble.Item { skin = desert, grade = (Grade)1 });
+				play.Run(ClickOn(play, "tr_bronzeBox"), "wait 6");
+				Assert.StartsWith("Power : 25.2\nAttack interval : 0.09s", play.Text("uiAdm/txt_stats"));
+			}
+		}
+
+		// J8: while the crate an ad paid for opens, a click on another crate opens nothing
+		[Fact]
+		public void CrateOpenedAfterAnAdTakesNoOtherClickWhileItOpens()
+		{
+			using (var play = new Play())
+			{
+				play.Run("wait 3");
+				User.ins.AddGold(-100);
+				play.Run("click btn_gamble", "wait 1");
+				Advertisement.StandInNextResult = ShowResult.Finished;
+				play.Run(ClickOn(play, "tr_bronzeBox"), "wait 0.5");
+				User.ins.AddGold(500);
+				play.Run(ClickOn(play, "tr_silverBox"), "wait 0.2");
+				Assert.Equal(500f, User.ins.csd.gold);
 			}
 		}
 
