@@ -12,13 +12,14 @@ public class SlotItemReseter : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Equipped items go back to the pool before the data list is rebuilt from infos.
+	/// Equipped items leave their slots (their defense with them) and go back to the pool before
+	/// the data list is rebuilt from infos.
 	/// </summary>
 	public void ResetSlotItemsByGM(Controllable _ctrl) {
 		for (int i = 0; i < _ctrl.slots.Count; i++) {
 			SlotItem si = _ctrl.slots[i].si;
 			if (si) {
-				_ctrl.slots[i].si = null;
+				_ctrl.slots[i].ClearSlotItemInThisSlot(null, Slot.ClearType.ToOther);
 				PoolManager.ins.ReturnObjToPool(si.tr);
 			}
 		}

@@ -6,9 +6,8 @@ public static class SlotStatic
 {
     public static bool HasFlag(this Slot.Type a, Slot.Type _type)
     {
-        // True when every bit of _type is already set in a. The enum values are sequential, so
-        // they overlap as bits (WeaponA is 5 = 4|1).
-        return (a | _type) == a;
+        // The enum values are sequential, not bits, so a type holds only itself.
+        return a == _type;
 
     }
 
@@ -84,6 +83,7 @@ public class Slot
     {
         ctrl = _ctrl;
         SlotItem prevEqippedSi=null;
+        Slot prevSlot = null;
         // Looks for the same SlotItemS already equipped in any slot of this controllable; the last
         // match wins and is reused instead of spawning a new instance.
         for (int i = 0; i < ctrl.slots.Count; i++)
@@ -93,6 +93,7 @@ public class Slot
                 if (ctrl.slots[i].si.s == _siS)
                 {
                     prevEqippedSi = ctrl.slots[i].si;
+                    prevSlot = ctrl.slots[i];
                 }
             }            
         }
@@ -104,14 +105,17 @@ public class Slot
         }
         else
         {
+            // The reused item leaves the slot it was in and moves to this one.
+            prevSlot.si = null;
             si = prevEqippedSi;
+            si.slot = this;
         }
 
         StatS defS = StatStatic.Get(_siS.statSs, StatType.Defense);
-        if (defS != null)
+        if (defS != null && prevEqippedSi == null)
         {
-            // Defense is added on every call, including when an existing item is reused, so each
-            // set must be matched by one clear.
+            // Defense is added when the item is spawned into a slot (a reused item's is already
+            // counted), so each set of a new item must be matched by one clear.
             _ctrl.totalDefense += defS.c;
             Debug.Log(_ctrl.totalDefense);
         }

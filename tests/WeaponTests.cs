@@ -71,6 +71,20 @@ namespace Tests
 			}
 		}
 
+		// J17: an item set into another slot leaves the one it was in, and its defense is counted once
+		[Fact]
+		public void AnItemSetIntoAnotherSlotLeavesItsOldOneAndCountsItsDefenseOnce()
+		{
+			using (var play = Enter(new Play()))
+			{
+				Slot worn = Local.slots.Single(s => s.type == Slot.Type.Amor), other = Local.slots.Single(s => s.type == Slot.Type.ActiveSkill);
+				SlotItem vest = worn.si;
+				float defense = Local.totalDefense;
+				Assert.Same(vest, other.SetSlotItemInThisSlot(Local, vest.s));
+				Assert.Equal((null, other, defense), (worn.si, vest.slot, Local.totalDefense));
+			}
+		}
+
 		// J17: the pawn carries what its profile's capacity holds: its gear counts (a stack by its quantity), and an item too heavy for
 		// what is left is refused
 		[Fact]
