@@ -27,8 +27,8 @@ public class UiShortCutBtn : MonoBehaviour
 	StringBuilder sb_ammo = new StringBuilder();
 
 	/// <summary>
-	/// Null slot or empty slot hides every part and disables Update; otherwise the button binds to
-	/// the item and refreshes all parts.
+	/// Null slot or empty slot hides every part, unbinds the item and disables Update; otherwise the
+	/// button binds to the item and refreshes all parts.
 	/// </summary>
 	public void
 	Init(Slot _slot)
@@ -42,6 +42,7 @@ public class UiShortCutBtn : MonoBehaviour
 			txt_name.gameObject.SetActive(false);
 			txt_ammo.gameObject.SetActive(false);
 			ToggleSelectMark(-1);
+			si = null;
 			enabled = false;
 			return;
 		}
@@ -54,6 +55,7 @@ public class UiShortCutBtn : MonoBehaviour
 		txt_name.gameObject.SetActive(true);
 		txt_ammo.gameObject.SetActive(true);
 
+		thing = null;
 		if (si is Thing)
 		{
 			thing = (Thing)si;
@@ -86,8 +88,9 @@ public class UiShortCutBtn : MonoBehaviour
 		}
 
 		bool disable = false;
-		// An empty or null allowed list means every type is allowed.
-		if (Stage.ins.allowedThingTypes != null && Stage.ins.allowedThingTypes.Count > 0)
+		// An empty or null allowed list means every type is allowed; a skill has no thing type and
+		// is never disabled.
+		if (thing != null && Stage.ins.allowedThingTypes != null && Stage.ins.allowedThingTypes.Count > 0)
 		{
 			var thingType = thing.type;
 			disable = !Stage.ins.allowedThingTypes.Contains(thingType);

@@ -142,6 +142,9 @@ namespace Tests
 				Assert.DoesNotContain("pistol_p9", Things());
 				Assert.Null(Local.slots[1].si);
 				Assert.Null(play.Text("btn_shortCut1/txt_name"));
+				// a tap on the emptied button takes nothing out
+				play.Run("click Close", "click btn_shortCut1", "wait 2");
+				Assert.Equal("rifle_m4", Local.btnThings[0].s.path);
 				Assert.Empty(StandIn.errors);
 			}
 		}
@@ -267,6 +270,18 @@ namespace Tests
 				Assert.Null(play.Text("btn_shortCut4/txt_name"));
 				play.Run("click btn_shortCut0", "wait 2");
 				Assert.Equal("Battle cry", play.Text("btn_shortCut4/txt_name"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J23: where the stage allows only some item types, the skill socketed in the rifle is still on the bar and used from it
+		[Fact]
+		public void SkillStaysOnTheBarWhereTheStageAllowsOnlySomeItemTypes()
+		{
+			using (var play = Enter(_ => Resources.Load<Stage>("Stages/" + StageWorld.StageName).allowedThingTypes = new System.Collections.Generic.List<global::Thing.Type> { global::Thing.Type.AutomaticRifle }))
+			{
+				play.Run("click btn_shortCut4");
+				Assert.True(Local.anim.GetCurrentAnimatorStateInfo(0).IsName("Shout"));
 				Assert.Empty(StandIn.errors);
 			}
 		}
