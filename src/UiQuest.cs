@@ -381,16 +381,14 @@ public class UiQuest : MonoBehaviour {
 			User.ins.AddExpAndIsLvUp(reward.exp);
 			questReceiver.Setgold(User.ins.csd.gold);
 			
-			// Bounded by the slot count, so only items that have an icon slot are granted.
-			for (int i = 0; i < r.iconTr_things.Length; i++) {
-				if (i<reward.thingInfos.Count) {
-					// Each item gets a duplicated state whose owner and quantity are set before it
-					// is added.
-					var _siS = reward.thingInfos[i].thing.s.Duplicate();
-					_siS.p = reward.thingInfos[i].thing;
-					_siS.q = reward.thingInfos[i].quantity;
-					questReceiver.AddSiS(_siS);
-				}
+			// Every reward item is granted, also those beyond the icon slots.
+			for (int i = 0; i < reward.thingInfos.Count; i++) {
+				// Each item gets a duplicated state whose owner and quantity are set before it
+				// is added.
+				var _siS = reward.thingInfos[i].thing.s.Duplicate();
+				_siS.p = reward.thingInfos[i].thing;
+				_siS.q = reward.thingInfos[i].quantity;
+				questReceiver.AddSiS(_siS);
 			}
 			
 			// Progress moves to the stage after the current one and never goes down; the profile takes it too (a pawn
@@ -420,7 +418,7 @@ public class UiQuest : MonoBehaviour {
 			
 			// A quest already held is reset to step 0 and moved to the front of the list instead
 			// of being added again.
-			var _sS = questReceiver.s.questSs.Find(x=>x.id==this.quest.id);
+			var _sS = questReceiver.s.questSs?.Find(x=>x.id==this.quest.id);
 			if (_sS!=null) {
 				Debug.Log("이미 가지고 있는 퀘스트임.. 반복퀘스트인 경우");
 				_sS.stepIdx = 0;

@@ -230,6 +230,20 @@ namespace Tests
 			}
 		}
 
+		// J25: a quest whose reward holds more items than its popup has icons gives every one of them
+		[Fact]
+		public void QuestRewardGivesItsItemsBeyondTheIcons()
+		{
+			using (var play = Enter(new Play()))
+			{
+				Quest quest = Object.FindObjectOfType<Quest>();
+				quest.info.reward.thingInfos = new[] { "ammo_556", "ammo_9mm", "food_can", "herb" }
+					.Select(t => new ThingInfo { thing = Resources.Load<Thing>(t), lv = 1, quantity = 1 }).ToList();
+				UiQuest.ins.ShowQuestPopup(UiQuest.QuestPopupMode.Complete, null, Local, quest);
+				Assert.True(Has("herb"));
+			}
+		}
+
 		// J25: herbs taken before the quest count when its gather step begins (the banner reads 2/2) and the quest goes on to its end
 		[Fact]
 		public void HerbsTakenBeforeTheQuestCountAtItsGatherStep()
