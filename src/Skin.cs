@@ -329,11 +329,11 @@ public class Skin : Actor, ICloneable, IUpgaradable {
                 tex.Apply();
                 texs.SetPixels(respm);
                 texs.Apply();
-                // Both maps are saved as JPG, which discards alpha; reloaded textures no longer
-                // carry the alpha written above.
+                // The albedo is saved as JPG; the specular map as PNG, so a reload keeps the
+                // smoothness written to its alpha above.
                 var bytes = tex.EncodeToJPG();
                 File.WriteAllBytes(fn, bytes);
-                var bytess = texs.EncodeToJPG();
+                var bytess = texs.EncodeToPNG();
                 File.WriteAllBytes(fns, bytess);
             }
 

@@ -22,6 +22,11 @@ public class UiSkillLi : MonoBehaviour
 	Init(SlotItem _si)
 	{
 		si = _si;
+		// Every socket starts empty, so none keeps a skill of the equipment shown before.
+		for (int i = 0; i < slots.Count; i++)
+		{
+			slots[i].Init(null, i);
+		}
 
 		if (si != null)
 		{
