@@ -191,6 +191,7 @@ public class UiPlayer : SerializedMonoBehaviour
         if (other != null)
         {
             List<SlotItemS> _otherSiSs = other.GetSiSs();
+            uiSlots[2000].owner = other; // 예: safe에서 select안된 채 열면 null값 이슈 있었어서 여긴도 해줌.
             for (int i = 0; i < _otherSiSs.Count; i++)
             {
                 SlotItemS _siS = _otherSiSs[i];
@@ -200,7 +201,6 @@ public class UiPlayer : SerializedMonoBehaviour
                 // or the indexer throws.
                 _usi.gameObject.AttachTo(uiSlots[2000].uiSlotItemRoot, Vector2.zero);
                 _usi.Init(_siS, uiSlots[2000]);
-                uiSlots[2000].owner = other; // 예: safe에서 select안된 채 열면 null값 이슈 있었어서 여긴도 해줌.
                 usis.Add(_usi);
             }
         }
@@ -597,6 +597,7 @@ public class UiPlayer : SerializedMonoBehaviour
                 ins.usis.Add(_droppedUsi.duplicatedUsi);
                 ins.usis.Remove(_droppedUsi);
                 Destroy(_droppedUsi.gameObject);
+                _droppedUsi.duplicatedUsi = null; // the copy is the shop's now; the drag's end keeps it
             }
             return;
         }
@@ -729,9 +730,9 @@ public class UiPlayer : SerializedMonoBehaviour
                     {
                         // popup확인창 메시지
                         Jui.ins.ShowToast(Jui.Type.Error, JLang.Get("Not enough gold", "골드가 부족합니다."), 1.5f, true, true);
-                        // Only the dragged view is destroyed on low gold; the shop data is
-                        // unchanged.
-                        Destroy(_droppedUsi.gameObject);
+                        // On low gold only the copy made at drag start is destroyed; the dragged
+                        // view stays the shop's, and the shop data is unchanged.
+                        if (_droppedUsi.duplicatedUsi) Destroy(_droppedUsi.duplicatedUsi.gameObject);
                     }
                 }
                 #endregion
@@ -825,7 +826,7 @@ public class UiPlayer : SerializedMonoBehaviour
                 {
                     // popup확인창 메시지
                     Jui.ins.ShowToast(Jui.Type.Error, JLang.Get("Not enough gold", "골드가 부족합니다."), 1.5f, true, true);
-                    Destroy(_droppedUsi.gameObject);
+                    if (_droppedUsi.duplicatedUsi) Destroy(_droppedUsi.duplicatedUsi.gameObject);
                 }
             }
             #endregion
@@ -879,7 +880,7 @@ public class UiPlayer : SerializedMonoBehaviour
             // A stack the shop got by a sale has no view (a sold view is forgotten).
             UiSlotItem usi = usis.Find(x => x.siS == tInfo.siSToBeStacked);
             if (usi) usi.UpdateUI();
-            if (tInfo.isTransactAll || !_makeRemaindUsi) Destroy(_droppedUsi.gameObject); 
+            if (tInfo.isTransactAll || !_makeRemaindUsi) { ins.usis.Remove(_droppedUsi); Destroy(_droppedUsi.gameObject); }
         }
 
         // After a split, the dropped view stays in its own slot with the remaining amount,

@@ -193,9 +193,10 @@ public class UiSlotItem : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 		{
 			GetComponent<Image>().raycastTarget = true;
 
-			// UI 바깥에 놨을 때
+			// UI 바깥에 놨을 때: the copy left in the shop's listing goes as the card returns.
 			if (rectTr.GetComponentInParent<UiSlot>() == null)
 			{
+				if (duplicatedUsi) Destroy(duplicatedUsi.gameObject);
 				MoveBackToStartPosition();
 			}
 		}

@@ -3,6 +3,7 @@ using System.Linq;
 using Host;
 using UnityEngine;
 using UnityEngine.Advertisements;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -39,6 +40,9 @@ namespace Tests
 		// the weight shown is what the pawn carries: each thing's unit mass times its quantity
 		static void WeighsWhatItCarries(Play play) =>
 			Assert.Equal(Local.s.thingSs.Sum(t => t.GetMass() * t.q), float.Parse(play.Text("txt_playerInvenWeight").Split(' ')[0]), 3);
+
+		// the trade screen lists only views still shown
+		static void ListsLiveViews() => Assert.All(UiPlayer.ins.usis, u => Assert.True(u));
 
 		// J22: the inventory opens on its tabs (the things, the skills, the character with its stats and journal) and closes; the
 		// pawn's input waits while it is open
@@ -98,6 +102,7 @@ namespace Tests
 				Assert.Equal(("Canned food", "2"), (play.Text("btn_shortCut3/txt_name"), play.Text("btn_shortCut3/txt_ammo")));
 				Assert.Equal("food_can", Local.slots[3].si.s.path);
 				WeighsWhatItCarries(play);
+				ListsLiveViews();
 
 				Assert.Contains("txt_toast (text): Weight exceeded.", play.Run("drag slot_others/Generator slot_inventory"));
 				Assert.DoesNotContain("generator", Things());
@@ -115,6 +120,23 @@ namespace Tests
 			}
 		}
 
+		// J22: a locker emptied by others, opened after the store, takes what is dropped on it
+		[Fact]
+		public void EmptyLockerOpenedAfterTheStoreTakesWhatIsDroppedOnIt()
+		{
+			using (var play = Enter())
+			{
+				play.Run("click Shop", "click Close");
+				Container locker = play.Find<Container>("locker");
+				locker.thingSs.Clear();
+				Use(play, StageTrade.locker);
+				play.Run("drag slot_inventory/P9 pistol slot_others");
+				Assert.Equal("pistol_p9", locker.thingSs.Single().path);
+				Assert.DoesNotContain("pistol_p9", Things());
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// J22: the general store sells and buys only on Yes: too little gold refuses, No leaves gold and things as they were
 		[Fact]
 		public void StoreBuysAndSellsOnlyOnYes()
@@ -122,7 +144,14 @@ namespace Tests
 			using (var play = Enter())
 			{
 				Assert.Contains("txt_othersName (text): General store", play.Run("click Shop"));
-				Assert.Contains("txt_toast (text): Not enough gold", play.Run("drag slot_others/Plated vest slot_inventory"));
+				Assert.Contains("txt_toast (text): Not enough gold", play.Run("drag slot_others/Plated vest slot_inventory", "wait 0.1"));
+				ListsLiveViews();
+				// a card let go over no slot goes back alone
+				UiSlotItem can = UiPlayer.ins.usis.First(u => u.siS.path == "food_can");
+				var release = new PointerEventData(EventSystem.current);
+				can.OnBeginDrag(release); can.OnDrag(release); can.OnEndDrag(release);
+				play.Run("wait 0.1");
+				Assert.Single(UnityEngine.Object.FindObjectsOfType<UiSlotItem>(), u => u.siS.path == "food_can");
 				string before = Things();
 				Assert.Contains("txt_popupYesNo (text): buy?", play.Run("drag slot_others/Canned food slot_inventory"));
 				play.Run("click btn_popupNo");
