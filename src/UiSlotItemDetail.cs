@@ -258,7 +258,8 @@ public class UiSlotItemDetail : MonoBehaviour {
         print(siS.p.name);
         float price_ = 100;
         // Repair costs the user a flat 100 gold with no balance check (the owner shows the gold left),
-        // then resets Condition current to its max.
+        // then resets Condition current to its max; an item without Condition is neither paid for nor repaired.
+        if (StatStatic.Get(siS.statSs, StatType.Condition) == null) return;
         User.ins.csd.gold -= price_;
         ((Controllable)siS.owner).Setgold(User.ins.csd.gold);
         StatStatic.Get(siS.statSs, StatType.Condition).c = StatStatic.Get(siS.statSs, StatType.Condition).m;
