@@ -854,6 +854,8 @@ public class UiPlayer : SerializedMonoBehaviour
         {
             droppedSiS.slot = _receiverUs.uiSlotIdx;
         }
+        // What moves, whole or split off, takes the receiving area's slot, not the equip slot it left.
+        if (tInfo.siSToBeMoved != null) tInfo.siSToBeMoved.slot = _receiverUs.uiSlotIdx;
         // Compare siS
         if (tInfo.siSToBeStacked == null)
         {
@@ -957,10 +959,10 @@ public class UiPlayer : SerializedMonoBehaviour
                 if(droppedSiS.slot < 1000) // 입구 겸 출구
                 {
                     // slide를 처리한다.
-                    List<UiSlotItem> _usis = usis;
+                    List<UiSlotItem> _usis = usis.FindAll(x => x != droppedUsi && x.siS.owner == ctrl && x.siS.slot == idx);
                     if (_usis.Count > 0)
                     {
-                        // Only the first view in usis is moved to the dropped view's old slot.
+                        // The view of the target slot's item is moved to the dropped view's old slot.
                         _usis[0].MoveTo(droppedUsi.uiSlot);
                     }
 

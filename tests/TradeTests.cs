@@ -120,6 +120,23 @@ namespace Tests
 			}
 		}
 
+		// J22: a grenade split off into the locker, taken back after the rest were sold, is equipped again
+		[Fact]
+		public void GrenadeSplitIntoTheLockerComesBackEquippedAfterTheRestWereSold()
+		{
+			using (var play = Enter())
+			{
+				Use(play, StageTrade.locker);
+				play.Run("drag slot_inventory/Frag grenade slot_others", "slide slider_popupSlide 1", "click btn_popupSlideYes", "click Close");
+				play.Run("click Shop", "drag slot_inventory/Frag grenade slot_others", "click btn_popupSlideYes", "click btn_popupYes", "click Close");
+				Use(play, StageTrade.locker);
+				play.Run("drag slot_others/Frag grenade slot_inventory", "wait 0.2");
+				Assert.Contains("grenade_fragx1@3", Things());
+				Assert.Equal("1", play.Text("btn_shortCut3/txt_ammo"));
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// J22: a locker emptied by others, opened after the store, takes what is dropped on it
 		[Fact]
 		public void EmptyLockerOpenedAfterTheStoreTakesWhatIsDroppedOnIt()
