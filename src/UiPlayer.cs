@@ -818,6 +818,9 @@ public class UiPlayer : SerializedMonoBehaviour
                     {
                         if (_droppedUsi.duplicatedUsi)
                         {
+                            // The copy stays the shop's listed view in place of the dragged one.
+                            ins.usis.Add(_droppedUsi.duplicatedUsi);
+                            ins.usis.Remove(_droppedUsi);
                             Destroy(_droppedUsi.gameObject);
                         }
                     });

@@ -171,8 +171,9 @@ namespace Tests
 				Assert.Single(UnityEngine.Object.FindObjectsOfType<UiSlotItem>(), u => u.siS.path == "food_can");
 				string before = Things();
 				Assert.Contains("txt_popupYesNo (text): buy?", play.Run("drag slot_others/Canned food slot_inventory"));
-				play.Run("click btn_popupNo");
+				play.Run("click btn_popupNo", "wait 0.1");
 				Assert.Equal((100f, before), (User.ins.csd.gold, Things()));
+				ListsLiveViews();
 
 				play.Run("drag slot_others/Canned food slot_inventory", "click btn_popupYes");
 				Assert.Equal((80f, "80G"), (User.ins.csd.gold, play.Text("txt_playerGold")));
