@@ -208,7 +208,7 @@ public class PawnCreature : Pawn {
                 if (isLocal && control.isOnSprint) {
                     state = Controllable.State.Idle; SetState(Controllable.State.Sprint);
                 }
-                if (lastVelYOnAir < -15) OnHit(new DmgInfo(){dmg = rg.velocity.y * -2});
+                if (lastVelYOnAir < -15) OnHit(new DmgInfo(){dmg = lastVelYOnAir * -2});
             }
             else if (hit.transform != lastPlatformTr) {
                 platformTr = hit.transform;
@@ -299,7 +299,7 @@ public class PawnCreature : Pawn {
         }
         else if (atkCtrl_a) {
             float addedScore_a = 7 * ( 1+0.03f*s.l);
-            if (atkCtrl_a.pView.isMine) { atkCtrl_a.kills++; atkCtrl_a.scoreByKill += addedScore_a; atkCtrl_a.score += atkCtrl_a.scoreByKill; atkCtrl_a.SyncRecord(); if (atkCtrl_a.isLocal) GameManager.ins.uiGamePopup.Show_killPopup(icon, uiMarkCtrl.displayedName, addedScore_a, false, false); }
+            if (atkCtrl_a.pView.isMine) { atkCtrl_a.kills++; atkCtrl_a.scoreByKill += addedScore_a; atkCtrl_a.score += addedScore_a; atkCtrl_a.SyncRecord(); if (atkCtrl_a.isLocal) GameManager.ins.uiGamePopup.Show_killPopup(icon, uiMarkCtrl.displayedName, addedScore_a, false, false); }
             GameManager.ins.OnScoreChanged(atkCtrl_a);
         }
     }
@@ -417,9 +417,10 @@ public class PawnCreature : Pawn {
             }
             else {
                 name = "creature_remote";
-                rg.isKinematic = false; rg.useGravity = true;
+                rg.isKinematic = true; rg.useGravity = false;
             }
-            Start();
+            // The new master takes the creature on as it stands: its hp and life are not spawned anew.
+            if (PhotonNetwork.isMasterClient) StartCoroutine("IEnum_findTarget");
         }
     }
 }

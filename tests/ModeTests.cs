@@ -192,6 +192,7 @@ namespace Tests
 				Assert.Contains("txt_waveInfo (text): Wave 2", shown);
 				Assert.Contains("txt_msg (text): Ready for wave 2", shown);
 				Assert.Equal((2, GameManager.State.Waiting), (Local.kills, GameManager.ins.state));
+				Assert.Equal(Local.scoreByDmg + Local.scoreByKill, Local.score, 3);   // each kill adds its own points
 				play.Run("wait 5");
 				Assert.Equal(wave1.OrderBy(c => c.GetInstanceID()), GameManager.ins.deadCreatures.OfType<PawnCreature>().OrderBy(c => c.GetInstanceID()));
 				Assert.All(wave1, c => Assert.False(c.gameObject.activeSelf));
