@@ -419,7 +419,7 @@ public class PawnHuman : Pawn {
             siS = s.thingSs.Find(x=>x.btn==0 && x.slot<1000);
             if(siS == null) {
                 siS = s.thingSs.Find(x=>x.slot<1000);
-                siS.btn = 0;
+                if(siS != null) siS.btn = 0;
             }
         }
 
@@ -434,7 +434,8 @@ public class PawnHuman : Pawn {
                 wpn.ResetState();
             }
         }
-        UseSlotItem(siS);
+        // A pawn owning nothing it may hold here spawns empty-handed.
+        if(siS != null) UseSlotItem(siS);
     }
 
     public override void SetFaction(Faction _faction) {
@@ -509,14 +510,20 @@ public class PawnHuman : Pawn {
             return null;
         }
         else {
-            return btnThings[index].Use(this, _isOn, _targetActor, _optIdx);
+            // An empty hand has nothing to use.
+            return btnThings[index] ? btnThings[index].Use(this, _isOn, _targetActor, _optIdx) : null;
         }
     }
 
     public override void DumpSiS(SlotItemS _siS) {
         base.DumpSiS(_siS);
         print(_siS.path);
-        PhotonNetwork.InstantiateSceneObject(_siS.path, tr.position + tr.rotation*(new Vector3(0,1, 1.5f)), Quaternion.identity, 0, null);
+        // Only the master client may make scene objects, so it makes the dumped thing.
+        pView.RPC("Rpc_instantiateDumped", PhotonNetwork.masterClient, _siS.path, tr.position + tr.rotation*(new Vector3(0,1, 1.5f)));
+    }
+
+    [PunRPC] void Rpc_instantiateDumped(string _path, Vector3 _pos) {
+        PhotonNetwork.InstantiateSceneObject(_path, _pos, Quaternion.identity, 0, null);
     }
 
     public override void SetState(Controllable.State _state) {
@@ -687,9 +694,13 @@ public class PawnHuman : Pawn {
                 if(isLocal) {
                     UiControl.ins.Toggle(false);
                     UiControl.ins.enabled = true;
+                    UiControl.ins.isUpdateLocalInput = true;
                 }
 
+                // A weapon switch or a hit cut short here gives back what it held.
                 this.StopAllCoroutines();
+                canChangeSI   = true;
+                isLoseControl = false;
 
                 animMoveSpeed    = 1;
                 lastVelYOnAir    = 0;
@@ -858,7 +869,7 @@ public class PawnHuman : Pawn {
                 }
 
                 if(lastVelYOnAir < -15) {
-                    OnHit(new DmgInfo{dmg = rg.velocity.y * -2});
+                    OnHit(new DmgInfo{dmg = lastVelYOnAir * -2});
                 }
             }
             else if(hit.transform != lastPlatformTr) {
@@ -1797,7 +1808,8 @@ public class PawnHuman : Pawn {
                         break;
                     }
                 }
-                break;
+                // The item's pose, type, spine offset and speed follow as in any other state.
+                goto default;
             }
 
             default: {

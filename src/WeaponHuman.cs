@@ -1178,7 +1178,7 @@ public class WeaponHuman : WeaponBase
                     // Counted before any round is moved: rounds the magazine can still take,
                     // capped by what the ammo stack holds. Example: stack 3, capacity 8, magazine
                     // 6 gives 2; stack 10 gives 8 - 6 = 2.
-                    int reloadingAmmoCnt = (int)(Mathf.Min(ammoS.q, magCapa.c) - ammoInMag.v);
+                    int reloadingAmmoCnt = (int)Mathf.Min(ammoS.q, magCapa.c - ammoInMag.v);
                     fpsAnim.CrossFade("reload", 0.02f);
                     if (ammoToHide)
                     {
@@ -1210,7 +1210,7 @@ public class WeaponHuman : WeaponBase
                     yield return new WaitForSeconds(1.5f);
                     // Non-local copies skip the animations and settle the whole count at once
                     // after a fixed 1.5s, so the magazine ends at the same value as on the owner.
-                    float reloadingAmmoCnt = Mathf.Min(ammoS.q, magCapa.c) - ammoInMag.v;
+                    float reloadingAmmoCnt = Mathf.Min(ammoS.q, magCapa.c - ammoInMag.v);
                     ammoInMag.v += reloadingAmmoCnt;
                     ammoS.q -= (int)reloadingAmmoCnt;
                     isOnReload = false;

@@ -69,6 +69,8 @@ public class WeaponVehicle : WeaponBase {
 			switch(type) {
 				case Thing.Type.AutomaticRifle:
 					isOnShot = true;
+					// One fire loop at a time: a loop still waiting out the last press's interval stops.
+					StopCoroutine("IEnum_automaticFire");
 					StartCoroutine("IEnum_automaticFire");
 					break;
                 case Thing.Type.Missile:

@@ -120,6 +120,23 @@ namespace Tests
 			}
 		}
 
+		// J26: pressed, let go and pressed again within one interval, the machine gun (set here to half a second between volleys,
+		// shooting straight) fires at its own rate, not twice it
+		[Fact]
+		public void GunPressedAgainFiresAtItsOwnRate()
+		{
+			using (var play = Enter(false))
+			{
+				var gun = (WeaponVehicle)Board(play).btnThings[0];
+				(StatStatic.Get(gun.s.statSs, StatType.AtkInterval).c, StatStatic.Get(gun.s.statSs, StatType.AccuracyFactor).c) = (0.5f, 0f);
+				System.Func<int> flying = () => Object.FindObjectsOfType<Shot>().Count(s => s.enabled && s.name.StartsWith("shot_ride_bullet"));
+				play.Run("click tg_rideGun", "wait 0.8", "click tg_rideGun");
+				int once = flying();
+				play.Run("wait 3.5", "click tg_rideGun", "click tg_rideGun", "click tg_rideGun", "wait 0.8", "click tg_rideGun");
+				Assert.Equal(once + 2, flying());   // one volley (two barrels) more, of the second press
+			}
+		}
+
 		// J27 platforms: the turntable turns the pawn on it at its own speed, keeps it there and has it land back from a jump; the
 		// 2D lift carries it up from the ground and drops back (its spline run backwards); the jump pad throws a pawn landing on it
 		// up and on; the cushion throws a falling pawn back up; the dash pad puts it into the dash
@@ -235,6 +252,20 @@ namespace Tests
 				Transform crate = GameObject.Find("crate").transform;
 				Assert.InRange(crate.position.y, 0.8f, StageHazards.PoolSurface);
 				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J27 water with J17: a switch of the item in hand cut short by a jump into the water leaves the next switch free once out
+		[Fact]
+		public void ASwitchCutShortByTheWaterLeavesTheNextOneFree()
+		{
+			using (var play = Enter(false))
+			{
+				Put(StageHazards.poolAt + new Vector3(0f, 0f, 7f));
+				play.Run("key W 2.5", "click btn_shortCut1", "key Space", "wait 1.5");
+				Assert.Equal(Controllable.State.Swim, Local.state);
+				play.Run("key D 10", "click btn_shortCut1", "wait 1.5");
+				Assert.Equal((Controllable.State.Idle, "pistol_p9"), (Local.state, Local.btnThings[0].s.path));
 			}
 		}
 	}

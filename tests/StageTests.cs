@@ -108,6 +108,22 @@ namespace Tests
 			finally { Directory.Delete(data, true); }
 		}
 
+		// J15: a pawn whose gear all lies unequipped spawns empty-handed; attack and reload with the empty hand do nothing
+		[Fact]
+		public void APawnWithNoGearEquippedSpawnsEmptyHanded()
+		{
+			using (var play = new Play())
+			{
+				play.Run("wait 3");
+				foreach (SlotItemS t in User.ins.s.pawnSs[0].thingSs) t.slot = 1000;
+				play.Run("click btn_quickPlay", "click Team death match", "wait 12");
+				Assert.True(Local.gameObject.activeSelf && AtSpawnRoot(Local, 0.1f));
+				Assert.Null(Local.btnThings[0]);
+				play.Run("click tg_attack", "click tg_attack", "key R", "wait 0.5");
+				Assert.Empty(StandIn.errors);
+			}
+		}
+
 		// J15: bots join every 15 seconds, on the team with fewer players, each at its team's spawn root and driven by its AI
 		[Fact]
 		public void BotsSpawnOnBothTeams()

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +19,8 @@ namespace Tests
 		static WeaponHuman InHand => (WeaponHuman)Local.btnThings[0];
 		static bool Marked(int btn) => UiShortCutManager.ins.shortCutBtns[btn].transform.Find("img_selectedMark").gameObject.activeSelf;
 		static ActorData Mag(WeaponHuman w) => ActorStatic.Get(w.s.datas, ActorData.Type.AmmoInMag);
+		// the pawn's animation type for what it holds (0 bare hands, 1 melee or thrown, 2 gun)
+		static int AnimType => (int)typeof(PawnHuman).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Local);
 		static Shot[] Flying(string shot) => Object.FindObjectsOfType<Shot>().Where(s => s.enabled && s.name.StartsWith(shot)).ToArray();
 
 		static PawnHuman Bot(Play play)
@@ -57,6 +60,19 @@ namespace Tests
 				Assert.Equal(("knife_combat", true), (InHand.s.path, Marked(2)));
 				Assert.Null(play.Find<UnityEngine.UI.Button>("btn_aim"));
 				Assert.Empty(StandIn.errors);
+			}
+		}
+
+		// J17: taken out while the pawn stands idle (after aiming), the knife is held as a knife, not as the rifle was
+		[Fact]
+		public void AnItemTakenOutWhileIdleIsHeldAsItsOwnType()
+		{
+			using (var play = Enter(new Play()))
+			{
+				play.Run("click btn_aim", "wait 0.5", "click btn_aim", "wait 0.5");
+				Assert.Equal((Controllable.State.Idle, 2), (Local.state, AnimType));
+				play.Run("click btn_shortCut2", "wait 1.5");
+				Assert.Equal(("knife_combat", 1), (InHand.s.path, AnimType));
 			}
 		}
 
@@ -151,6 +167,20 @@ namespace Tests
 				string shown = play.Run("click tg_attack", "wait 0.5", "click tg_attack");
 				Assert.Contains("txt_toast (text): No ammo", shown);
 				Assert.Equal((0f, 0), (Mag(rifle).v, Flying("shot_ammo_556").Length));
+			}
+		}
+
+		// J18: a gun that loads round by round (vault action) takes what the reserve holds when it is short
+		[Fact]
+		public void ARoundByRoundReloadTakesWhatTheReserveHolds()
+		{
+			using (var play = Enter(new Play()))
+			{
+				WeaponHuman rifle = InHand;
+				typeof(WeaponHuman).GetField("valutActionInfo", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(rifle, new WeaponHuman.VaultActionInfo { isVaultAction = true });
+				Mag(rifle).v = 27; rifle.ammoS.q = 2;
+				play.Run("key R", "wait 3.5");
+				Assert.Equal((29f, 0), (Mag(rifle).v, rifle.ammoS.q));
 			}
 		}
 
