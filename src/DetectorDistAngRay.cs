@@ -65,9 +65,10 @@ public class DetectorDistAngRay : Detector
             if (t0_detecionLost < 0)
             {
                 t0_detecionLost = t_detecionLost;
+                // The lost actor goes with the event before the target is cleared.
+                e_detectionLost.Invoke(target);
                 target = null;
                 lastDetectedActor = tempDetectedActor;
-                e_detectionLost.Invoke(target);
             }
         }
     }

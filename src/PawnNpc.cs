@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Sirenix.OdinInspector;
 
 using static JLang;
 
@@ -8,7 +9,7 @@ using static JLang;
 /// Background character: plays a start animation, ticks the Animator at a low rate, and posts chat
 /// lines.
 /// </summary>
-public class PawnNpc : MonoBehaviour {
+public class PawnNpc : SerializedMonoBehaviour {
 	[SerializeField] Data fullName;
 	[SerializeField] string initAniName;
 	[SerializeField] float interval = 10f;
