@@ -413,14 +413,13 @@ public class PawnCreature : Pawn {
             if (PhotonNetwork.isMasterClient) {
                 name = "creature_master";
                 rg.isKinematic = false; rg.useGravity = true;
-                StopAllCoroutines(); StartCoroutine("IEnum_fsm");
+                // The new master takes the creature on as it stands: its hp and life are not spawned anew.
+                StopAllCoroutines(); StartCoroutine("IEnum_fsm"); StartCoroutine("IEnum_findTarget");
             }
             else {
                 name = "creature_remote";
                 rg.isKinematic = true; rg.useGravity = false;
             }
-            // The new master takes the creature on as it stands: its hp and life are not spawned anew.
-            if (PhotonNetwork.isMasterClient) StartCoroutine("IEnum_findTarget");
         }
     }
 }

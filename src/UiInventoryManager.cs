@@ -364,14 +364,12 @@ public class UiInventoryManager : MonoBehaviour {
 				curSiS = siS;
 				curSiS.p.s = curSiS;
 				if( curSiS.p.opts_applied != null ) curSiS.p.opts_applied.Clear();
-				if( skin != null ) skin.ApplyOptionsTo( curSiS.p, curSiS.skinS.gr, curSiS.skinS.l );				// Set from SlotItemS
+				skin.ApplyOptionsTo( curSiS.p, curSiS.skinS.gr, curSiS.skinS.l );				// Set from SlotItemS
 				curSiS.p.SetS( ctrl, curSiS, curSiS.skinS );
 				// The price is split per pack unit and grows with grade; with packUnit 5 and grade
-				// 2: 50/5*3 = 30. An item without a skin has neither options nor this price.
-				if( skin != null ) {
-					skin.priceR.i = 50f / curSiS.p.packUnit * ( curSiS.skinS.gr + 1f );				// Change price into item's packUnit
-					skin.priceR.f = 1.8f;
-				}
+				// 2: 50/5*3 = 30.
+				skin.priceR.i = 50f / curSiS.p.packUnit * ( curSiS.skinS.gr + 1f );				// Change price into item's packUnit
+				skin.priceR.f = 1.8f;
 				curUiadd = curSiS.p.uiAd.GetData( skin, curSiS.skinS, curSiS.p, ctrl, (Grade)curSiS.skinS.gr, curSiS.l );
 				uiAdM.Apply( curUiadd );
 				tr.Find( "img_hl" ).gameObject.SetActive( true );
