@@ -44,7 +44,6 @@ public class FreeCam : MonoBehaviour {
 
         // Stores the previous target from the earlier call, before targetCtrl is replaced below.
         prevTargetCtrl = targetCtrl;
-        isBuffPurchased = false;
         isShown = true;
         App.ins.ToggleBannerUpperCenter(true);
         img_icon.sprite = _targetCtrl.icon;
@@ -81,8 +80,10 @@ public class FreeCam : MonoBehaviour {
         enabled = false;
 
         // The buff is applied only when purchased, just after respawn, on the respawned pawn with
-        // the spectated target passed as the third argument.
-        if (isBuffPurchased) {
+        // the spectated target passed as the third argument; at a round's end, with no pawn to
+        // respawn, it stays purchased for the next respawn.
+        if (isBuffPurchased && _ctrlToBeRespawned) {
+            isBuffPurchased = false;
             LeanTween.delayedCall(0.1f, () => {
                 var b = GameInfo.ins.buffs.Find(x => x.type == buffType);
                 b.Apply(null, _ctrlToBeRespawned, targetCtrl, 1);

@@ -417,5 +417,23 @@ namespace Tests
 				Assert.Empty(StandIn.errors);
 			}
 		}
+
+		// J30: a round that ends while the player watches with a bought buff, before any respawn, applies it to no one
+		[Fact]
+		public void RoundEndingBeforeTheRespawnAppliesTheBoughtBuffToNoOne()
+		{
+			using (var play = Enter(mode: "Team death match"))
+			{
+				while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
+				var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
+				bot.ai.enabled = false;
+				bot.ai.StopAllCoroutines();
+				Local.OnHit(new DmgInfo { dmg = 500f, from = bot, offensePoint = 10f });
+				Assert.Contains("Buff will be applied", play.Run("wait 6", "click btn_buffByGold"));
+				GameManager.ins.OnRoundEnd();
+				play.Run("wait 1");
+				Assert.Empty(StandIn.errors);
+			}
+		}
 	}
 }
