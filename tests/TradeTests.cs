@@ -361,6 +361,26 @@ namespace Tests
 			}
 		}
 
+		// the first bot of the round, its AI stopped
+		static PawnHuman StillBot(Play play)
+		{
+			while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
+			var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
+			bot.ai.enabled = false;
+			bot.ai.StopAllCoroutines();
+			return bot;
+		}
+
+		// killed by that bot, the player watches it and buys the buff with gold
+		static PawnHuman KilledByAStillBotWithABuffBought(Play play)
+		{
+			var bot = StillBot(play);
+			Local.OnHit(new DmgInfo { dmg = 500f, from = bot, offensePoint = 10f });
+			play.Run("wait 6");
+			Assert.Contains("txt_toast (text): Buff will be applied at next respawn.", play.Run("click btn_buffByGold"));
+			return bot;
+		}
+
 		// J30: dead and watching the killer, the ad for the revenge buff fails with the ads stand-in (the game's own message); when a
 		// test makes the next ad finish, the buff marks the killer after the respawn, and the mark goes a minute later
 		[Fact]
@@ -368,10 +388,7 @@ namespace Tests
 		{
 			using (var play = Enter(mode: "Team death match"))
 			{
-				while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
-				var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
-				bot.ai.enabled = false;
-				bot.ai.StopAllCoroutines();
+				var bot = StillBot(play);
 				void KilledByTheBot()
 				{
 					bot.tr.position = Local.tr.position - Local.tr.forward * 3f;
@@ -405,13 +422,7 @@ namespace Tests
 		{
 			using (var play = Enter(mode: "Team death match"))
 			{
-				while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
-				var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
-				bot.ai.enabled = false;
-				bot.ai.StopAllCoroutines();
-				Local.OnHit(new DmgInfo { dmg = 500f, from = bot, offensePoint = 10f });
-				play.Run("wait 6");
-				Assert.Contains("txt_toast (text): Buff will be applied at next respawn.", play.Run("click btn_buffByGold"));
+				var bot = KilledByAStillBotWithABuffBought(play);
 				FreeCam.ins.ToggleOn(FreeCam.Mode.KillerCam, bot);
 				Assert.Contains("uiMark_enemyTarget(Clone)/uiRootGo/txt_targetName (text): Lv.1 AI", play.Run("wait 5"));
 				Assert.Empty(StandIn.errors);
@@ -424,12 +435,7 @@ namespace Tests
 		{
 			using (var play = Enter(mode: "Team death match"))
 			{
-				while (!GameManager.ins.GetCtrls().Any(c => c.pView.isSceneView)) play.Run("wait 0.5");
-				var bot = (PawnHuman)GameManager.ins.GetCtrls().First(c => c.pView.isSceneView);
-				bot.ai.enabled = false;
-				bot.ai.StopAllCoroutines();
-				Local.OnHit(new DmgInfo { dmg = 500f, from = bot, offensePoint = 10f });
-				Assert.Contains("Buff will be applied", play.Run("wait 6", "click btn_buffByGold"));
+				KilledByAStillBotWithABuffBought(play);
 				GameManager.ins.OnRoundEnd();
 				play.Run("wait 1");
 				Assert.Empty(StandIn.errors);
