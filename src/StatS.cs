@@ -156,6 +156,8 @@ public static class StatStatic
             Skin skin_ = GameInfo.GetSkinPrefab(_skinS.na);
             // The first gr options apply, matching Skin.ApplyOptionsTo.
             List<Option> optsApplied = skin_.options.FindAll(x => skin_.options.IndexOf(x) < _skinS.gr);
+            // The global holder's list names a pawn's options by its skin and a thing's by its live instance.
+            Actor optsHolder_ = _statHolder is Thing ? (Actor)((Thing)_statHolder).s.ins : skin_;
 
             for (int i = 0; i < optsApplied.Count; i++)
             {
@@ -166,9 +168,10 @@ public static class StatStatic
                 }
                 else
                 {
-                    // Options of the holder's own type come from the global holder's list below (its
-                    // skin's and its equipped things' options); with no global holder they apply here.
-                    if (_globalOptsHolder && opt.thingType == statHolderThingType_)
+                    // Options of the holder's own type come from the global holder's list below when it
+                    // carries this holder's options (its skin's and the things equipped when it was set);
+                    // else they apply here.
+                    if (_globalOptsHolder && opt.thingType == statHolderThingType_ && optsHolder_ && _globalOptsHolder.opts_applied.Exists(x => x.optHolder == optsHolder_))
                     {
                         continue;
                     }

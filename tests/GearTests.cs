@@ -141,6 +141,10 @@ namespace Tests
 					.SetValue(play.Find<UiGamble>("UiGamble"), new UiGamble.Item { skin = desert, grade = (Grade)1 });
 				play.Run(ClickOn(play, "tr_bronzeBox"), "wait 6");
 				Assert.StartsWith("Power : 25.2\nAttack interval : 0.09s", play.Text("uiAdm/txt_stats"));
+
+				// and in the gear screen, for a copy that is not equipped, as for the equipped one
+				play.Run("click btn_ok", "wait 1", "click sc_WeaponA", "wait 1.5", "click uiContent/1");
+				Assert.StartsWith("Power : 25.2\nAttack interval : 0.09s", play.Text("uiAdM/txt_stats"));
 			}
 		}
 
