@@ -128,7 +128,8 @@ namespace Tests
 			}
 		}
 
-		// J8: a prize's option for every item of its type counts in the stats its crate shows
+		// J8 and J7: a prize's option for every item of its type counts in the stats its crate shows, and in the gear screen's
+		// stats of a copy that is not equipped
 		[Fact]
 		public void CratesPrizeShowsItsTypeOptionInItsStats()
 		{
@@ -142,7 +143,7 @@ namespace Tests
 				play.Run(ClickOn(play, "tr_bronzeBox"), "wait 6");
 				Assert.StartsWith("Power : 25.2\nAttack interval : 0.09s", play.Text("uiAdm/txt_stats"));
 
-				// and in the gear screen, for a copy that is not equipped, as for the equipped one
+				// the gear screen, for a copy that is not equipped
 				play.Run("click btn_ok", "wait 1", "click sc_WeaponA", "wait 1.5", "click uiContent/1");
 				Assert.StartsWith("Power : 25.2\nAttack interval : 0.09s", play.Text("uiAdM/txt_stats"));
 			}
