@@ -32,7 +32,7 @@ public class UiFramePerSecond : MonoBehaviour
         {
             // Average of the sampled rates, not frames divided by elapsed time: frames at 50 and
             // 70 fps read 60.00.
-            this.fps = string.Empty + (this.accum / (float)this.frames).ToString("f2");
+            this.fps = string.Empty + (this.accum / this.frames).ToString("f2");
             lb_fps.text = fps;
             this.timeleft = this.updateInterval;
             this.accum = 0f;
