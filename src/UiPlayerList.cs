@@ -63,7 +63,7 @@ public class UiPlayerList : SerializedMonoBehaviour
 		for (int i = 0; i < listCnt; i++)
 		{
 			FactionInfo _fInfo = Stage.ins.allowedFactions[i].GetInfo();
-			GameObject _go = (GameObject)Instantiate(p_playerList);
+			GameObject _go = Instantiate(p_playerList);
 			_go.SetActive(true);
 			Transform _t = _go.AttachTo(p_playerList.transform.parent, Vector2.zero);
 			switch (Stage.ins.mode)
@@ -190,7 +190,7 @@ public class UiPlayerList : SerializedMonoBehaviour
 			Controllable _ctrl = exposedCtrls[i];
 			// Every exposed controller must be a Pawn, or this cast throws.
 			Pawn _pawn = (Pawn)_ctrl;
-			GameObject _go = (GameObject)Instantiate(p_playerLi);
+			GameObject _go = Instantiate(p_playerLi);
 			_go.gameObject.SetActive(true);
 			Transform _t = null;
 			switch (Stage.ins.mode)
