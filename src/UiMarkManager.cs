@@ -34,8 +34,8 @@ public class UiMarkManager : SerializedMonoBehaviour
         tr = transform;
         // Scales the layout against a 720-pixel reference height, e.g. a 1080-high screen gives a
         // scale of 1.5.
-        var s = Screen.height/720f;
-        tr.localScale = new Vector3(s, s, 1f);
+        var scale = Screen.height/720f;
+        tr.localScale = new Vector3(scale, scale, 1f);
         // The prefabs are hidden so only the instantiated copies ever show.
         foreach (KeyValuePair<UiMark.Type, UiMark> pair in uiMarkPrefabs)
         {

@@ -135,8 +135,8 @@ public class UiShortCutManager : MonoBehaviour
 		}
 		else if (si is Skill)
 		{
-			var s = (Skill)si;
-			s.Use(ctrl, true);
+			var skill = (Skill)si;
+			skill.Use(ctrl, true);
 		}
 	}
 }
