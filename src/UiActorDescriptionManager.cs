@@ -54,7 +54,7 @@ public class UiActorDescriptionManager : MonoBehaviour {
 			var opts = skin.options;
 			if (opts!=null) {
 				// The number of own options shown is capped by the grade's integer value.
-				var availableOptLength = Mathf.Min(skin.options.Count, (int)_data.grade+0);
+				var availableOptLength = Mathf.Min(skin.options.Count, (int)_data.grade);
 				for (int i = 0; i < availableOptLength; i++) {
 					var option = opts[i];
 					if (i!=0) {
@@ -110,10 +110,10 @@ public class UiActorDescriptionManager : MonoBehaviour {
 				// out of range.
 				var appliedFactors = new float[]{1, 1.1f, 1.2f, 1.3f, 1.4f};
 				for (int i = 0; i < thing.buffsOnUse.Count; i++) {
-					var _buff = GameInfo.ins.buffs.Find((buff)=>buff.type == thing.buffsOnUse[i]);
+					var buff_ = GameInfo.ins.buffs.Find((buff)=>buff.type == thing.buffsOnUse[i]);
 					// This mutates the shared buff definition in GameInfo rather than a copy.
-					_buff.ApplyGradeAndLv(appliedFactors[(int)_data.grade], _data.lv);
-					txt_stats.text += "\n"+_buff.GetDescription(_data.uiAd);
+					buff_.ApplyGradeAndLv(appliedFactors[(int)_data.grade], _data.lv);
+					txt_stats.text += "\n"+buff_.GetDescription(_data.uiAd);
 				}
 			}
 		}
