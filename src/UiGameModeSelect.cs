@@ -75,11 +75,11 @@ public class UiGameModeSelect : MonoBehaviour
                 if (mode_.requiredThingTypes.Count > 0)
                 {
                     // pawnSs must hold at least one entry here.
-                    var currWorldId = User.ins.s.pawnSs[0];
+                    var pawnS_ = User.ins.s.pawnSs[0];
 
                     // Only the first required type is checked, against the things of the first
                     // entry in pawnSs.
-                    if (currWorldId.thingSs.Exists(x => x.GetThingType() == mode_.requiredThingTypes[0]))
+                    if (pawnS_.thingSs.Exists(x => x.GetThingType() == mode_.requiredThingTypes[0]))
                     {
                         titleM.StartCoroutine(
                             titleM.IEnum_tryConnectToGameRoom(mode_.mode, mode_.stagePath, mode_.isRandomStage)
@@ -87,8 +87,8 @@ public class UiGameModeSelect : MonoBehaviour
                     }
                     else 
                     {
-                         var tt = GameInfo.ins.GetThingTypeInfo(mode_.requiredThingTypes[0]);
-                         Jui.ins.Show_popupOk(JLang.Get("You must have a " + JLang.ToStr(tt.name),JLang.ToStr(tt.name)+ "이 필요합니다."),()=>{});
+                         var thingTypeInfo_ = GameInfo.ins.GetThingTypeInfo(mode_.requiredThingTypes[0]);
+                         Jui.ins.Show_popupOk(JLang.Get("You must have a " + JLang.ToStr(thingTypeInfo_.name),JLang.ToStr(thingTypeInfo_.name)+ "이 필요합니다."),()=>{});
                     }
                 }
                 else
@@ -135,9 +135,9 @@ public class UiGameModeSelect : MonoBehaviour
 
             // Players are summed over every room whose "stage" property equals stagePath, e.g.
             // rooms with 3 and 5 players show 8.
-            var sign = roomsWithStageName.Sum(x => x.PlayerCount);
+            var playerCnt_ = roomsWithStageName.Sum(x => x.PlayerCount);
 
-            liDatas[i].txt_playerCnt.text = sign + JLang.Get( " players online" ,"플레이어 온라인");
+            liDatas[i].txt_playerCnt.text = playerCnt_ + JLang.Get( " players online" ,"플레이어 온라인");
         }
     }
 }
