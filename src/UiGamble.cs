@@ -297,15 +297,15 @@ public class UiGamble : MonoBehaviour
             SkinS skinS = new SkinS { na = skin.name, gr = grade, l = 1, n = true, q = packUnit };
             // A skin with the same identity already owned raises its count and is flagged as new,
             // so no duplicate entry is added.
-            SkinS _skinS = SkinS.FindSameSkinSFrom(pawnS.skins, skinS);
-            if (_skinS == null)
+            SkinS sameSkinS_ = SkinS.FindSameSkinSFrom(pawnS.skins, skinS);
+            if (sameSkinS_ == null)
             {
                 pawnS.skins.Add(skinS);
             }
             else
             {
-                _skinS.q++;
-                _skinS.n = true;
+                sameSkinS_.q++;
+                sameSkinS_.n = true;
             }
             uiCharacter.UpdateUi_curSkin(null, null);
 
@@ -325,7 +325,7 @@ public class UiGamble : MonoBehaviour
 
             // Slot items are shown through their view prefab and scaled to the skin's view scale.
             // The pawn branch above uses the apply prefab instead.
-            insTr = PoolManager.ins.GetObjectFromPool(skin.prefabToView.transform, viewer.root_spawn.position + new Vector3(0f, -0.1f, 0f), viewer.transform.rotation * Quaternion.Euler(0f, 00f, 0f));
+            insTr = PoolManager.ins.GetObjectFromPool(skin.prefabToView.transform, viewer.root_spawn.position + new Vector3(0f, -0.1f, 0f), viewer.transform.rotation * Quaternion.Euler(0f, 0f, 0f));
             insTr.localScale = skin.viewScale;
             insTr.ChangeLayersRecursively(Layers.Cam);
             insTr.GetComponent<TestSkinTexMerge>().ApplySkinMat(skin, (Grade)grade);
