@@ -156,7 +156,7 @@ public class UiPlayer : SerializedMonoBehaviour
         }
         // Local input is paused while the screen is open and switched back on in ToggleOff, so the
         // two calls must stay paired.
-        if ((bool)UiControl.ins) UiControl.ins.isUpdateLocalInput = false;
+        if (UiControl.ins) UiControl.ins.isUpdateLocalInput = false;
         this.actOnToggleOff = _actOnToggleOff;
         this.other = _other;
         r.closeBtn.SetActive(true);
@@ -234,7 +234,7 @@ public class UiPlayer : SerializedMonoBehaviour
         {
             App.ins.ToggleBannerUpperCenter(false);
         }
-        if ((bool)UiControl.ins) UiControl.ins.isUpdateLocalInput = true;
+        if (UiControl.ins) UiControl.ins.isUpdateLocalInput = true;
         // The callback is kept after use and runs again on the next ToggleOff unless a later
         // ToggleOn replaces it.
         if (this.actOnToggleOff != null) this.actOnToggleOff();
@@ -323,7 +323,7 @@ public class UiPlayer : SerializedMonoBehaviour
                 // Casts that throw unless the player is a Pawn and a Controllable.
                 SetSubPopup_journal((Pawn)player);
                 SetSubPopup_stat(((Pawn)player).s.statSs);
-                UiSlotItemDetail.ins.UpdateUi((Controllable)(Pawn)player);
+                UiSlotItemDetail.ins.UpdateUi((Pawn)player);
                 break;
             case Type.Learn:
                 canDragUSI = true;
@@ -969,7 +969,7 @@ public class UiPlayer : SerializedMonoBehaviour
                         _usis[0].MoveTo(droppedUsi.uiSlot);
                     }
 
-                    SlotItem sis = UiShortCutManager.ins.shortCutBtns[droppedSiS.slot].si;
+                    SlotItem prevShortcutSi = UiShortCutManager.ins.shortCutBtns[droppedSiS.slot].si;
                     // 기존 단축키 에 있던 놈을 밀대, 시킨대로 도착할 곳으로 보낸 놈 위치에 원본을 보낸 놈의 원본 단축키 위치
                     ctrl.slots[droppedSiS.slot].si = _us.slot.si;
                     // ui의 shortCutBtn
@@ -980,10 +980,10 @@ public class UiPlayer : SerializedMonoBehaviour
                     // Must come after the old slot is cleared; the steps below use the new index.
                     droppedSiS.slot = idx; // 핵심 인덱스 변경
 
-                    if (sis)
+                    if (prevShortcutSi)
                     {
-                        ctrl.slots[droppedSiS.slot].si = sis;
-                        UiShortCutManager.ins.shortCutBtns[droppedSiS.slot].si = sis;
+                        ctrl.slots[droppedSiS.slot].si = prevShortcutSi;
+                        UiShortCutManager.ins.shortCutBtns[droppedSiS.slot].si = prevShortcutSi;
                         UiShortCutManager.ins.UpdateShortcut(droppedSiS.slot);
                     }
                 }
@@ -1006,8 +1006,8 @@ public class UiPlayer : SerializedMonoBehaviour
         {
             // When a non-player receives the item, the previous owner must be a Controllable or
             // the cast throws.
-            Controllable me = (Controllable)ownerBeforTransact;
-            me.TryRemoveSiFromSlotByUiPlayer(droppedSiS);
+            Controllable prevOwner = (Controllable)ownerBeforTransact;
+            prevOwner.TryRemoveSiFromSlotByUiPlayer(droppedSiS);
             droppedSiS.slot = _us.uiSlotIdx;
         }
 
