@@ -86,9 +86,9 @@ public class UiSkillLiSlot : MonoBehaviour, IDropHandler, IBeginDragHandler, IDr
 			var skillData = (Skill)slotItem.siS.p;
 			if (uiSkillLi.si)
 			{
-				var th = (Thing)uiSkillLi.si;
+				var thing = (Thing)uiSkillLi.si;
 				// The skill is placed only if the equipment type is one the skill accepts.
-				var isFit = skillData.requiredThingTypes.Exists(x => x == th.type);
+				var isFit = skillData.requiredThingTypes.Exists(x => x == thing.type);
 				if (isFit)
 				{
 					Init(slotItem.siS, uiSkillSlotIdx);
