@@ -75,8 +75,7 @@ public class UiStageSelect : MonoBehaviour {
         for (int i = 0; i < _portal.stages.Count; i++) {
             UiPortalLi uiPortalLi = Instantiate(p_uiPortalLi);
             JMethod.AttachTo(uiPortalLi.gameObject, root_uiPortalLis, Vector3.zero, Vector3.zero, Vector3.one);
-            bool isMp_ = false;
-            uiPortalLi.UpdateUi(_portal.stages[i], isMp_);
+            uiPortalLi.UpdateUi(_portal.stages[i], false);
             i_uiPortalLis.Add(uiPortalLi);
         }
         p_uiPortalLi.gameObject.SetActive(false);
