@@ -70,7 +70,7 @@ public static class StatStatic
         // The new list is attached to the holder before it is filled, so options applied later
         // write into the same StatS objects that are returned.
         List<StatS> statSsTemp = new List<StatS>();
-        List<bool> isNew = new List<bool>();
+        List<bool> isReused = new List<bool>();
 
         if (_statHolder is Pawn)
         {
@@ -96,11 +96,11 @@ public static class StatStatic
                 stattemp = new StatS();
                 stattemp.t = _statRs[i].t;
 
-                isNew.Add(false);
+                isReused.Add(false);
             }
             else
             {
-                isNew.Add(true);
+                isReused.Add(true);
             }
 
             stattemp.l = (int)sr.GetLv(_lv);
