@@ -45,13 +45,13 @@ public abstract class Option : IUpgaradable, ICloneable
     public static void ApplyTo(Actor to_, List<Option> opts_)
     {
         // to_ must be a Thing, or this cast throws.
-        var tr = ((Thing)to_).type;
+        var toType = ((Thing)to_).type;
         int lv = 1;
         if (opts_ != null)
         {
             for (int i = 0; i < opts_.Count; i++)
             {
-                if (opts_[i].thingType == Thing.Type.All || opts_[i].thingType == tr)
+                if (opts_[i].thingType == Thing.Type.All || opts_[i].thingType == toType)
                 {
                     Debug.Log("1");
                     opts_[i].Apply(to_, lv);
@@ -84,9 +84,9 @@ public abstract class Option : IUpgaradable, ICloneable
         /// </summary>
         public override string GetDescription(Actor _to, int _lv)
         {
-            int acc = _lv / lvUpInterval;
+            int steps = _lv / lvUpInterval;
 
-            float val = i + f * Mathf.Max(0, acc - 1);
+            float val = i + f * Mathf.Max(0, steps - 1);
             string str = string.Empty;
 
             switch (thingType)
@@ -157,9 +157,9 @@ public abstract class Option : IUpgaradable, ICloneable
         /// </summary>
         public override string GetDescription(Actor _to, int _lv)
         {
-            int acc = _lv / lvUpInterval;
+            int steps = _lv / lvUpInterval;
 
-            float val = i + f * Mathf.Max(0, acc - 1);
+            float val = i + f * Mathf.Max(0, steps - 1);
             string str = string.Empty;
 
             switch (thingType)
