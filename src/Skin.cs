@@ -535,7 +535,7 @@ public class Skin : Actor, ICloneable, IUpgaradable {
             }
 
             Texture2D tex = new Texture2D(512, 512);
-            Texture2D tests = new Texture2D(512, 512);
+            Texture2D texss = new Texture2D(512, 512);
             Texture2D texg = new Texture2D(512, 512);
             Texture2D texsp = new Texture2D(512, 512);
 
