@@ -24,13 +24,13 @@ public class Requirement
     /// </summary>
     public int GetSatisfiedConditionItemsPoint(Pawn pawn)
     {
-        int num = 0;
+        int point = 0;
         for (int i = 0; i < slotItems.Count; i++)
         {
             var result = slotItems[i];
         }
 
-        return num;
+        return point;
     }
 
     /// <summary>
