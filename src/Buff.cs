@@ -243,15 +243,15 @@ public abstract class Buff : ICloneable
             var sInfo = _uiAd.statInfos.Find(x => x.t == statType);
             if (totalDelV >= 0)
             {
-                var temp = JLang.ToStr(name) + " - " + sInfo.name.ko + "(을)를 " + totalInterval.ToString("0.0") + "초 동안 " + totalDelV.ToString("0.0") + " 증가";
-                var temp2 = JLang.ToStr(name) + " - " + sInfo.name.en + totalDelV.ToString("0.0") + " up for " + totalInterval.ToString("0.0") + "sec.";
-                return JLang.Get(temp2, temp);
+                var koText = JLang.ToStr(name) + " - " + sInfo.name.ko + "(을)를 " + totalInterval.ToString("0.0") + "초 동안 " + totalDelV.ToString("0.0") + " 증가";
+                var enText = JLang.ToStr(name) + " - " + sInfo.name.en + totalDelV.ToString("0.0") + " up for " + totalInterval.ToString("0.0") + "sec.";
+                return JLang.Get(enText, koText);
             }
             else
             {
-                var temp = JLang.ToStr(name) + " - " + sInfo.name.ko + "(을)를 " + totalInterval.ToString("0.0") + "초 동안 " + (-totalDelV).ToString("0.0") + " 감소";
-                var temp2 = JLang.ToStr(name) + " - " + sInfo.name.en + (-totalDelV).ToString("0.0") + " down for " + totalInterval.ToString("0.0") + "sec.";
-                return JLang.Get(temp2, temp);
+                var koText = JLang.ToStr(name) + " - " + sInfo.name.ko + "(을)를 " + totalInterval.ToString("0.0") + "초 동안 " + (-totalDelV).ToString("0.0") + " 감소";
+                var enText = JLang.ToStr(name) + " - " + sInfo.name.en + (-totalDelV).ToString("0.0") + " down for " + totalInterval.ToString("0.0") + "sec.";
+                return JLang.Get(enText, koText);
             }
         }
     }
