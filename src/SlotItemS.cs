@@ -87,10 +87,10 @@ public class SlotItemS
     {        
         // A deep copy through JSON; NonSerialized fields are lost, so owner and the prefab link
         // are restored by hand and ins stays null.
-        SlotItemS a = JsonConvert.DeserializeObject<SlotItemS>(JsonConvert.SerializeObject(this));
-        a.owner = owner;
-        a.p = p;
-        return a;
+        SlotItemS copy = JsonConvert.DeserializeObject<SlotItemS>(JsonConvert.SerializeObject(this));
+        copy.owner = owner;
+        copy.p = p;
+        return copy;
     }
 
 
