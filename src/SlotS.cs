@@ -4,10 +4,10 @@ using UnityEngine;
 
 public static class SlotStatic
 {
-    public static bool HasFlag(this Slot.Type a, Slot.Type _type)
+    public static bool HasFlag(this Slot.Type _slotType, Slot.Type _type)
     {
         // The enum values are sequential, not bits, so a type holds only itself.
-        return a == _type;
+        return _slotType == _type;
 
     }
 
@@ -21,7 +21,7 @@ public static class SlotStatic
     public static void Swap(this SlotItem _slotItemA, SlotItem _slotItemB)
     {
         // Slot A is saved first because A's slot reference is overwritten before B is placed.
-        Slot tempSlot = _slotItemA.slot;
+        Slot slotA = _slotItemA.slot;
 
         Slot slotB = _slotItemB.slot;
 
@@ -30,9 +30,9 @@ public static class SlotStatic
         _slotItemA.gameObject.AttachTo(slotB.tr, Vector3.zero, Vector3.zero, Vector3.one);
         _slotItemA.gameObject.SetActive(false);
 
-        _slotItemB.slot = tempSlot;
-        tempSlot.si = _slotItemB;
-        _slotItemB.gameObject.AttachTo(tempSlot.tr, Vector3.zero, Vector3.zero, Vector3.one);
+        _slotItemB.slot = slotA;
+        slotA.si = _slotItemB;
+        _slotItemB.gameObject.AttachTo(slotA.tr, Vector3.zero, Vector3.zero, Vector3.one);
         _slotItemB.gameObject.SetActive(false);
     }
 }
