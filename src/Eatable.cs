@@ -9,9 +9,9 @@ public class Eatable : Thing
     /// <summary>
     /// Eatables stay hidden once in inventory; they act only through Use.
     /// </summary>
-    public override SlotItem InitInstance(Controllable _pawn, SlotItemS _usableS)
+    public override SlotItem InitInstance(Controllable _ctrl, SlotItemS _s)
     {
-        base.InitInstance(_pawn, _usableS);
+        base.InitInstance(_ctrl, _s);
         coolTime = StatStatic.Get(s.statSs, StatType.CoolTime);
         gameObject.SetActive(false);
         return this;
