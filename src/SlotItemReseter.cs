@@ -29,15 +29,15 @@ public class SlotItemReseter : MonoBehaviour
 		siSs.Clear();
 		for (int i = 0; i < infos.Count; i++) {
 			Info info = infos[i];
-			SlotItemS si = info.si.s.Duplicate();
-			si.owner = _ctrl;
+			SlotItemS siS = info.si.s.Duplicate();
+			siS.owner = _ctrl;
 			// The prefab is reloaded by path because duplicated data does not carry it.
-			si.p = Resources.Load<SlotItem>(si.path);
-			si.l = info.lv;
-			ActorStatic.SetQuantity(si, info.qunatity);
-			si.slot = info.uiSlotIdx;
-			ActorStatic.SetBtnIdx(si, info.btnIdx);
-			siSs.Add(si);
+			siS.p = Resources.Load<SlotItem>(siS.path);
+			siS.l = info.lv;
+			ActorStatic.SetQuantity(siS, info.qunatity);
+			siS.slot = info.uiSlotIdx;
+			ActorStatic.SetBtnIdx(siS, info.btnIdx);
+			siSs.Add(siS);
 		}
 		_ctrl.OnSSetted();
 	}
