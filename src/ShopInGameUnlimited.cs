@@ -46,13 +46,13 @@ public class ShopInGameUnlimited : Actor, ITransactable
     {
         for (int i = 0; i < items.Count; i++)
         {
-            SlotItemS si = items[i].p.s.Duplicate();
-            si.l = items[i].lv;
-            si.price = items[i].price;
-            si.SetQuantity(items[i].quantity);
-            si.owner = this;
-            si.p = items[i].p;
-            siSs.Add(si);
+            SlotItemS siS = items[i].p.s.Duplicate();
+            siS.l = items[i].lv;
+            siS.price = items[i].price;
+            siS.SetQuantity(items[i].quantity);
+            siS.owner = this;
+            siS.p = items[i].p;
+            siSs.Add(siS);
         }
         ShowButton();
         btn.onClick.AddListener(delegate
