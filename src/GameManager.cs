@@ -703,28 +703,28 @@ public class GameManager : SerializedMonoBehaviour {
         switch (Stage.ins.mode) {
             case Stage.Mode.BattleRoyal:
                 var origin_ = Resources.Load<Controllable>(_path);
-                var prefab_ = ((Pawn)origin_).s.Duplicate();
+                var aiPawnS_ = ((Pawn)origin_).s.Duplicate();
 
                 var nameIdx_ = UnityEngine.Random.Range(0, aiNames_.Count);
                 
-                prefab_.name = aiNames_[nameIdx_];
+                aiPawnS_.name = aiNames_[nameIdx_];
                 aiNames_.RemoveAt(nameIdx_);
                 
-                prefab_.faction = _faction;
+                aiPawnS_.faction = _faction;
 
-                ctrlObj_ = PhotonNetwork.InstantiateSceneObject(prefab_.path,
+                ctrlObj_ = PhotonNetwork.InstantiateSceneObject(aiPawnS_.path,
                     SceneBase.ins.GetSpawnRandomPos(), Quaternion.Euler(
                     0f, UnityEngine.Random.Range(0f, 360f), 0f),
-                    0, new object[] { JsonConvert.SerializeObject(prefab_) });
+                    0, new object[] { JsonConvert.SerializeObject(aiPawnS_) });
 
                 ChatManager.ins.AddNetMsg("system : ", JLang.Get(
-                    prefab_.name + " connected.",
-                    prefab_.name + " 접속됨"), ChatType.System);
+                    aiPawnS_.name + " connected.",
+                    aiPawnS_.name + " 접속됨"), ChatType.System);
 
                 return ctrlObj_.GetComponent<Controllable>();
 
             default:
-                var prefab__ = Resources.Load<Controllable>(_path);
+                var prefab_ = Resources.Load<Controllable>(_path);
                 var pawnS_ = new PawnS();
 
                 var skinS_ = new SkinS() {
@@ -776,10 +776,10 @@ public class GameManager : SerializedMonoBehaviour {
         while (state == State.Waiting) {
 
             if (PhotonNetwork.isMasterClient) {
-                var svndT_ = endTime_ - photonT;
+                var leftT_ = endTime_ - photonT;
                 var cnt_ = Stage.ins.maxPlayerCnt - ctrls.Count;
 
-                if (svndT_ < cnt_) {
+                if (leftT_ < cnt_) {
                     var ctrl_ = SpawnAiCtrl("survivor", Faction.A);
                 }
             }
@@ -830,7 +830,7 @@ public class GameManager : SerializedMonoBehaviour {
         while (true) {
             if (PhotonNetwork.isMasterClient) {
                 if (state != State.Finish) {
-                    var svndT_ = modePhotonTs[State.Playing] - photonT;
+                    var leftT_ = modePhotonTs[State.Playing] - photonT;
                     var cnt_ = Stage.ins.maxPlayerCnt - 1 - exposedCtrls.Count;
 
                     if (photonT > modePhotonTs[State.Playing] - 5f && cnt_ > 0) {
@@ -1099,10 +1099,10 @@ public class GameManager : SerializedMonoBehaviour {
 
                         StopCoroutine(corUpdateAction);
                         corUpdateAction = StartCoroutine(IEnum_updateAction(1f, () => {
-                            var svndT_ = (int)(modePhotonTs[State.Playing] + 1f - photonT);
+                            var leftT_ = (int)(modePhotonTs[State.Playing] + 1f - photonT);
                             Jui.ins.UpdateSubMsg(JLang.Get(
-                                "Spread and find some weapons. (left time : " + svndT_ + "sec",
-                                "흩어져서 좋은 장비와 위치를 선점하세요. (남은 시간 : " + svndT_ + "초)"));
+                                "Spread and find some weapons. (left time : " + leftT_ + "sec",
+                                "흩어져서 좋은 장비와 위치를 선점하세요. (남은 시간 : " + leftT_ + "초)"));
                             PhotonNetwork.room.IsOpen = false;
                         }));
 
@@ -1717,14 +1717,14 @@ public class GameManager : SerializedMonoBehaviour {
         ChatManager.ins.AddMsg(_name, _msg, (ChatType)_chatType);
     }
 
-    [PunRPC] protected virtual void Rpc_syncRelic(string factionTag_, int idx_, float _hp) {
-        var relic = Stage.ins.relics[factionTag_][idx_];
+    [PunRPC] protected virtual void Rpc_syncRelic(string _factionTag, int _idx, float _hp) {
+        var relic = Stage.ins.relics[_factionTag][_idx];
         relic.hp.c = _hp;
 
         if (Stage.ins.miniQuests[0] is MiniQuest.ProtectRelic) { Stage.ins.miniQuests[0].OnUpdate(); }
 
         if (relic.hp.c <= 0f) {
-            if (Stage.ins.relics[factionTag_].Count(x => x.hp.c > 0f) <= 0) {
+            if (Stage.ins.relics[_factionTag].Count(x => x.hp.c > 0f) <= 0) {
                 result = Result.LoseRelic;
                 photonT = modePhotonTs[State.Finish] - 10f;
 
