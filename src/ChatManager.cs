@@ -117,7 +117,7 @@ public class ChatManager : SerializedMonoBehaviour {
         // Typed chat, unless empty, is sent as chat type 3 to all players, using the local user's
         // nick as the name.
         if(_msg != string.Empty) {
-            GameManager.ins.pView.RPC("Rpc_addNetMsg", PhotonTargets.All, User.ins.csd.nick, _msg, 3);
+            GameManager.ins.pView.RPC("Rpc_addNetMsg", PhotonTargets.All, User.ins.csd.nick, _msg, (int)ChatType.Room);
         }
     }
 }

@@ -62,7 +62,7 @@ public class Spawner : MonoBehaviour
                             // A root is skipped while anything on layer 8 or 21 is within 3 units;
                             // each blocked root costs a 1 s wait.
                             if (!Physics.CheckSphere(r.position, 3f, (1 << 8) | (1 << 21))) {
-                                Actor ins_ = (Actor)info.actor.Instantiate(r.position, r.rotation * info.actor.transform.rotation, info.minLv, info.maxLv, info.minCon, info.maxCon);
+                                Actor ins_ = info.actor.Instantiate(r.position, r.rotation * info.actor.transform.rotation, info.minLv, info.maxLv, info.minCon, info.maxCon);
                                 info.actors.Add(ins_);
                                 // The spawn infos, with the new actor, are sent to the other clients
                                 // so a new master can continue from the same state.
