@@ -381,7 +381,7 @@ public class App : MonoBehaviour
                 return;
             }
             var lead = Singleton<GooglePlayManager>.Instance.GetLeaderBoard(LEADERBOARD_ID);
-            var long_ = lead.GetCurrentPlayerScore(
+            var score_ = lead.GetCurrentPlayerScore(
                 GPBoardTimeSpan.ALL_TIME,
                 GPCollectionType.GLOBAL
             ).LongScore;

@@ -178,9 +178,9 @@ public class StageMakeHelper : MonoBehaviour {
 
                     case "con":
                         // Assumes a collider named "con" is a MeshCollider; any other type makes
-                        // tmp null.
-                        var tmp = (col[i] as MeshCollider);
-                        tmp.convex = true;
+                        // meshCol null.
+                        var meshCol = (col[i] as MeshCollider);
+                        meshCol.convex = true;
                         break;
                 }
 

@@ -32,10 +32,10 @@ public class TestShotFireMachine : MonoBehaviour {
         };
 
         // Spreads each shot with a random rotation of up to 5 degrees on each axis.
-        var tmp = PoolManager.ins.GetShot(p_shot, tr.position, tr.rotation * Quaternion.Euler(Random.insideUnitSphere * 5f));
+        var shot_ = PoolManager.ins.GetShot(p_shot, tr.position, tr.rotation * Quaternion.Euler(Random.insideUnitSphere * 5f));
         // Init runs after the pooled shot is placed, so it begins with the new position and damage
         // info.
-        tmp.Init(d_);
+        shot_.Init(d_);
     }
 	
 }

@@ -11,8 +11,8 @@ public class TestSkinTexMerge : MonoBehaviour
 	/// Every slot on a renderer that shares slot 0's material name takes the new material, and the
 	/// other slots keep theirs.
 	/// </summary>
-	public void ApplySkinMat(Skin skin_, Grade _grade) {
-		Material newMat = skin_.GetMatIns( (int)_grade);
+	public void ApplySkinMat(Skin _skin, Grade _grade) {
+		Material newMat = _skin.GetMatIns( (int)_grade);
 		for (int i = 0; i < renderers.Count; i++) {
 			Renderer renderer = renderers[i];
 			if (renderer.materials.Length > 1) {

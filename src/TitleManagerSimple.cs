@@ -294,11 +294,11 @@ public class TitleManagerSimple : MonoBehaviour
                 break;
             case Type.AutoConnect:
                 rt_autoConnectPopup.gameObject.SetActive(true);
-                CanvasGroup cv = rt_autoConnectPopup.GetComponent<CanvasGroup>();
+                CanvasGroup cg = rt_autoConnectPopup.GetComponent<CanvasGroup>();
                 LeanTween.value(gameObject, delegate (float t)
                 {
                     rt_autoConnectPopup.anchoredPosition = new Vector2(Mathf.Lerp(-1000, 0, t), 0);
-                    cv.alpha = Mathf.Lerp(0, 1, t);
+                    cg.alpha = Mathf.Lerp(0, 1, t);
                 }, 0f, 1f, 0.3f).setEaseOutQuint();
                 break;
             default:
