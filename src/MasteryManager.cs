@@ -19,9 +19,7 @@ static public class MasteryStatic
 	/// Returns null when no entry matches the given mastery.
 	/// </summary>
 	static public MasteryInfo	GetInfo(this Mastery _mastery){
-		var	mInfo	= MasteryManager.ins.masteries.Find(x=>x.mastery == _mastery);
-			
-		return	mInfo;
+		return	MasteryManager.ins.masteries.Find(x=>x.mastery == _mastery);
 	}
 }
 #endregion

@@ -182,8 +182,7 @@ public class User : MonoBehaviour
     {
         // Level = floor(0.05 × exp^(5/7)) + 1; e.g. exp 1000 gives about 0.05×139 = 6.9, so level
         // 7.
-        int y = (int)(0.05f * Mathf.Pow(_exp, 5 / 7f)) + 1;
-        return y;
+        return (int)(0.05f * Mathf.Pow(_exp, 5 / 7f)) + 1;
     }
 
     [FoldoutGroup("Add Things")]
