@@ -13,23 +13,23 @@ public class PrefabChanger : MonoBehaviour
         Transform[] all = transform.GetComponentsInChildren<Transform>();
         for (int i = 0; i < all.Length; i++)
         {
-            Transform p = all[i];
+            Transform current = all[i];
             // Entries destroyed earlier in the loop compare equal to null and are skipped here.
-            if (p != null)
+            if (current != null)
             {
                 // Uses the text before the first space, so "Rock (3)" matches a prefab named
                 // "Rock".
                 string pName = all[i].name.Split(' ')[0];
-                Transform p2 = prefabs.Find(x => x.name == pName);
+                Transform prefab = prefabs.Find(x => x.name == pName);
 
-                if (p2 != null)
+                if (prefab != null)
                 {
-                    GameObject go = Instantiate(p2.gameObject, p.position, p.rotation);
+                    GameObject go = Instantiate(prefab.gameObject, current.position, current.rotation);
                     Transform tr = go.transform;
-                    tr.SetParent(p.parent);
-                    tr.name = p2.name;
+                    tr.SetParent(current.parent);
+                    tr.name = prefab.name;
 
-                    DestroyImmediate(p.gameObject);
+                    DestroyImmediate(current.gameObject);
                 }
 
             }
