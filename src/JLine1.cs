@@ -74,13 +74,13 @@ public class JLine1 : MonoBehaviour
 
         // Points at distance _length at 90°, -30° and 210° form an equilateral triangle; the
         // repeated second side makes the line join cleanly at the top.
-        float a = _length * Mathf.Cos(Mathf.PI / 6.0f);
-        float b = _length * Mathf.Cos(Mathf.PI / 3.0f);
+        float x = _length * Mathf.Cos(Mathf.PI / 6.0f);
+        float y = _length * Mathf.Cos(Mathf.PI / 3.0f);
 
         lr.SetPosition(0, new Vector3(0.0f, _length, 0.0f));
-        lr.SetPosition(1, new Vector3(a, -b, 0.0f));
-        lr.SetPosition(2, new Vector3(-a, -b, 0.0f));
+        lr.SetPosition(1, new Vector3(x, -y, 0.0f));
+        lr.SetPosition(2, new Vector3(-x, -y, 0.0f));
         lr.SetPosition(3, new Vector3(0.0f, _length, 0.0f));
-        lr.SetPosition(4, new Vector3(a, -b, 0.0f));
+        lr.SetPosition(4, new Vector3(x, -y, 0.0f));
     }
 }
