@@ -268,14 +268,14 @@ public class PawnCreature : Pawn {
     public override void OnHit(DmgInfo _d) {
         if (hp.c <= 0) return;
         if (_d.from != null && !_d.from.pView.isMine) return;
-        Controllable atkCtrl_a = _d.from;
-        bool isCrt_a = _d.crtRate > 1;
-        float dmg_a = isCrt_a ? _d.dmg*_d.crtRate : _d.dmg;
-        hp.c -= dmg_a;
-        if (atkCtrl_a) {
-            atkCtrl_a.scoreByDmg += dmg_a * 0.25f; atkCtrl_a.score += dmg_a * 0.25f;
-            pView.RPC("Rpc_syncHp", PhotonTargets.All, hp.c, atkCtrl_a.pView.viewID, atkCtrl_a.score);
-            if (atkCtrl_a.isLocal) CrossHair.ins.ShowHitMark(icon, uiMarkCtrl.displayedName, _d.dmg, hp.m, hp.c, _d.dmgType);
+        Controllable atkCtrl_ = _d.from;
+        bool isCrt_ = _d.crtRate > 1;
+        float dmg_ = isCrt_ ? _d.dmg*_d.crtRate : _d.dmg;
+        hp.c -= dmg_;
+        if (atkCtrl_) {
+            atkCtrl_.scoreByDmg += dmg_ * 0.25f; atkCtrl_.score += dmg_ * 0.25f;
+            pView.RPC("Rpc_syncHp", PhotonTargets.All, hp.c, atkCtrl_.pView.viewID, atkCtrl_.score);
+            if (atkCtrl_.isLocal) CrossHair.ins.ShowHitMark(icon, uiMarkCtrl.displayedName, _d.dmg, hp.m, hp.c, _d.dmgType);
         }
         else pView.RPC("Rpc_syncHp", PhotonTargets.All, hp.c);
         if (hp.c > 0) {
@@ -297,10 +297,10 @@ public class PawnCreature : Pawn {
                 break;
             }
         }
-        else if (atkCtrl_a) {
-            float addedScore_a = 7 * ( 1+0.03f*s.l);
-            if (atkCtrl_a.pView.isMine) { atkCtrl_a.kills++; atkCtrl_a.scoreByKill += addedScore_a; atkCtrl_a.score += addedScore_a; atkCtrl_a.SyncRecord(); if (atkCtrl_a.isLocal) GameManager.ins.uiGamePopup.Show_killPopup(icon, uiMarkCtrl.displayedName, addedScore_a, false, false); }
-            GameManager.ins.OnScoreChanged(atkCtrl_a);
+        else if (atkCtrl_) {
+            float addedScore_ = 7 * ( 1+0.03f*s.l);
+            if (atkCtrl_.pView.isMine) { atkCtrl_.kills++; atkCtrl_.scoreByKill += addedScore_; atkCtrl_.score += addedScore_; atkCtrl_.SyncRecord(); if (atkCtrl_.isLocal) GameManager.ins.uiGamePopup.Show_killPopup(icon, uiMarkCtrl.displayedName, addedScore_, false, false); }
+            GameManager.ins.OnScoreChanged(atkCtrl_);
         }
     }
 
@@ -320,9 +320,9 @@ public class PawnCreature : Pawn {
     }
     [PunRPC] void Rpc_syncHp(float _hpC, int _attackerPid, float _attackerScore) {
         hp.c = _hpC;
-        Controllable attackerCtrl_a = GameManager.ins.GetCtrls().Find(x => x.pView.viewID == _attackerPid);
-        if (attackerCtrl_a) { attackerCtrl_a.score = _attackerScore; GameManager.ins.OnScoreChanged(attackerCtrl_a); }
-        if (hp.c <= 0) OnDie(attackerCtrl_a);
+        Controllable attackerCtrl_ = GameManager.ins.GetCtrls().Find(x => x.pView.viewID == _attackerPid);
+        if (attackerCtrl_) { attackerCtrl_.score = _attackerScore; GameManager.ins.OnScoreChanged(attackerCtrl_); }
+        if (hp.c <= 0) OnDie(attackerCtrl_);
     }
 
     [PunRPC] void Rpc_meleeAttack(int _idx) {
