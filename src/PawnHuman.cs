@@ -67,7 +67,7 @@ public class PawnHuman : Pawn {
     [HideInInspector] public float t_forGun;
 
     float t_forSprint;
-    float t4;
+    float t_swimSwitch;
 
     float moveSpeedFactor = 1;
     float moveSpeedFactor_byEquiped = 1;
@@ -837,18 +837,18 @@ public class PawnHuman : Pawn {
         anim.SetFloat(AnimParam.posY, posY);
 
         float depth = 0;
-        t4 += Time.fixedDeltaTime;
+        t_swimSwitch += Time.fixedDeltaTime;
         if(water) {
             depth = (tr.position.y+1.6f) - water.surfacePosY;
-            if(isOnSwim && posY<0.1f && depth>0.2f && t4>0.5f){
+            if(isOnSwim && posY<0.1f && depth>0.2f && t_swimSwitch>0.5f){
                 isOnSwim = false;
                 SetState(Controllable.State.Idle);
-                t4 = 0;
+                t_swimSwitch = 0;
             }
-            else if(!isOnSwim && posY>0 && depth<0.5f && t4>0.5f){
+            else if(!isOnSwim && posY>0 && depth<0.5f && t_swimSwitch>0.5f){
                 isOnSwim = true;
                 SetState(Controllable.State.Swim);
-                t4 = 0;
+                t_swimSwitch = 0;
             }
         }
         else if(isOnSwim){
@@ -1263,9 +1263,9 @@ public class PawnHuman : Pawn {
             rg.velocity = anim.deltaPosition*80 + Vector3.up*10;
         }
         else {
-            const float a=10;
-            float b = Mathf.Min(1, moveSpeedFactor) * moveSpeedFactor_byEquiped;
-            rg.velocity += Vector3.up*a * b;
+            const float jumpPower=10;
+            float jumpFactor = Mathf.Min(1, moveSpeedFactor) * moveSpeedFactor_byEquiped;
+            rg.velocity += Vector3.up*jumpPower * jumpFactor;
         }
         jumpTime = Time.time;
     }
@@ -1588,13 +1588,13 @@ public class PawnHuman : Pawn {
         }
 
         if(isLocal) {
-            float a = System.Math.Min(_d.dmg*0.07f + _d.force.magnitude*0.01f, 0.6f);
+            float shake = System.Math.Min(_d.dmg*0.07f + _d.force.magnitude*0.01f, 0.6f);
             
             if(_d.dmgType == DmgType.Debuff) {
-                CamEffect.ins.DoHitShake(a*0.03f,   a*3,  a, 0.02f, 30);
+                CamEffect.ins.DoHitShake(shake*0.03f,   shake*3,  shake, 0.02f, 30);
             }
             else {
-                CamEffect.ins.DoHitShake(a*0.1f,   a*10,  a, 0.02f, 30);
+                CamEffect.ins.DoHitShake(shake*0.1f,   shake*10,  shake, 0.02f, 30);
             }
 
             UiControl.ins.isUpdateLocalInput = false;
