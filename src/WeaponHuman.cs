@@ -101,7 +101,7 @@ public class WeaponHuman : WeaponBase
 
     private float critcalRateVal;
     Quaternion shotRot;
-    Coroutine co;
+    Coroutine co_meleeAttack;
     int ltId;
     DmgInfo d;
     Actor dummyTarget;
@@ -198,7 +198,7 @@ public class WeaponHuman : WeaponBase
     }
     public override void OnDestroy()
     {
-        LeanTween.cancel(base.gameObject);
+        LeanTween.cancel(gameObject);
 
         if (fpsWeapon) Destroy(fpsWeapon.gameObject);
         if (tpsWeapon) Destroy(tpsWeapon.gameObject);
@@ -478,10 +478,10 @@ public class WeaponHuman : WeaponBase
             switch (type)
             {
                 case Type.Hand:
-                if (co != null)
+                if (co_meleeAttack != null)
                 {
-                    StopCoroutine(co);
-                    co=null;
+                    StopCoroutine(co_meleeAttack);
+                    co_meleeAttack=null;
                 }
                 // Cancels a weight reset still pending from the previous punch, which would
                 // otherwise drop the weight in the middle of the new ready pose.
@@ -723,12 +723,12 @@ public class WeaponHuman : WeaponBase
             {
                 case Type.Hand:
                 // A running swing blocks a new release, so punches cannot overlap;
-                // IEnum_meleeAttack clears co when it ends.
-                if (co != null) return this;
+                // IEnum_meleeAttack clears co_meleeAttack when it ends.
+                if (co_meleeAttack != null) return this;
                 if (_idx == 0)
                 {
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "punch001_fire", 0.15f, 1);
-                    co = StartCoroutine(IEnum_meleeAttack(0.2f, 1.3f, 0.2f, 0.3f, 0.2f));
+                    co_meleeAttack = StartCoroutine(IEnum_meleeAttack(0.2f, 1.3f, 0.2f, 0.3f, 0.2f));
                     // The upper-body weight is released after 0.3s on every client; the id is kept
                     // so a new press can cancel this call before it fires.
                     ltId= LeanTween.delayedCall(gameObject, 0.3f, () =>
@@ -833,7 +833,7 @@ public class WeaponHuman : WeaponBase
                 if (_idx == 0)
                 {
                     _ctrl.pView.RPC("Rpc_animCrossFade", PhotonTargets.All, "knife001_fire", 0.15f,1);
-                    co = StartCoroutine(IEnum_meleeAttack(0.2f, 1.5f, 0.2f, 0.3f, 0.2f));
+                    co_meleeAttack = StartCoroutine(IEnum_meleeAttack(0.2f, 1.5f, 0.2f, 0.3f, 0.2f));
                 }
                 else
                 {
@@ -952,8 +952,8 @@ public class WeaponHuman : WeaponBase
             
             // Each swing waits on the inner attack coroutine, so the next swing starts only after
             // the before-delay, the sweep and the after-delay have all passed.
-            co = StartCoroutine(IEnum_meleeAttack(0.2f,atkRange.c,_delayBefore,_rayDuration,_delayAfter));
-            yield return co;      
+            co_meleeAttack = StartCoroutine(IEnum_meleeAttack(0.2f,atkRange.c,_delayBefore,_rayDuration,_delayAfter));
+            yield return co_meleeAttack;      
         }
     }
     IEnumerator IEnum_meleeAttack(float _rayRadius,float _rayDist, float _delayBefore = 0.2f, float _rayDuration = 0.3f, float _delayAfter = 0.2f)
@@ -1043,7 +1043,7 @@ public class WeaponHuman : WeaponBase
             yield return new WaitForFixedUpdate();
         }
         yield return new WaitForSeconds(_delayAfter);
-        co = null;
+        co_meleeAttack = null;
     }
     IEnumerator IEnum_throw(float _delayBefore = 0.25f)
     {
