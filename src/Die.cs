@@ -16,15 +16,15 @@ public static class Die
         {
             case Type.OnAttacked:
             {
-                var temp = _killer + " punished " + _killed + ".";
-                var temp2 = _killer + "이 " + _killed + "을 처치했습니다.";
-                return JLang.Get(temp, temp2);
+                var en = _killer + " punished " + _killed + ".";
+                var ko = _killer + "이 " + _killed + "을 처치했습니다.";
+                return JLang.Get(en, ko);
             }
             case Type.Fall:
             {
-                var temp = _killed + " falled.";
-                var temp2 = _killed + "가 낙사했습니다.";
-                return JLang.Get(temp, temp2);
+                var en = _killed + " falled.";
+                var ko = _killed + "가 낙사했습니다.";
+                return JLang.Get(en, ko);
             }
             default:
                 return "undefined death";

@@ -87,7 +87,7 @@ public class LockOnMark : MonoBehaviour {
 		});
 	}
 	float t;
-	float t2;
+	float t_findTarget;
 	JLine_circle line_circle;
 	JLine_triangle line_lockOn;
 	public Canvas canvas;
@@ -96,9 +96,9 @@ public class LockOnMark : MonoBehaviour {
 	public JLine jline;
 	void LateUpdate () {
 		// Target search and progress run on a fixed 0.1 s tick, independent of frame rate.
-		t2 += Time.deltaTime;
-		if (t2 > .1f) {
-			t2 = 0;
+		t_findTarget += Time.deltaTime;
+		if (t_findTarget > .1f) {
+			t_findTarget = 0;
 			UpdateFindTarget(.1f);
 		}
 		switch (state) {
