@@ -780,7 +780,7 @@ public class GameManager : SerializedMonoBehaviour {
                 var cnt_ = Stage.ins.maxPlayerCnt - ctrls.Count;
 
                 if (leftT_ < cnt_) {
-                    var ctrl_ = SpawnAiCtrl("survivor", Faction.A);
+                    SpawnAiCtrl("survivor", Faction.A);
                 }
             }
 
@@ -810,7 +810,7 @@ public class GameManager : SerializedMonoBehaviour {
                                         ? Faction.A : Faction.R);
                         }
 
-                        var ctrl_ = SpawnAiCtrl("survivor", faction_);
+                        SpawnAiCtrl("survivor", faction_);
 
                         if (ChatManager.ins) {
                             ChatManager.ins.AddMsg("System", "AI generated.",
@@ -834,7 +834,7 @@ public class GameManager : SerializedMonoBehaviour {
                     var cnt_ = Stage.ins.maxPlayerCnt - 1 - exposedCtrls.Count;
 
                     if (photonT > modePhotonTs[State.Playing] - 5f && cnt_ > 0) {
-                        var ctrl_ = SpawnAiCtrl("survivor", Faction.A);
+                        SpawnAiCtrl("survivor", Faction.A);
                         ChatManager.ins.AddMsg("System", "AI generated.", ChatType.System);
                     }
                 }

@@ -39,8 +39,6 @@ public class Ladder : Interactable
         while (t < 1)
         {
             t += Time.deltaTime;
-            Vector3 dir = new Vector3(down.position.x, human.tr.position.y, down.position.z) - human.tr.position;
-            float dist = dir.magnitude;
 
             human.tr.rotation = Quaternion.Lerp(human.tr.rotation, down.rotation, t);
             human.tr.position = Vector3.Lerp(human.tr.position, new Vector3(down.position.x, human.tr.position.y, down.position.z), t);

@@ -43,7 +43,6 @@ public class Water : MonoBehaviour
     {
         if (lMask == (lMask | (1 << col.gameObject.layer)))
         {
-            var _tr = col.transform;
             col.SendMessage("EnterToWater", this, SendMessageOptions.DontRequireReceiver);
         }
     }

@@ -101,7 +101,6 @@ public class WeaponBase : Thing
              
             if (split || _isRefill)
             {
-                var maxAmmoCapa = StatStatic.Get(s.statSs, StatType.MaxAmmoCapa);               
                 ActorStatic.SetQuantity(ammoS, ammo.packUnit*5);
 
                 if (ammoInMag != null && magCapa != null)
