@@ -60,7 +60,6 @@ public class ShopInGameUnlimited : Actor, ITransactable
             ShowTransationUI();
         });
     }
-    private static Action qu;
 
     public void ShowButton()
     {

@@ -33,8 +33,6 @@ public class TitleManagerSimple : MonoBehaviour
 
     private List<Stage> stages;
 
-    private static Dictionary<String, int> qr;
-
     private void Awake()
     {
         // With no internet, Photon runs in offline mode so ConnectToServer skips the network and
