@@ -724,7 +724,6 @@ public class GameManager : SerializedMonoBehaviour {
                 return ctrlObj_.GetComponent<Controllable>();
 
             default:
-                var prefab_ = Resources.Load<Controllable>(_path);
                 var pawnS_ = new PawnS();
 
                 var skinS_ = new SkinS() {
@@ -830,7 +829,6 @@ public class GameManager : SerializedMonoBehaviour {
         while (true) {
             if (PhotonNetwork.isMasterClient) {
                 if (state != State.Finish) {
-                    var leftT_ = modePhotonTs[State.Playing] - photonT;
                     var cnt_ = Stage.ins.maxPlayerCnt - 1 - exposedCtrls.Count;
 
                     if (photonT > modePhotonTs[State.Playing] - 5f && cnt_ > 0) {
